@@ -1,5 +1,5 @@
-using SOLROZOCore.Core.DataTypes;
-using SOLROZOCore.UiHelper;
+using ALMACore.Core.DataTypes;
+using ALMACore.UiHelper;
 using DelaunatorSharp;
 using Newtonsoft.Json;
 using System;
@@ -129,7 +129,7 @@ namespace SelviNix
         }
 
         // Save / Load
-        public static Task<bool> Write(string filename, DXFTriangulation surface, SOLROZOProgressHelper progress, Logger log)
+        public static Task<bool> Write(string filename, DXFTriangulation surface, ALMAProgressHelper progress, Logger log)
         {
             return Task.Run(() =>
             {
@@ -162,7 +162,7 @@ namespace SelviNix
         /// Returns null when the header cannot be parsed or any other exception occurs. An empty
         /// line ends reading early.
         /// </summary>
-        public static Task<DXFTriangulation> Read(string filename, SOLROZOProgressHelper progress, Logger log)
+        public static Task<DXFTriangulation> Read(string filename, ALMAProgressHelper progress, Logger log)
         {
             return Task.Run(() =>
             {
@@ -197,14 +197,14 @@ namespace SelviNix
                                 }
                                 catch (Exception ex)
                                 {
-                                    log?.Log("Error: " + ex.Message, SOLROZOProgressType.Warning);
+                                    log?.Log("Error: " + ex.Message, ALMAProgressType.Warning);
                                     return returnSurface;
                                 }
                             }
                             parsedLine = line.Split(',');
                             if (parsedLine.Length < 2)
                             {
-                                log?.Log("Error: incorrectly formatted surface file", SOLROZOProgressType.Warning);
+                                log?.Log("Error: incorrectly formatted surface file", ALMAProgressType.Warning);
                                 break;
                             }
                             if (parsedLine[0] == "V")
@@ -230,7 +230,7 @@ namespace SelviNix
                 }
                 catch (Exception ex)
                 {
-                    log?.Log("Error: " + ex.Message, SOLROZOProgressType.Error);
+                    log?.Log("Error: " + ex.Message, ALMAProgressType.Error);
                     return null;
                 }
             });
@@ -272,7 +272,7 @@ namespace SelviNix
         /// <summary>
         /// Returns false when nothing was read or the type is not supported.
         /// </summary>
-        public async Task<bool> ReadFile(Action<int> SetProgress, SOLROZOProgressHelper progress = null, Logger log = null)
+        public async Task<bool> ReadFile(Action<int> SetProgress, ALMAProgressHelper progress = null, Logger log = null)
         {
             if (Type == DxfType.DxfPolyline)
             {
@@ -291,7 +291,7 @@ namespace SelviNix
         /// Appends to the existing Vertices and Triangles, so calling it twice duplicates the mesh.
         /// hardEdges is used only for 3D faces.
         /// </summary>
-        public async Task<(List<Vector3f>, List<int>)> GetMeshParameters(bool hardEdges, SOLROZOProgressHelper progress = null, Logger log = null)
+        public async Task<(List<Vector3f>, List<int>)> GetMeshParameters(bool hardEdges, ALMAProgressHelper progress = null, Logger log = null)
         {
             if (Type == DxfType.DxfPolyline)
             {
@@ -310,7 +310,7 @@ namespace SelviNix
         /// the source vertex and a sequential index. A result of n corners gives n vertices and n
         /// indices.
         /// </summary>
-        public async Task<(Vector3f, Vector3f)> GetDelaunayHardEdges(List<Vector3f> list, List<Vector3f> vertices, List<int> triangles, double resolution, int maxSamples, SOLROZOProgressHelper progress = null, Logger log = null)
+        public async Task<(Vector3f, Vector3f)> GetDelaunayHardEdges(List<Vector3f> list, List<Vector3f> vertices, List<int> triangles, double resolution, int maxSamples, ALMAProgressHelper progress = null, Logger log = null)
         {
             return await Task.Run(() =>
             {
@@ -320,9 +320,9 @@ namespace SelviNix
                 Vector3f max = Vector3f.Max;
                 Vector3f min = Vector3f.Min;
 
-                SOLROZOProgressHelper progressSetup = progress?.CreateChild("Setup",2);
-                SOLROZOProgressHelper progressTriangualte = progress?.CreateChild("Triangulate", 50);
-                SOLROZOProgressHelper progressClean = progress?.CreateChild("Clean", 1);
+                ALMAProgressHelper progressSetup = progress?.CreateChild("Setup",2);
+                ALMAProgressHelper progressTriangualte = progress?.CreateChild("Triangulate", 50);
+                ALMAProgressHelper progressClean = progress?.CreateChild("Clean", 1);
 
                 // report some initial progress
                 progressSetup?.Report(0);

@@ -1,5 +1,5 @@
-using SOLROZOCore.Core.DataTypes;
-using SOLROZOCore.UiHelper;
+using ALMACore.Core.DataTypes;
+using ALMACore.UiHelper;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -16,7 +16,7 @@ namespace SelviNix
             List<Vector3f> list,
             HashSet<Vector3f> hash,
             Action<int> dxfProgress = null,
-            SOLROZOProgressHelper progress = null,
+            ALMAProgressHelper progress = null,
             Logger log = null)
         {
             var result = Task.Run(() =>
@@ -156,8 +156,8 @@ namespace SelviNix
                                     }
                                     catch (Exception e)
                                     {
-                                        log?.Log("Error: " + e.Message, SOLROZOProgressType.Error);
-                                        progress?.Report(100, SOLROZOProgressType.Error);
+                                        log?.Log("Error: " + e.Message, ALMAProgressType.Error);
+                                        progress?.Report(100, ALMAProgressType.Error);
                                         dxfProgress?.Invoke(0);
 
                                         return false;
@@ -175,13 +175,13 @@ namespace SelviNix
                                 // is read.
                                 int percentage = (int)((fs.Position * 100) / size);
                                 dxfProgress?.Invoke(percentage);
-                                progress?.Report(percentage, SOLROZOProgressType.Progress);
+                                progress?.Report(percentage, ALMAProgressType.Percent);
                             }
                         }
                     }
                 }
                 dxfProgress?.Invoke(100);
-                progress?.Report(100, SOLROZOProgressType.Progress);
+                progress?.Report(100, ALMAProgressType.Percent);
 
                 return true;
             });

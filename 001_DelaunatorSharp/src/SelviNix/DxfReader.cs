@@ -1,6 +1,6 @@
 using System;
-using SOLROZOCore.Core.DataTypes;
-using SOLROZOCore.UiHelper;
+using ALMACore.Core.DataTypes;
+using ALMACore.UiHelper;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -34,7 +34,7 @@ namespace SelviNix
         /// <summary>
         /// The progress report is sent once the task has started, not when it finishes.
         /// </summary>
-        public static Task<DxfType> ReadType(string path, SOLROZOProgressHelper progress = null, Logger log = null)
+        public static Task<DxfType> ReadType(string path, ALMAProgressHelper progress = null, Logger log = null)
         {
             var result = Task.Run(() =>
             {
@@ -51,7 +51,7 @@ namespace SelviNix
                         string test = System.Text.Encoding.ASCII.GetString(buffer, 0, i);
                         if (test.StartsWith("AutoCAD Binary DXF", StringComparison.Ordinal))
                         {
-                            log?.Log("Error: Binary CAD DXF files not currently supported", SOLROZOProgressType.Information);
+                            log?.Log("Error: Binary CAD DXF files not currently supported", ALMAProgressType.Information);
                             return DxfType.Unknown;
                         }
                     }
@@ -77,11 +77,11 @@ namespace SelviNix
                         }
                     }
                 }
-                log?.Log("Warning: Unknown DXF format. Contact support for help", SOLROZOProgressType.Information);
+                log?.Log("Warning: Unknown DXF format. Contact support for help", ALMAProgressType.Information);
                 return DxfType.Unknown;
             });
 
-            progress?.Report(100, SOLROZOProgressType.Progress);
+            progress?.Report(100, ALMAProgressType.Percent);
 
             return result;
 
