@@ -16,7 +16,7 @@ using ALMACore.Core;
 using ALMACore.Parameters;
 using ALMACore;
 using ALMACore.HaulNet;
-using ALMACore.HaulNet.HaulSegmentProperties;
+using static ALMACore.HaulNet.HaulSegmentProperties;
 using ALMACore.Equipment;
 using ALMACore.Core.Engine;
 
@@ -782,7 +782,7 @@ public class ALMA
             return names;
         }
         // On failure, every segment reads as Road.
-        return segments.Select(s => SegmentRoadType.Road).ToArray();
+        return segments.Select(s => SegmentRoadType.Standard).ToArray();
     }
 
     public double[] UIHelper_GetAlmaSegmentRollingResistance((AlmaPoint, AlmaPoint)[] segments, Logger log)

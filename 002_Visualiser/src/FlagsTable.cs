@@ -1,4 +1,4 @@
-using ALMACore.HaulNet.HaulSegmentProperties;
+using static ALMACore.HaulNet.HaulSegmentProperties;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,7 @@ using System.Text;
 using ALMACore.Core.DataTypes;
 using ALMACore.Equipment;
 using ALMACore.HaulNet;
-using ALMACore.HaulNet.HaulSegmentProperties;
+using static ALMACore.HaulNet.HaulSegmentProperties;
 using ALMACore.HaulNet.Optimiser;
 using ALMACore.MinePlanning;
 using SelviNix;

@@ -42,11 +42,11 @@ public class MaterialManager
             // junction material.
             if (almaInstance != null)
                 go.GetComponent<Renderer>().sharedMaterial =
-                    junction.Type == LocationType.Load
+                    junction.Type == LocationType.BenchExit
                         ? almaInstance.locationLoadMaterial
-                        : junction.Type == LocationType.Dump
+                        : junction.Type == LocationType.Crusher
                             ? almaInstance.locationDumpMaterial
-                            : junction.Type == LocationType.StockPile
+                            : junction.Type == LocationType.Stockpile
                                 ? almaInstance.locationStockpileMaterial
                                 : almaInstance.locationJunctionMaterial;
         }

@@ -4,7 +4,7 @@ using ALMACore.Data.Cables;
 using ALMACore.Equipment;
 using ALMACore.FileReader;
 using ALMACore.FileReader.XMLReader;
-using ALMACore.HaulNet.HaulSegmentProperties;
+using static ALMACore.HaulNet.HaulSegmentProperties;
 using ALMACore.HaulNet.Optimiser;
 using ALMACore.Maths.FloatArrays;
 using ALMACore.MinePlanning;
