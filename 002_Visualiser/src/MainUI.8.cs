@@ -948,7 +948,7 @@ public partial class MainUI : MonoBehaviour {
             var emptySpeedTable = SpeedByGradePoints.Default;
             var loadedCornerSpeedTable = SpeedByDeflectionAnglePoints.Default;
             var emptyCornerSpeedTable = SpeedByDeflectionAnglePoints.Default;
-            var truck = new Truck("Default Truck", EquipmentWeight.Default, rimpullTables, rimpullRetardTables, loadedSpeedTable, emptySpeedTable, loadedCornerSpeedTable, emptyCornerSpeedTable);
+            var truck = new Truck("Default Truck", EquipmentWeight.Default, rimpullTables, rimpullRetardTables, emptySpeedTable, loadedSpeedTable, emptyCornerSpeedTable, loadedCornerSpeedTable);
             AlmaModelWizardSpawnerHelper.ShowTruckCreationWizard(truck, GetProgressHelper("Truck Wizard"), GetLogHelper());
         }else if(selectedIndex < TruckElements.Count)
         {

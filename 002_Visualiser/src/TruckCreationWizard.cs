@@ -107,7 +107,7 @@ public class TruckCreationWizard : IWizard
 
     void SetupRimpullTables(Truck t, VisualElement container)
     {
-        trucksRimpullHelper = new MultiRimpullTable(t);
+        trucksRimpullHelper = new MultiRimpullTable(t, false);
         trucksRimpullHelper.InitialiseMultipleRimpullPanel(container);
     }
 
