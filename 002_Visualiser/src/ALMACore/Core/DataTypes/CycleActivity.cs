@@ -1,0 +1,15 @@
+namespace ALMACore.Core.DataTypes
+{
+    /// <summary>
+    /// One leg of a haul cycle, loaded or empty: how long each of its segments takes.
+    /// </summary>
+    public class CycleActivity
+    {
+        public TimeSeries Duration { get; }
+
+        public CycleActivity(TimeSeries duration)
+        {
+            Duration = duration;
+        }
+    }
+}
