@@ -66,7 +66,7 @@ namespace ALMACore.IO
             var roadTypes = new SegmentRoadType[roadColumns.Length];
             for (int i = 0; i < roadColumns.Length; i++)
             {
-                if (!Enum.TryParse(header[roadColumns[i]].Trim().Substring(map.RoadTypePrefix.Length), true, out roadTypes[i]))
+                if (!Enum.TryParse(header[roadColumns[i]].Trim().Substring(map.RoadTypePrefix.Length), true, out roadTypes[i]) || !Enum.IsDefined(typeof(SegmentRoadType), roadTypes[i]))
                     return (UiResponse.Failure($"Column '{header[roadColumns[i]]}' names no road type"), null);
             }
 
