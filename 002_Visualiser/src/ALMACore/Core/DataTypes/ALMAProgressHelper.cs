@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ALMACore.Core.DataTypes;
 
-namespace ALMACore.UiHelper
+namespace ALMACore.Core.DataTypes
 {
     /// <summary>
     /// Reports the progress of one task. A child's progress is weighted into its parent's, so a
