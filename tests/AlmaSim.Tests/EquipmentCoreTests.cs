@@ -1,0 +1,158 @@
+using System.IO;
+using System.Linq;
+using ALMACore.Equipment;
+using ALMACore.HaulNet;
+using ALMACore.IO;
+using ALMACore.UiHelper;
+using Xunit;
+
+namespace AlmaSim.Tests
+{
+    public class EquipmentCoreTests
+    {
+        static SpeedByValue[] Points(params (double key, double speed)[] p) => p.Select(x => new SpeedByValue(x.key, x.speed)).ToArray();
+
+        static RimpullTable Curve(params (double kph, double force)[] p)
+        {
+            var t = new RimpullTable("P", RimpullType.Diesel, SegmentRoadType.Standard, EnergyConsumption.Default, false);
+            t.SetSpeedForcePoints(p.Select(x => new SpeedForce(x.kph, x.force, true)).ToArray());
+            return t;
+        }
+
+        static Truck NewTruck(string name) => new Truck(name, EquipmentWeight.Default, new[] { RimpullTable.Default }, new[] { RimpullTable.DefaultRetard },
+            SpeedByGradePoints.Default, SpeedByGradePoints.Default, SpeedByDeflectionAnglePoints.Default, SpeedByDeflectionAnglePoints.Default);
+
+        [Fact]
+        public void Tables_interpolate_between_points_and_hold_the_end_values_beyond()
+        {
+            var grade = new SpeedByGradePoints();
+            grade.SetPoints(Points((0.1, 6), (-0.1, 10), (0, 16)));
+            Assert.Equal(13, grade.interpolateSpeed(-0.05), 9);
+            Assert.Equal(11, grade.interpolateSpeed(0.05), 9);
+            Assert.Equal(6, grade.interpolateSpeed(0.1), 9);
+            Assert.Equal(6, grade.interpolateSpeed(0.3), 9);
+            Assert.Equal(10, grade.interpolateSpeed(-0.4), 9);
+
+            var deflection = new SpeedByDeflectionAnglePoints();
+            deflection.SetPoints(Points((0, 16), (90, 6)));
+            Assert.Equal(11, deflection.interpolateSpeed(45), 9);
+            Assert.Equal(16, deflection.interpolateSpeed(0), 9);
+            Assert.Equal(6, deflection.interpolateSpeed(135), 9);
+
+            var energy = new EnergyConsumption(new[] { new EnergyByLoadFactor(1, 300), new EnergyByLoadFactor(0, 30) });
+            Assert.Equal(165, energy.getEnergyForLoadFactor(0.5), 9);
+            Assert.Equal(300, energy.getEnergyForLoadFactor(1), 9);
+            Assert.Equal(300, energy.getEnergyForLoadFactor(1.7), 9);
+            Assert.Equal(30, energy.getEnergyForLoadFactor(-0.2), 9);
+        }
+
+        [Fact]
+        public void A_curve_gives_the_highest_speed_at_which_it_still_gives_the_force()
+        {
+            var rimpull = Curve((20, 36_700), (0, 75_000), (10, 73_000));
+            Assert.Equal(20 / 3.6, rimpull.GetMaxSpeed(), 9);
+            Assert.Equal(15 / 3.6, rimpull.GetSpeedForForce(54_850, 1.0), 9);
+            Assert.Equal(10 / 3.6, rimpull.GetSpeedForForce(36_500, 0.5), 9);
+            Assert.Equal(20 / 3.6, rimpull.GetSpeedForForce(10_000, 1.0), 9);
+            Assert.Equal(0, rimpull.GetSpeedForForce(80_000, 1.0));
+
+            // A retard curve that rises and then falls: the crossing on the falling side counts.
+            var retard = Curve((0, 20_000), (20, 60_000), (40, 30_000));
+            Assert.Equal(30 / 3.6, retard.GetSpeedForForce(45_000, 1.0), 9);
+
+            // New points replace the prepared curve.
+            rimpull.Prepare();
+            rimpull.SetSpeedForcePoints(new[] { new SpeedForce(0, 1000, true), new SpeedForce(40, 1000, true) });
+            Assert.Equal(40 / 3.6, rimpull.GetSpeedForForce(500, 1.0), 9);
+        }
+
+        [Fact]
+        public void Each_table_refuses_what_it_cannot_use()
+        {
+            void Refused(IValidator v) => Assert.False(v.IsValid().valid);
+
+            Assert.True(NewTruck("T").IsValid().valid);
+
+            var grade = new SpeedByGradePoints();
+            Refused(grade);
+            grade.SetPoints(Points((0, 10), (0, 12)));
+            Refused(grade);
+            grade.SetPoints(Points((0, 10), (0.1, 0)));
+            Refused(grade);
+            var deflection = new SpeedByDeflectionAnglePoints();
+            deflection.SetPoints(Points((0, 10), (200, 5)));
+            Refused(deflection);
+
+            Refused(new EnergyConsumption(new EnergyByLoadFactor[0]));
+            Refused(new EnergyConsumption(new[] { new EnergyByLoadFactor(0, 10), new EnergyByLoadFactor(1.5, 20) }));
+            Refused(new EnergyConsumption(new[] { new EnergyByLoadFactor(0, -1) }));
+
+            Refused(Curve((0, 1000)));
+            Refused(Curve((0, 1000), (10, -5)));
+            Refused(Curve((0, 0), (10, 0)));
+            var noEnergy = Curve((0, 1000), (10, 500));
+            noEnergy.SetEnergyConsumption(new EnergyConsumption(new EnergyByLoadFactor[0]));
+            Refused(noEnergy);
+
+            Refused(new EquipmentWeight(0, 100, 50, 200));
+            Refused(new EquipmentWeight(50, 100, 50, 100));
+
+            Refused(NewTruck(" "));
+            Refused(new Truck("T", EquipmentWeight.Default, new[] { RimpullTable.Default }, new RimpullTable[0],
+                SpeedByGradePoints.Default, SpeedByGradePoints.Default, SpeedByDeflectionAnglePoints.Default, SpeedByDeflectionAnglePoints.Default));
+            Refused(new Truck("T", EquipmentWeight.Default, new[] { RimpullTable.Default, Curve((0, 1000)) }, new[] { RimpullTable.DefaultRetard },
+                SpeedByGradePoints.Default, SpeedByGradePoints.Default, SpeedByDeflectionAnglePoints.Default, SpeedByDeflectionAnglePoints.Default));
+        }
+
+        [Fact]
+        public void A_clone_shares_nothing_with_its_truck()
+        {
+            var truck = NewTruck("T");
+            var clone = truck.Clone();
+            Assert.Equal("T", clone.VisibleName);
+            Assert.Equal(truck.getMass(true), clone.getMass(true));
+            Assert.Equal(truck.GetSpeedByGrade(true).interpolateSpeed(0.05), clone.GetSpeedByGrade(true).interpolateSpeed(0.05));
+            Assert.Equal(truck.GetRimpullForProfileName("").GetSpeedForForce(30_000, 1), clone.GetRimpullForProfileName("").GetSpeedForForce(30_000, 1));
+            Assert.Equal(truck.GetRetardTables().Single().IsRetard, clone.GetRetardTables().Single().IsRetard);
+
+            clone.GetRimpullForProfileName("").SetSpeedForcePoints(new[] { new SpeedForce(0, 1, true), new SpeedForce(5, 1, true) });
+            clone.GetSpeedByGrade(true).SetPoints(Points((0, 1)));
+            Assert.Equal(55 / 3.6, truck.GetRimpullForProfileName("").GetMaxSpeed(), 9);
+            Assert.Equal(3, truck.GetSpeedByGrade(true).GetPoints().Count());
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task Truck_list_edits_land_at_their_index_and_are_saved_with_the_project()
+        {
+            var helper = new UiHelper();
+            var a = NewTruck("A");
+            var b = NewTruck("B");
+            helper.UIHelper_Equipment_SetTrucks(new[] { a, b }, null);
+            string Names() => string.Join(",", helper.UIHelper_Equipment_GetTrucks(null).Item2.Select(t => t.VisibleName));
+
+            helper.UIHelper_Equipment_AddTruck(NewTruck("C"), 1, null);
+            helper.UIHelper_Equipment_AddTruck(NewTruck("D"), 9, null);
+            helper.UIHelper_Equipment_AddTruck(NewTruck("E"), -1, null);
+            Assert.Equal("A,C,B,D,E", Names());
+
+            Assert.True(helper.UIHelper_Equipment_UpdateTruck(b, NewTruck("B2"), -1, null).Item2);
+            helper.UIHelper_Equipment_UpdateTruck(NewTruck("new"), NewTruck("F"), 0, null);
+            Assert.Equal("F,A,C,B2,D,E", Names());
+
+            Assert.True(helper.UIHelper_Equipment_RemoveTruck(a, null).Item2);
+            Assert.False(helper.UIHelper_Equipment_RemoveTruck(a, null).Item2);
+            Assert.Equal("F,C,B2,D,E", Names());
+
+            var stock = (await helper.UIHelper_Equipment_Get980Truck(null, null)).Truck;
+            Assert.True(stock.IsValid().valid);
+            helper.UIHelper_Equipment_AddTruck(stock, 0, null);
+
+            string path = Path.Combine(Path.GetTempPath(), "almasim-equipment-test.almasim");
+            Assert.True((await helper.UIHelper_GetCurrentProject(false)).Project.SaveToFile(path));
+            var loaded = ALMAProject.LoadFromFile(path).Data.Trucks;
+            Assert.Equal("980,F,C,B2,D,E", string.Join(",", loaded.Select(t => t.VisibleName)));
+            Assert.Equal(stock.getMass(true), loaded[0].getMass(true));
+            Assert.Equal(stock.GetRetardForProfileName("").GetSpeedForForce(50_000, 1), loaded[0].GetRetardForProfileName("").GetSpeedForForce(50_000, 1));
+        }
+    }
+}
