@@ -1,4 +1,3 @@
-using ALMA;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

@@ -32,7 +32,7 @@ public class ConfirmDialog
     /// <summary>
     /// Create a confirm dialog
     /// </summary>
-    public ConfirmDialog(string title, string message, Action action, string redirect)
+    public ConfirmDialog(string title, string message, Action action, string redirect = null)
     {
         this.Title = title;
         this.Message = message;

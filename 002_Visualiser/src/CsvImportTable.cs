@@ -7,7 +7,6 @@ using B3;
 using ALMACore.Core.DataTypes;
 using XCharts.Runtime;
 using UnityEngine.UIElements;
-using ALMA.Main.Tools;
 using UnityEngine;
 using static UnityEngine.InputSystem.Controls.AxisControl;
 using System.Linq;

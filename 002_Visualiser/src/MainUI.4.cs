@@ -1,7 +1,3 @@
-using ALMA;
-using ALMA.Controllers;
-using ALMA.Events;
-using ALMA.Models;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UIElements;

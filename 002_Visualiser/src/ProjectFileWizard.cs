@@ -5,7 +5,7 @@ using SFB;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UIElements;
-using static SelviNix.DXFReader;
+using static SelviNix.DxfReader;
 
 /// <summary>
 /// Wizard for creating, opening and saving the project. Every action button is disabled while an

@@ -5,7 +5,6 @@ using SelviNix;
 using UnityEngine;
 using UnityEngine.UIElements;
 using ALMACore.Core.DataTypes;
-using ALMA;
 using ALMACore.UiHelper;
 using ALMAAPI.UI;
 using System;

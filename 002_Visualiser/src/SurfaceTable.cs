@@ -1,4 +1,3 @@
-using ALMA;
 using ALMAAPI.UI;
 using SelviNix;
 using System.Collections;

@@ -1,4 +1,4 @@
-using ALMACore.HaulNet.Optimiser.AlmaNet;
+using static ALMACore.HaulNet.Optimiser.AlmaNet;
 using ALMACore.HaulNet;
 using System.Collections.Generic;
 using ALMACore.HaulNet.Optimiser;

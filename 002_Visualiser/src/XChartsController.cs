@@ -1,6 +1,7 @@
 using ALMACore.Core.DataTypes;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using XCharts.Runtime;
 

@@ -51,6 +51,11 @@ namespace ALMACore.Core.DataTypes
             Report(task, value, type);
         }
 
+        public void Report(string stage)
+        {
+            Report(stage, percent, type);
+        }
+
         public void Report(int value, ALMAProgressType reportType)
         {
             Report(task, value, reportType);
