@@ -167,7 +167,7 @@ public partial class MainUI : MonoBehaviour
         // so it stops calling into a screen that no longer reacts to input.
         if (awake == false)
         {
-            almaManager.SetMain(this, null);
+            almaManager.SetMain(null);
         }
     }
 

@@ -68,7 +68,7 @@ namespace UnityEngine
             RunCoroutines(true);
         }
 
-        /// <summary>Quits: OnApplicationQuit, Application.quitting, then OnDisable and OnDestroy for every object; PlayerPrefs are saved.</summary>
+        /// <summary>Quits: OnApplicationQuit, Application.quitting, OnDisable for every script, then OnDestroy; PlayerPrefs are saved.</summary>
         public static void Quit()
         {
             QuitRequested = true;
@@ -77,6 +77,12 @@ namespace UnityEngine
                 Send(b, "OnApplicationQuit");
             }
             Application.RaiseQuitting();
+            // every script is disabled before any is destroyed, so OnDisable still finds the others
+            foreach (MonoBehaviour b in Behaviours())
+            {
+                b.m_OnEnableCalled = false;
+                Send(b, "OnDisable");
+            }
             foreach (GameObject go in objects.ToArray())
             {
                 if (!go.m_Destroyed && go.transform.m_Parent == null)

@@ -1,0 +1,176 @@
+// Stands in for Unity's player, the host program: it builds the scene, runs the frame loop, and
+// takes typed commands on standard input that stand in for mouse and keyboard (one command a
+// line; end of input quits). The commands are listed in the README.
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UIElements;
+
+public static class Player
+{
+    private static readonly Stopwatch clock = Stopwatch.StartNew();
+    private static double lastFrame;
+
+    public static void Main(string[] args)
+    {
+        EngineHost.Init();
+        SceneBuilder.Build();
+        RunFor(0.5);
+
+        string line;
+        while (!EngineHost.QuitRequested && (line = Console.In.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+                continue;
+            if (line == "quit")
+                break;
+            try
+            {
+                Execute(line);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("! " + e.Message);
+            }
+            RunFor(0.1);
+        }
+        EngineHost.Quit();
+        Console.Out.Flush();
+    }
+
+    /// <summary>Runs frames for a time, letting background work finish between them.</summary>
+    private static void RunFor(double seconds)
+    {
+        double end = clock.Elapsed.TotalSeconds + seconds;
+        do
+        {
+            Thread.Sleep(15);
+            double now = clock.Elapsed.TotalSeconds;
+            EngineHost.Tick((float)(now - lastFrame));
+            UIHost.Tick();
+            lastFrame = now;
+        }
+        while (clock.Elapsed.TotalSeconds < end && !EngineHost.QuitRequested);
+    }
+
+    private static void Execute(string line)
+    {
+        string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        string rest(int from) => string.Join(" ", words.Skip(from));
+        switch (words[0])
+        {
+            case "click":
+                UIHost.Click(Element(rest(1)));
+                break;
+            case "dblclick":
+                if (words.Length > 2 && int.TryParse(words[words.Length - 1], out int row))
+                    UIHost.DoubleClickRow(Collection(string.Join(" ", words.Skip(1).Take(words.Length - 2))), row);
+                else
+                    UIHost.DoubleClick(Element(rest(1)));
+                break;
+            case "set":
+                UIHost.SetValue(Element(words[1]), rest(2));
+                break;
+            case "select":
+                UIHost.SelectRows(Collection(words[1]), words[2].Split(',').Select(int.Parse).ToList());
+                break;
+            case "drag":
+                UIHost.DragRow(Collection(words[1]), int.Parse(words[2]), Collection(words[3]), int.Parse(words[4]));
+                break;
+            case "pointer":
+                Pointer(Element(words[1]), words[2], Number(words[3]), Number(words[4]), words.Length > 5 ? int.Parse(words[5]) : 0);
+                break;
+            case "wheel":
+                UIHost.Wheel(Element(words[1]), Number(words[2]));
+                break;
+            case "key":
+                Key(words[1], words.Length > 2 ? words[2] : null);
+                break;
+            case "hold":
+                var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1]);
+                Input.SetKey(key, true);
+                RunFor(Number(words[2]));
+                Input.SetKey(key, false);
+                break;
+            case "wait":
+                RunFor(Number(words[1]));
+                break;
+            case "dump":
+                if (words.Length > 1)
+                    Console.WriteLine(UIHost.Dump(Element(rest(1))));
+                else
+                    foreach (IPanel panel in UIHost.Panels)
+                        Console.WriteLine(UIHost.Dump(panel.visualTree));
+                break;
+            case "scene":
+                foreach (GameObject o in EngineHost.GameObjects)
+                    Console.WriteLine($"{PathOf(o.transform)} [{o.tag}] {o.transform.position} {(o.activeInHierarchy ? "active" : "inactive")}");
+                break;
+            case "clipboard":
+                Console.WriteLine(GUIUtility.systemCopyBuffer);
+                break;
+            default:
+                Console.WriteLine("! unknown command: " + words[0]);
+                break;
+        }
+    }
+
+    private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
+
+    /// <summary>
+    /// An element by name, or else by the text it shows; where several match, the one in the
+    /// topmost displayed subtree. "Parent/Child" looks inside a parent.
+    /// </summary>
+    private static VisualElement Element(string path)
+    {
+        return UIHost.Find(path) ?? throw new ArgumentException("no element " + path);
+    }
+
+    private static BaseVerticalCollectionView Collection(string path)
+    {
+        return UIHost.CollectionOf(Element(path)) ?? throw new ArgumentException(path + " is not a list");
+    }
+
+    private static void Pointer(VisualElement target, string phase, float x, float y, int button)
+    {
+        var position = new Vector2(x, y);
+        Input.SetMousePosition(new Vector3(x, Screen.height - y, 0));
+        switch (phase)
+        {
+            case "down":
+                Input.SetMouseButton(button, true);
+                UIHost.PointerDown(target, position, button);
+                break;
+            case "move":
+                UIHost.PointerMove(target, position);
+                break;
+            case "up":
+                Input.SetMouseButton(button, false);
+                UIHost.PointerUp(target, position, button);
+                break;
+            default:
+                throw new ArgumentException("pointer phase is down, move or up");
+        }
+    }
+
+    /// <summary>An action of the input actions: pressed and released, or only one of the two.</summary>
+    private static void Key(string name, string phase)
+    {
+        InputAction action = InputSystem.ListEnabledActions().LastOrDefault(a => a.name == name)
+            ?? throw new ArgumentException("no enabled action " + name);
+        if (phase != "up")
+            action.Trigger();
+        if (phase != "down")
+            action.Release();
+    }
+
+    private static string PathOf(Transform t)
+    {
+        return t.parent == null ? t.gameObject.name : PathOf(t.parent) + "/" + t.gameObject.name;
+    }
+}
