@@ -102,14 +102,19 @@ public partial class ALMAManagerV2 : MonoBehaviour
             yield return null;
         }
 
-        ShowProject();
+        ShowCoreProject(path);
+    }
+
+    private async void ShowCoreProject(string path)
+    {
+        await ShowProject();
         if (path != null)
         {
-            OpenProjectFile(path);
+            await OpenProjectFile(path);
         }
     }
 
-    private async void OpenProjectFile(string path)
+    private async Task OpenProjectFile(string path)
     {
         ALMAProject project = ALMAProject.LoadFromFile(path);
         if (project == null)
@@ -144,7 +149,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
         if (resp.OK)
         {
             ClearHistory();
-            ShowProject();
+            await ShowProject();
         }
         return resp;
     }
@@ -186,24 +191,22 @@ public partial class ALMAManagerV2 : MonoBehaviour
         main?.UpdateUndoRedoStatus();
     }
 
-    public Task OnUndo()
+    public async Task OnUndo()
     {
         if (undoRedoManager.Undo())
         {
-            ShowNetwork();
+            await ShowNetwork();
         }
         UpdateUndoRedoStatus();
-        return Task.CompletedTask;
     }
 
-    public Task OnRedo()
+    public async Task OnRedo()
     {
         if (undoRedoManager.Redo())
         {
-            ShowNetwork();
+            await ShowNetwork();
         }
         UpdateUndoRedoStatus();
-        return Task.CompletedTask;
     }
 
     /// <summary>
@@ -255,7 +258,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
             main.ClearSimulationResults();
             main.ClearDataForChart();
         }
-        ShowProject();
+        await ShowProject();
         return true;
     }
 
@@ -263,9 +266,9 @@ public partial class ALMAManagerV2 : MonoBehaviour
     /// Shows the live network (RedrawNetwork, which also gives the segment tree), its flags, and
     /// its locations in the single trip's lists.
     /// </summary>
-    private void ShowNetwork()
+    private async Task ShowNetwork()
     {
-        RedrawNetwork();
+        await RedrawNetwork();
         if (main != null)
         {
             main.SetFlags(ReadGlobalFlags());
@@ -273,9 +276,9 @@ public partial class ALMAManagerV2 : MonoBehaviour
         }
     }
 
-    private void ShowProject()
+    private async Task ShowProject()
     {
-        ShowNetwork();
+        await ShowNetwork();
         PushTrucks();
     }
 
@@ -529,7 +532,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
         var nodes = await alma.GetAlmaLocationsFromFile(path, map, progress, log) ?? new AlmaJunction[0];
         if (nodes.Length > 0 && await alma.LoadAlmaHaulageNetworkFromCSV_Async(nodes, null, progress, log))
         {
-            ShowNetwork();
+            await ShowNetwork();
         }
         return nodes;
     }
@@ -551,7 +554,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
         if (network != null && await alma.LoadAlmaHaulageNetworkFromCSV_Async(GetAlmaLocations().ToArray(), network, progress, log))
         {
             ClearHistory();
-            ShowNetwork();
+            await ShowNetwork();
         }
         return network;
     }
