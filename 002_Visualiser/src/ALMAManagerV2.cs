@@ -484,19 +484,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
             return alma.UIHelper_Net_GetAlmaNetProperties(progress, log);
         }
 
-        return new ReadOnlyAlmaNet
-        {
-            AllJunctions = new(),
-            AllStrings = new(),
-            GlobalFlagList = new(),
-            GlobalPropulsionOptions = new(),
-            Names = new(),
-            SegmentFlags = new(),
-            SegmentPropulsionOptions = new(),
-            RoadTypes = new(),
-            RollingResistance = new(),
-            StringLookup = new()
-        };
+        return EmptySceneNet();
     }
 
     /// <summary>
