@@ -20,6 +20,8 @@ namespace AlmaSim.Tests
             Assert.Contains("LicenseMessageLabel", output);
             Assert.Contains("No licence file", output);
             Assert.False(File.Exists(Path.Combine(home, "AlmaSim", "license.lic")));
+            // quit ends the program through OnDisable and OnDestroy
+            Assert.Contains("UpperPanelController cleaned up successfully", output);
         }
     }
 }
