@@ -106,12 +106,12 @@ public class FuelTable : IValidator
     }
 
     /// <summary>
-    /// Button handlers are attached only once so repeated rebinds do not fire add or remove several
+    /// Button handlers are attached once per row the table is bound to, so repeated rebinds do not fire add or remove several
     /// times; the list view is rebuilt every call.
     /// </summary>
     public void InitialiseFuelPanel(VisualElement root, int parentListIndex)
     {
-        if (!registerd)
+        if (listView?.parent != root)
         {
             this.parentListIndex = parentListIndex;
             // Add event handlers

@@ -877,7 +877,7 @@ public partial class MainUI : MonoBehaviour {
     public async void RemoveTruck(Truck truckSelected)
     {
         if (truckSelected != null)
-            await almaManager.RemoveTruck(truckSelected, GetProgressHelper("Duplicate Truck"), GetLogHelper());
+            await almaManager.RemoveTruck(truckSelected, GetProgressHelper("Remove Truck"), GetLogHelper());
     }
     
     /// <summary>
@@ -1090,10 +1090,10 @@ public partial class MainUI : MonoBehaviour {
     {
         List<List<double>> csv = new List<List<double>>();
         
-        // Rows are split only on "\r\n", so text using bare "\n" line endings arrives as a single
-        // row. Empty rows are dropped, so the trailing newline written by HandleClipboardCopy adds
+        // Rows are split on "\r\n" or "\n" (AppendLine writes "\n" on Linux and macOS). Empty rows
+        // are dropped, so the trailing newline written by HandleClipboardCopy adds
         // no extra row.
-        string[] rows = clipboard.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+        string[] rows = clipboard.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
         
         foreach (string row in rows)
         {

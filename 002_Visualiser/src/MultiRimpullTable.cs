@@ -87,7 +87,8 @@ public class MultiRimpullTable : IValidator
 
         var template =
             UnityEngine.Resources.Load<VisualTreeAsset>(uxmlTemplateRimpulTable);
-        Action<VisualElement, int> bindItem = (e, i) => BindItem(e, i);
+        // A pooled row gets fresh fields and buttons, so none stays wired to the profile it showed before.
+        Action<VisualElement, int> bindItem = (e, i) => { e.Clear(); template.CloneTree(e); BindItem(e, i); };
         Func<VisualElement> makeItem = () =>
         {
             TemplateContainer element = template.CloneTree();

@@ -96,18 +96,19 @@ public class SingleRimpullTable : ALMACore.UiHelper.IValidator
     }
 
     /// <summary>
-    /// Button handlers are wired once per instance; the list view is rebuilt on every call so it
+    /// Button handlers are wired once per row the profile is bound to; the list view is rebuilt on every call so it
     /// always shows the current list.
     /// </summary>
     public void InitialiseSingleRimpullPanel(VisualElement root, int parentListIndex)
     {
-        if (!registered)
+        if (profileName != root.Q<TextField>("profileName"))
         {
             this.parentListIndex = parentListIndex;
             profileName = root.Q<TextField>("profileName");
             profileName.RegisterValueChangedCallback(ProfileNameChanged);
             profileName.RegisterCallback<FocusEvent>(FocusChanged, TrickleDown.TrickleDown);
 
+            string chosen = propulsionTypes?.value ?? table.PropulsionType.ToString();
             propulsionTypes = root.Q<DropdownField>();
             // The first enum name is left out of the choices, so dropdown position i maps to enum
             // value i + 1 in GetObject.
@@ -117,7 +118,7 @@ public class SingleRimpullTable : ALMACore.UiHelper.IValidator
                 list.RemoveAt(0);
             }
             propulsionTypes.choices = list;
-            int index = list.IndexOf(table.PropulsionType.ToString());
+            int index = list.IndexOf(chosen);
             // A stored type not among the choices falls back to the first choice;
             // SetValueWithoutNotify keeps the name from being rebuilt during setup.
             propulsionTypes.SetValueWithoutNotify(list[index >= 0 ? index : 0]);
@@ -158,6 +159,7 @@ public class SingleRimpullTable : ALMACore.UiHelper.IValidator
 
     private void ProfileNameChanged(ChangeEvent<string> evt)
     {
+       VisibleName = evt.newValue;
        UpdateNameToString();
     }
 
