@@ -611,13 +611,17 @@ public partial class MainUI : MonoBehaviour
         ALMAProgressHelper progress_process = progress?.CreateChild("Process DXF", 10, ALMAProgressType.Percent);
 
         // Initialise must complete before FileName and Type are read or the file is read.
-        await surface.Initialise();
+        bool read = await surface.Initialise();
         log.Log($"File: {surface.FileName}");
         log.Log($"File type: {surface.Type}");
 
-        await surface.ReadFile(
+        if (!read || !await surface.ReadFile(
         (int i) => { Debug.Log($"Read Surface: {i}%"); }
-        , progress_file, log);
+        , progress_file, log))
+        {
+            log.Log($"{surface.FileName} is not an ASCII DXF of polylines or 3DFACEs: no surface added", ALMAProgressType.Error);
+            return;
+        }
 
         var almaManager = ALMAInstance.GetInstance();
         if (almaManager != null)

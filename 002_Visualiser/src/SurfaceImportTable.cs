@@ -195,7 +195,7 @@ public class SurfaceImportTable
             bindCell = (e, i) =>
             {
                 var text = (TextField)e;
-                text.value = list[i].Name;
+                text.SetValueWithoutNotify(list[i].Name);
                 // Cells are reused as rows scroll. The handler from the previous binding is
                 // removed before one bound to row i is added, and userData keeps it so it can be
                 // removed later.

@@ -128,12 +128,22 @@ public static class Player
     /// </summary>
     private static VisualElement Element(string path)
     {
+        // "LIST/ROW[/FIELD]": row ROW of the list or tree in LIST, and the row's FIELD-th toggle or text field
+        var cell = System.Text.RegularExpressions.Regex.Match(path, @"^(.+?)/(\d+)(?:/(\d+))?$");
+        if (cell.Success)
+        {
+            VisualElement row = UIHost.Row(Collection(cell.Groups[1].Value), int.Parse(cell.Groups[2].Value));
+            return cell.Groups[3].Success
+                ? UIHost.Walk(row).Where(e => e is Toggle || e is TextField).ElementAt(int.Parse(cell.Groups[3].Value))
+                : row;
+        }
         return UIHost.Find(path) ?? throw new ArgumentException("no element " + path);
     }
 
     private static BaseVerticalCollectionView Collection(string path)
     {
-        return UIHost.CollectionOf(Element(path)) ?? throw new ArgumentException(path + " is not a list");
+        VisualElement e = Element(path);
+        return UIHost.CollectionOf(e) ?? e.Q<BaseVerticalCollectionView>() ?? throw new ArgumentException(path + " is not a list");
     }
 
     private static void Pointer(VisualElement target, string phase, float x, float y, int button)
