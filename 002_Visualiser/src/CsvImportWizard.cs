@@ -184,7 +184,8 @@ public class CsvImportWizard : IWizard
             }
         }
 
-        // Close the popup
-        AlmaModalWizardManager.CloseWizard();
+        // Close the popup, unless an error dialog has already taken its place
+        if (root.panel != null)
+            AlmaModalWizardManager.CloseWizard();
     }
 }

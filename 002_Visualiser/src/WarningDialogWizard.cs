@@ -59,11 +59,11 @@ public class WarningDialogWizard : IWizard
     }
 
     /// <summary>
-    /// OK only closes the dialog. SetResult is not called, so the confirm action does not run from
-    /// here.
+    /// OK closes the dialog, then confirms it, so the dialog's action runs.
     /// </summary>
     private void  OkButton_clicked()
     {
         AlmaModalWizardManager.CloseWizard();
+        WarningDialog.SetResult(true, log);
     }
 }
