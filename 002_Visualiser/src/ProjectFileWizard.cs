@@ -194,7 +194,7 @@ public class ProjectFileWizard : IWizard
             // The loaded project is a local that hides the field. The project held by this wizard
             // is left unchanged.
             ALMAProject project = ALMAProject.LoadFromFile(path);
-            if (await alma?.callNewProject(project, progress))
+            if (project != null && await alma?.callNewProject(project, progress))
             {
                 log?.Log("Project loaded successfully", ALMAProgressType.Completed);
                 Close();
