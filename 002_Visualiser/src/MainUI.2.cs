@@ -103,6 +103,7 @@ public partial class MainUI : MonoBehaviour
         // Create all Right element-based panels
         MainRightCameraPropertiesPanel = MainRightElement.Q<VisualElement>("CameraProperties");
         MainRightEnginePropertiesPanel = MainRightElement.Q<VisualElement>("EngineProperties");
+        EnginePropertiesPanelCreator.SetupProperties(MainRightEnginePropertiesPanel);
         MainRightHeaderLabel = MainRightElement.Q<Label>("MainRightHeaderLabel");
         // Cleared so the header shows nothing until a panel is chosen.
         MainRightHeaderLabel.text = "";

@@ -58,10 +58,6 @@ public partial class MainUI : MonoBehaviour
         MainRightElement.RegisterCallback<PointerDownEvent>(OnMainRightClicked);
         MainRightElement.RegisterCallback<PointerMoveEvent>(OnMainRightMoved);
 
-        // Engine properties are built into the right panel during registration, before the toggle
-        // that shows that panel is wired.
-        EnginePropertiesPanelCreator.SetupProperties(MainRightEnginePropertiesPanel);
-
         // The move and release handlers for the left empty space are also registered on the whole
         // left panel, so a drag that leaves the empty space keeps being tracked and can still end
         // there.
@@ -76,7 +72,7 @@ public partial class MainUI : MonoBehaviour
         MainBottomTabView.activeTabChanged += MainBottomTabView_activeTabChanged;
         // Tab headers are queried by the internal class name "unity-tab__header" and hooked one by
         // one; tabs added after this call get no PointerDown handler.
-        var analyticsTab = MainBottomTabView.Query<VisualElement>("unity-tab__header").ToList();
+        var analyticsTab = MainBottomTabView.Query<VisualElement>(className: "unity-tab__header").ToList();
         foreach (var tabHeader in analyticsTab)
         {
             tabHeader.RegisterCallback<PointerDownEvent>(MainBottomTabClicked);

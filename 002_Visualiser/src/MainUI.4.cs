@@ -57,8 +57,6 @@ public partial class MainUI : MonoBehaviour
         MainRightElement.UnregisterCallback<PointerDownEvent>(OnMainRightClicked);
         MainRightElement.UnregisterCallback<PointerMoveEvent>(OnMainRightMoved);
 
-        EnginePropertiesPanelCreator.SetupProperties(MainRightEnginePropertiesPanel);
-
         MainLeftElement.UnregisterCallback<PointerMoveEvent>(OnMainLeftEmptySpaceMoved);
         MainLeftElement.UnregisterCallback<PointerUpEvent>(OnMainLeftEmptySpaceReleased);
 

@@ -822,10 +822,14 @@ public partial class MainUI : MonoBehaviour
 
     void MinimiseButton_clicked()
     {
+        // 6 is SW_MINIMIZE; the window carries the title SetWindowTitle gave it in Awake.
+        ShowWindow(FindWindow(null, "AlmaSim " + Application.version), 6);
     }
 
     void MaximumButton_clicked()
     {
+        // 3 is SW_MAXIMIZE.
+        ShowWindow(FindWindow(null, "AlmaSim " + Application.version), 3);
     }
 
     void ExitButton_clicked()

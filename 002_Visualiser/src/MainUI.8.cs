@@ -987,13 +987,13 @@ public partial class MainUI : MonoBehaviour {
     }
     private void LogWarning(string message)
     {
-        LogToConsole(message, ALMAProgressType.Information);
+        LogToConsole(message, ALMAProgressType.Warning);
         Debug.LogWarning($"[MainUI] {message}");
     }
 
     private void LogError(string message)
     {
-        LogToConsole(message, ALMAProgressType.Information);
+        LogToConsole(message, ALMAProgressType.Error);
         Debug.LogError($"[MainUI] {message}");
     }
     /// <summary>

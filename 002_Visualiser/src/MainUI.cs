@@ -33,6 +33,9 @@ public partial class MainUI : MonoBehaviour
     [DllImport("user32.dll", EntryPoint = "SetWindowText", CharSet = CharSet.Unicode)]
     private static extern bool SetWindowText(IntPtr hwnd, string lpString);
 
+    [DllImport("user32.dll", EntryPoint = "ShowWindow")]
+    private static extern bool ShowWindow(IntPtr hwnd, int nCmdShow);
+
     /// <summary>
     /// Finds the window by its current title, which must still equal Application.productName. Once
     /// the title has been changed, a later call finds no window, logs a warning and changes

@@ -114,6 +114,10 @@ public static class Player
             case "clipboard":
                 Console.WriteLine(GUIUtility.systemCopyBuffer);
                 break;
+            case "bounds":
+                Rect b = Element(rest(1)).worldBound;
+                Console.WriteLine($"{rest(1)} {b.x} {b.y} {b.width} {b.height}");
+                break;
             default:
                 Console.WriteLine("! unknown command: " + words[0]);
                 break;
