@@ -904,7 +904,7 @@ public partial class ImportNodesWizard : IWizard
         // order, so dropTargets[4] (the type zone) comes second. Column headers are lower-cased
         // here, while the mapping keeps them as the file's header text.
         nodeMapping = new NodeMappings(mappingAssignments[dropTargets[0]].ToLowerInvariant(),
-                                      mappingAssignments[dropTargets[4]].ToLowerInvariant(),
+                                      mappingAssignments.TryGetValue(dropTargets[4], out var type) ? type.ToLowerInvariant() : null,
                                       mappingAssignments[dropTargets[1]].ToLowerInvariant(),
                                       mappingAssignments[dropTargets[2]].ToLowerInvariant(),
                                       mappingAssignments[dropTargets[3]].ToLowerInvariant());

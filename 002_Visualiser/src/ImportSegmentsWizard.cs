@@ -387,10 +387,9 @@ public partial class ImportSegmentsWizard : IWizard
     private void OnSelectFileClicked()
     {
         var path = StandaloneFileBrowser.OpenFilePanel("Select Segment CSV File", "", "csv", false);
-        // A cancelled dialog gives a null path; ShowFilePreview then returns early and keeps the
-        // previous preview.
-        string taskResult = path.Length > 0 ? path[0] : null;
-        SetSelectedFile(taskResult);
+        // A cancelled dialog leaves the current selection unchanged.
+        if (path.Length > 0)
+            SetSelectedFile(path[0]);
     }
 
     private void SetSelectedFile(string path)

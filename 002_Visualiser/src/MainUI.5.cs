@@ -650,8 +650,8 @@ public partial class MainUI : MonoBehaviour
             {
                 string path = StandaloneFileBrowser.SaveFilePanel("Save Segments to CSV", "", "segments", "csv");
 
-                // A null path means the user cancelled the save dialog.
-                if (path != null)
+                // An empty path means the user cancelled the save dialog.
+                if (!string.IsNullOrEmpty(path))
                     await AlmaTextFileImportExport.WriteAlmaSegmentsCsvFile(path, project.Data.AlmaNetworkProfiles[0], progress, Helper);
             }
         }
@@ -673,7 +673,7 @@ public partial class MainUI : MonoBehaviour
             {
                 string path = StandaloneFileBrowser.SaveFilePanel("Save Nodes to CSV", "", "nodes", "csv");
 
-                if (path != null)
+                if (!string.IsNullOrEmpty(path))
                     await AlmaTextFileImportExport.WriteAlmaNodesCsvFile(
                         path, 
                         project.Data.AlmaNetworkProfiles[0], 
@@ -686,26 +686,14 @@ public partial class MainUI : MonoBehaviour
 
     private void ImportSegmentsButtom_clicked()
     {
-        var paths = StandaloneFileBrowser.OpenFilePanel("Select Segments CSV File", "", "csv", multiselect: false);
-        // The dialog is single-select, so only the first path is used. An empty result is treated
-        // as cancelled.
-        string path = paths.Length == 0 ? null : paths[0];
-        if (path == null || path == string.Empty || path.Count() < 1)
-            return;
-
-        // create an import wizard
-        AlmaModelWizardSpawnerHelper.ShowImportSegmentsWizard(path, GetProgressHelper("Segment Import Wizard", ALMAProgressType.None), GetLogHelper(LogType.Warning));
+        // The step wizard asks for the file itself.
+        AlmaModelWizardSpawnerHelper.ShowImportSegmentsWizard(GetProgressHelper("Segment Import Wizard", ALMAProgressType.None), GetLogHelper(LogType.Warning));
     }
 
     private void ImportNodesButtom_clicked()
     {
-        var paths = StandaloneFileBrowser.OpenFilePanel("Select Node CSV File", "", "csv", multiselect: false);
-        string path = paths.Length == 0 ? null : paths[0];
-        if (path == null || path == string.Empty || path.Count() < 1)
-            return;
-
-        // create an import wizard
-        AlmaModelWizardSpawnerHelper.ShowImportNodesWizard(path, GetProgressHelper("Node Import Wizard", ALMAProgressType.None), GetLogHelper(LogType.Warning));
+        // The step wizard asks for the file itself.
+        AlmaModelWizardSpawnerHelper.ShowImportNodesWizard(GetProgressHelper("Node Import Wizard", ALMAProgressType.None), GetLogHelper(LogType.Warning));
     }
 
     /// <summary>

@@ -202,7 +202,7 @@ namespace ALMACore.IO
 
         private static string Cell(string[] cells, int index)
         {
-            return index < cells.Length ? cells[index] : "";
+            return index >= 0 && index < cells.Length ? cells[index] : "";
         }
 
         private static LocationType ParseLocationType(string text)

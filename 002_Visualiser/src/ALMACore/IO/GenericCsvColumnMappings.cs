@@ -100,8 +100,9 @@ namespace ALMACore.IO
         }
 
         /// <summary>
-        /// The position in header of each field's column. Gives null when all are there, else a
-        /// message naming the fields whose column is unmapped or not in the header.
+        /// The position in header of each field's column (-1 for a field given no column, null).
+        /// Gives null when all are there, else a message naming the fields whose column is
+        /// unmapped or not in the header.
         /// </summary>
         public string FindColumns(string[] header, out int[] indices)
         {
@@ -110,7 +111,7 @@ namespace ALMACore.IO
             for (int i = 0; i < columns.Length; i++)
             {
                 indices[i] = string.IsNullOrEmpty(columns[i]) || columns[i] == Unmapped ? -1 : CsvTable.IndexOf(header, columns[i]);
-                if (indices[i] < 0)
+                if (indices[i] < 0 && columns[i] != null)
                     missing.Add($"{labels[i]} ('{columns[i]}')");
             }
             return missing.Count == 0 ? null : "Columns not found: " + string.Join(", ", missing);
