@@ -173,7 +173,7 @@ public class FlagsTable
             minWidth = new Length(150, LengthUnit.Pixel),
             stretchable = false,
             makeCell = () =>
-                new DropdownField(new List<string> { nameof(HaulSegmentGeneralAccessFlagType.Empty), nameof(HaulSegmentGeneralAccessFlagType.Loaded), nameof(HaulSegmentGeneralAccessFlagType.Both) }, 2),
+                new DropdownField(Enum.GetNames(typeof(HaulSegmentGeneralAccessFlagType)).ToList(), 2),
             bindCell = (e, i) =>
             {
                 var tf = (DropdownField)e;
@@ -264,13 +264,9 @@ public class FlagsTable
             // Both the old and the new name are passed, so the main UI receives the name being
             // replaced as well as its replacement.
             main.ChangeFlagName(selectedIndex, evt.previousValue, evt.newValue);
-            // A new flag object is built rather than changing FlagName on the existing one; the
-            // type and GlobalIndex are copied over so only the name differs.
-            list[selectedIndex].Obj = new HaulSegmentRestrictionFlag()
-            { FlagName = evt.newValue, 
-                FlagType = list[selectedIndex].Obj.FlagType, 
-                GlobalIndex = list[selectedIndex].Obj.GlobalIndex
-            };
+            // The row's own flag object takes the name the main UI kept: the new one, or the old
+            // one when the change was refused.
+            list[selectedIndex].Obj.FlagName = list[selectedIndex].Name;
         }
     }
 
@@ -284,12 +280,7 @@ public class FlagsTable
             {
                 HaulSegmentGeneralAccessFlagType flagType = (HaulSegmentGeneralAccessFlagType)type;
                 main.ChangeFlagType(selectedIndex, flagType);
-                list[selectedIndex].Obj = new HaulSegmentRestrictionFlag()
-                {
-                    FlagName = list[selectedIndex].Obj.FlagName,
-                    FlagType = flagType,
-                    GlobalIndex = list[selectedIndex].Obj.GlobalIndex
-                };
+                list[selectedIndex].Obj.FlagType = (HaulSegmentGeneralAccessFlagType)Enum.Parse(typeof(HaulSegmentGeneralAccessFlagType), list[selectedIndex].Type);
             }        
         }
     }

@@ -417,6 +417,7 @@ public partial class MainUI : MonoBehaviour {
     {
         if (selectedIndex < 0 || selectedIndex >= FlagsElements.Count) return;
         FlagsElements[selectedIndex].IsEnabled = !FlagsElements[selectedIndex].IsEnabled;
+        QueueFlagsRefresh();
     }
     
     /// <summary>
@@ -472,6 +473,8 @@ public partial class MainUI : MonoBehaviour {
             QueueFlagsRefresh();
             UpdateSegmentContextMenuFlagList();
         }
+        else
+            QueueFlagsRefresh();
     }
 
     /// <summary>

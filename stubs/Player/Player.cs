@@ -109,7 +109,7 @@ public static class Player
                 break;
             case "scene":
                 foreach (GameObject o in EngineHost.GameObjects)
-                    Console.WriteLine($"{PathOf(o.transform)} [{o.tag}] {o.transform.position} {(o.activeInHierarchy ? "active" : "inactive")}");
+                    Console.WriteLine($"{PathOf(o.transform)} [{o.tag}] {o.transform.position} {(o.activeInHierarchy ? "active" : "inactive")}{(o.GetComponent<Renderer>()?.sharedMaterial is Material m ? " " + m.name : "")}");
                 break;
             case "clipboard":
                 Console.WriteLine(GUIUtility.systemCopyBuffer);
@@ -132,13 +132,13 @@ public static class Player
     /// </summary>
     private static VisualElement Element(string path)
     {
-        // "LIST/ROW[/FIELD]": row ROW of the list or tree in LIST, and the row's FIELD-th toggle or text field
+        // "LIST/ROW[/FIELD]": row ROW of the list or tree in LIST, and the row's FIELD-th toggle, text field or dropdown
         var cell = System.Text.RegularExpressions.Regex.Match(path, @"^(.+?)/(\d+)(?:/(\d+))?$");
         if (cell.Success)
         {
             VisualElement row = UIHost.Row(Collection(cell.Groups[1].Value), int.Parse(cell.Groups[2].Value));
             return cell.Groups[3].Success
-                ? UIHost.Walk(row).Where(e => e is Toggle || e is TextField).ElementAt(int.Parse(cell.Groups[3].Value))
+                ? UIHost.Walk(row).Where(e => e is Toggle || e is TextField || e is DropdownField).ElementAt(int.Parse(cell.Groups[3].Value))
                 : row;
         }
         return UIHost.Find(path) ?? throw new ArgumentException("no element " + path);

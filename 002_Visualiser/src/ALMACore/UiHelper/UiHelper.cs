@@ -477,6 +477,8 @@ namespace ALMACore.UiHelper
         {
             if (string.IsNullOrWhiteSpace(name))
                 return (UiResponse.Failure("A flag needs a name"), (0, 0, 0));
+            if (almaNet != null && almaNet.GlobalFlags.Any(f => f.GlobalIndex != flag.GlobalIndex && string.Equals(f.FlagName, name, StringComparison.OrdinalIgnoreCase)))
+                return (UiResponse.Failure($"Another flag is named {name}"), (0, 0, 0));
             return ReplaceFlag(flag, f => f.FlagName = name);
         }
 
