@@ -209,6 +209,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
         ApplySceneMaterials();
         UpdateSelectedProperties();
         main?.SetSegmentsVisibility(segmentDictionary, sceneNet, false);
+        main?.QueueSimulationDropDownListRebuild();
 
         if (wasEmpty && (points.Count > 0 || segmentKeys.Count > 0))
         {

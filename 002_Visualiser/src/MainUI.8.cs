@@ -696,6 +696,7 @@ public partial class MainUI : MonoBehaviour {
     public void ClearSimulationResults()
     {
         simulationHelper.ClearSelection();
+        QueueSimulationDropDownListRebuild();
         // Selection is cleared first and always. A rebuild is queued only when there were results
         // to remove.
         if(SimulationElements == null || SimulationElements.Count == 0) return;

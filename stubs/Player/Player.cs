@@ -114,6 +114,12 @@ public static class Player
             case "clipboard":
                 Console.WriteLine(GUIUtility.systemCopyBuffer);
                 break;
+            case "chart":
+                foreach (var chart in Resources.FindObjectsOfTypeAll<XCharts.Runtime.LineChart>())
+                    foreach (var serie in chart.series)
+                        Console.WriteLine($"{serie.serieName}{(chart.gameObject.activeInHierarchy ? "" : " (hidden)")}: " +
+                            string.Join(" ", serie.data.Select(d => string.Format(CultureInfo.InvariantCulture, "{0:0.#},{1:0.##}", d.GetData(0), d.GetData(1)))));
+                break;
             case "bounds":
                 Rect b = Element(rest(1)).worldBound;
                 Console.WriteLine($"{rest(1)} {b.x} {b.y} {b.width} {b.height}");
