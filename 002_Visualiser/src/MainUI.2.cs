@@ -372,5 +372,6 @@ public partial class MainUI : MonoBehaviour
 
         // Runs last so the connection check starts only after every handle and the logger exist.
         InitialiseHandshakeTimer();
+        isInitialized = true;
     }
 }

@@ -682,6 +682,13 @@ public partial class MainUI : MonoBehaviour
                 }
 
             }
+            else if (CurrentMouse1Mode == Mouse1AlternativeMode.ZoomIn || CurrentMouse1Mode == Mouse1AlternativeMode.ZoomOut)
+            {
+                // A click in a zoom mode moves the camera as one wheel step does, toward the cursor.
+                Vector2 offsetFromCentre = GetOffsetFromCentre(evt.position, MainMiddleElement.worldBound);
+                offsetFromCentre.y = -offsetFromCentre.y;
+                CameraController.MoveForward(CurrentMouse1Mode == Mouse1AlternativeMode.ZoomIn ? 1f : -1f, offsetFromCentre);
+            }
             else
             {
                 float height = Screen.height;

@@ -566,15 +566,15 @@ public partial class MainUI : MonoBehaviour
         {
             CameraController.PanNSByKey(Vector2.down);
         }
-        else if (Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.LeftArrow))
+        else if (Input.GetKey(KeyCode.S) || Input.GetKey(KeyCode.DownArrow))
         {
-            CameraController.PanNSByKey(Vector2.left);
+            CameraController.PanNSByKey(Vector2.up);
         }
 
         // Camera panning (East/West)
-        if (Input.GetKey(KeyCode.S) || Input.GetKey(KeyCode.DownArrow))
+        if (Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.LeftArrow))
         {
-            CameraController.PanEWByKey(Vector2.up);
+            CameraController.PanEWByKey(Vector2.left);
         }
         else if (Input.GetKey(KeyCode.D) || Input.GetKey(KeyCode.RightArrow))
         {

@@ -83,7 +83,8 @@ public static class Player
                 UIHost.DragRow(Collection(words[1]), int.Parse(words[2]), Collection(words[3]), int.Parse(words[4]));
                 break;
             case "pointer":
-                Pointer(Element(words[1]), words[2], Number(words[3]), Number(words[4]), words.Length > 5 ? int.Parse(words[5]) : 0);
+                Rect at = Element(words[1]).worldBound;
+                Pointer(Element(words[1]), words[2], Coordinate(words[3], at.x, at.width), Coordinate(words[4], at.y, at.height), words.Length > 5 ? int.Parse(words[5]) : 0);
                 break;
             case "wheel":
                 UIHost.Wheel(Element(words[1]), Number(words[2]));
@@ -109,7 +110,7 @@ public static class Player
                 break;
             case "scene":
                 foreach (GameObject o in EngineHost.GameObjects)
-                    Console.WriteLine($"{PathOf(o.transform)} [{o.tag}] {o.transform.position} {(o.activeInHierarchy ? "active" : "inactive")}{(o.GetComponent<Renderer>()?.sharedMaterial is Material m ? " " + m.name : "")}");
+                    Console.WriteLine($"{PathOf(o.transform)} [{o.tag}] {o.transform.position} {(o.activeInHierarchy ? "active" : "inactive")}{(o.GetComponent<Renderer>()?.sharedMaterial is Material m ? " " + m.name : "")} {o.transform.eulerAngles}");
                 break;
             case "clipboard":
                 Console.WriteLine(GUIUtility.systemCopyBuffer);
@@ -131,6 +132,10 @@ public static class Player
     }
 
     private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
+
+    /// <summary>A screen coordinate, or with "%" a share of the element's width or height from its edge.</summary>
+    private static float Coordinate(string text, float start, float size) =>
+        text.EndsWith("%") ? start + size * Number(text.TrimEnd('%')) / 100 : Number(text);
 
     /// <summary>
     /// An element by name, or else by the text it shows; where several match, the one in the

@@ -31,13 +31,13 @@ public static class SceneBuilder
         rigController.cameraRig = rig.transform;
 
         var gizmoCameraObject = new GameObject("GizmoRenderCamera");
-        gizmoCameraObject.transform.position = new Vector3(1000, 0, -5);
+        // the cube builds its parts at the world origin and turns about it
+        gizmoCameraObject.transform.position = new Vector3(0, 0, -5);
         var gizmoCamera = gizmoCameraObject.AddComponent<Camera>();
         gizmoCamera.targetTexture = new RenderTexture(256, 256, 24);
 
         var gizmo = Inactive("NavigationGizmo");
         gizmo.layer = GizmoLayer;
-        gizmo.transform.position = new Vector3(1000, 0, 0);
         Placeholders(gizmo.AddComponent<GizmoCube>());
         gizmo.AddComponent<GizmoCameraFollower>().targetCamera = camera;
         gizmo.SetActive(true);
