@@ -579,7 +579,8 @@ public class CsvImportTable
         // cursor agrees with the result.
         if (map.GetColumnMapTypes()[output] == inputTuple.Item3
             || map.GetColumnMapTypes()[output] == GenericCsvColumnMappingsColumnType.String
-            || map.GetColumnMapTypes()[output] == GenericCsvColumnMappingsColumnType.Time)
+            || map.GetColumnMapTypes()[output] == GenericCsvColumnMappingsColumnType.Time
+            || map.GetColumnMapTypes()[output] == GenericCsvColumnMappingsColumnType.Double && inputTuple.Item3 == GenericCsvColumnMappingsColumnType.Integer)
 
         {
             // Any field already holding this input column is reset to the placeholder first. This
@@ -614,7 +615,8 @@ public class CsvImportTable
         {
             if (map.GetColumnMapTypes()[output] == inputTuple.Item3
                 || map.GetColumnMapTypes()[output] == GenericCsvColumnMappingsColumnType.String
-                || map.GetColumnMapTypes()[output] == GenericCsvColumnMappingsColumnType.Time)
+                || map.GetColumnMapTypes()[output] == GenericCsvColumnMappingsColumnType.Time
+                || map.GetColumnMapTypes()[output] == GenericCsvColumnMappingsColumnType.Double && inputTuple.Item3 == GenericCsvColumnMappingsColumnType.Integer)
             {
                 mappedColumnsListview.SetSelection(output);
                 return DragVisualMode.Move;

@@ -120,15 +120,15 @@ public class MinePlanResultsTable
     }
 
     /// <summary>
-    /// Returns true for a row that is already valid for the current stage while hiding is on. The
+    /// Returns true for a row that is already valid for the given stage while hiding is on. The
     /// path and simulation loops skip such rows, so with hiding on only the rows still shown as
     /// invalid are computed again.
     /// </summary>
-    private bool Filtered(MinePlanDataClass data)
+    private bool Filtered(MinePlanDataClass data, Stage stage)
     {
         if (filtered)
         {
-            switch (currentStage)
+            switch (stage)
             {
                 case Stage.None:
                 case Stage.Load:
@@ -396,7 +396,7 @@ public class MinePlanResultsTable
         for (int i = 0; i < originalList.Count; i++)
         {
             var item = originalList[i];
-            if (Filtered(item))
+            if (Filtered(item, Stage.ValidateSimulation))
             {
                 continue;
             }
@@ -549,7 +549,7 @@ public class MinePlanResultsTable
         for (int i = 0; i < originalList.Count; i++)
         {
             var item = originalList[i];
-            if (Filtered(item))
+            if (Filtered(item, Stage.ValidatePath))
             {
                 continue;
             }
