@@ -57,12 +57,14 @@ public class ALMAActionList
     }
     public static IUndoableAction JoinAlmaSegment(AlmaPoint from, AlmaPoint to, string generatedBy, string surfaceName, ALMA alma, Logger log)
     {
+        // A new segment takes the network's next free name; redo joins it under the same name.
+        string name = alma.UIHelper_GetNextUniqueSegmentID(log);
         return new ActionCommand(
             new ALMAAction((from, to), () =>
             {
                 // Do joins from→to, but undo removes to→from. This relies on removal not depending
                 // on direction.
-                alma.UIHelper_JoinAlmaSegment(from, to, "name", generatedBy, surfaceName, log);
+                alma.UIHelper_JoinAlmaSegment(from, to, name, generatedBy, surfaceName, log);
             }
         ),
 

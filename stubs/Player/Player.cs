@@ -125,6 +125,11 @@ public static class Player
                 Rect b = Element(rest(1)).worldBound;
                 Console.WriteLine($"{rest(1)} {b.x} {b.y} {b.width} {b.height}");
                 break;
+            case "screen":
+                GameObject shown = EngineHost.GameObjects.FirstOrDefault(o => PathOf(o.transform) == rest(1)) ?? throw new ArgumentException("no object " + rest(1));
+                Vector3 s = Camera.main.WorldToScreenPoint(shown.transform.position);
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1:0} {2:0}", rest(1), s.x, Screen.height - s.y));
+                break;
             default:
                 Console.WriteLine("! unknown command: " + words[0]);
                 break;
