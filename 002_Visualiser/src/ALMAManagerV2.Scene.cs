@@ -151,7 +151,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
         }
 
         ClearNetworkObjects();
-        sceneNet = net ?? EmptySceneNet();
+        sceneNet = net ?? new ReadOnlyAlmaNet();
         sceneStrings = strings;
         foreach (var junction in junctions.Where(j => j?.Point != null))
         {
@@ -225,23 +225,6 @@ public partial class ALMAManagerV2 : MonoBehaviour
     {
         ALMAProject project = await alma.GetCurrentProject(true, null);
         return project?.Data?.AlmaNetworkProfiles != null && project.Data.AlmaNetworkProfiles.Count > 0;
-    }
-
-    private static ReadOnlyAlmaNet EmptySceneNet()
-    {
-        return new ReadOnlyAlmaNet
-        {
-            AllJunctions = new(),
-            AllStrings = new(),
-            GlobalFlagList = new(),
-            GlobalPropulsionOptions = new(),
-            Names = new(),
-            SegmentFlags = new(),
-            SegmentPropulsionOptions = new(),
-            RoadTypes = new(),
-            RollingResistance = new(),
-            StringLookup = new()
-        };
     }
 
     private void AddSceneNeighbour(AlmaPoint point, AlmaPoint neighbour)
@@ -1037,7 +1020,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
 
         var segments = sceneSegmentProperties;
         segments.SetNew();
-        var net = sceneNet ?? EmptySceneNet();
+        var net = sceneNet ?? new ReadOnlyAlmaNet();
         foreach (var key in sceneSelectedSegments)
         {
             AlmaString.ComputeSlopeAndDistances(key.Item1, key.Item2, out double slope, out double length);

@@ -484,7 +484,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
             return alma.UIHelper_Net_GetAlmaNetProperties(progress, log);
         }
 
-        return EmptySceneNet();
+        return new ReadOnlyAlmaNet();
     }
 
     /// <summary>

@@ -10,16 +10,16 @@ namespace ALMACore.HaulNet.Optimiser
     /// </summary>
     public class ReadOnlyAlmaNet
     {
-        public List<AlmaJunction> AllJunctions { get; set; }
-        public List<AlmaString> AllStrings { get; set; }
-        public List<HaulSegmentRestrictionFlag> GlobalFlagList { get; set; }
-        public List<HaulSegmentPropulsionOption> GlobalPropulsionOptions { get; set; }
-        public Dictionary<(AlmaPoint, AlmaPoint), AlmaNet.AlmaSegmentName> Names { get; set; }
-        public Dictionary<(AlmaPoint, AlmaPoint), HaulSegmentFlagList> SegmentFlags { get; set; }
-        public Dictionary<(AlmaPoint, AlmaPoint), HaulSegmentPropulsionOption> SegmentPropulsionOptions { get; set; }
-        public Dictionary<(AlmaPoint, AlmaPoint), SegmentRoadType> RoadTypes { get; set; }
-        public Dictionary<(AlmaPoint, AlmaPoint), double> RollingResistance { get; set; }
-        public Dictionary<(AlmaPoint, AlmaPoint), AlmaString> StringLookup { get; set; }
+        public List<AlmaJunction> AllJunctions { get; set; } = new List<AlmaJunction>();
+        public List<AlmaString> AllStrings { get; set; } = new List<AlmaString>();
+        public List<HaulSegmentRestrictionFlag> GlobalFlagList { get; set; } = new List<HaulSegmentRestrictionFlag>();
+        public List<HaulSegmentPropulsionOption> GlobalPropulsionOptions { get; set; } = new List<HaulSegmentPropulsionOption>();
+        public Dictionary<(AlmaPoint, AlmaPoint), AlmaNet.AlmaSegmentName> Names { get; set; } = new Dictionary<(AlmaPoint, AlmaPoint), AlmaNet.AlmaSegmentName>();
+        public Dictionary<(AlmaPoint, AlmaPoint), HaulSegmentFlagList> SegmentFlags { get; set; } = new Dictionary<(AlmaPoint, AlmaPoint), HaulSegmentFlagList>();
+        public Dictionary<(AlmaPoint, AlmaPoint), HaulSegmentPropulsionOption> SegmentPropulsionOptions { get; set; } = new Dictionary<(AlmaPoint, AlmaPoint), HaulSegmentPropulsionOption>();
+        public Dictionary<(AlmaPoint, AlmaPoint), SegmentRoadType> RoadTypes { get; set; } = new Dictionary<(AlmaPoint, AlmaPoint), SegmentRoadType>();
+        public Dictionary<(AlmaPoint, AlmaPoint), double> RollingResistance { get; set; } = new Dictionary<(AlmaPoint, AlmaPoint), double>();
+        public Dictionary<(AlmaPoint, AlmaPoint), AlmaString> StringLookup { get; set; } = new Dictionary<(AlmaPoint, AlmaPoint), AlmaString>();
 
         /// <summary>
         /// The names of the segment, or the default names when it has none.
