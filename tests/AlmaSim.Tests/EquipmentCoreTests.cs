@@ -1,23 +1,16 @@
 using System.IO;
 using System.Linq;
 using ALMACore.Equipment;
-using ALMACore.HaulNet;
 using ALMACore.IO;
 using ALMACore.UiHelper;
 using Xunit;
+using static AlmaSim.Tests.CoreBuild;
 
 namespace AlmaSim.Tests
 {
     public class EquipmentCoreTests
     {
         static SpeedByValue[] Points(params (double key, double speed)[] p) => p.Select(x => new SpeedByValue(x.key, x.speed)).ToArray();
-
-        static RimpullTable Curve(params (double kph, double force)[] p)
-        {
-            var t = new RimpullTable("P", RimpullType.Diesel, SegmentRoadType.Standard, EnergyConsumption.Default, false);
-            t.SetSpeedForcePoints(p.Select(x => new SpeedForce(x.kph, x.force, true)).ToArray());
-            return t;
-        }
 
         static Truck NewTruck(string name) => new Truck(name, EquipmentWeight.Default, new[] { RimpullTable.Default }, new[] { RimpullTable.DefaultRetard },
             SpeedByGradePoints.Default, SpeedByGradePoints.Default, SpeedByDeflectionAnglePoints.Default, SpeedByDeflectionAnglePoints.Default);
@@ -49,7 +42,7 @@ namespace AlmaSim.Tests
         [Fact]
         public void A_curve_gives_the_highest_speed_at_which_it_still_gives_the_force()
         {
-            var rimpull = Curve((20, 36_700), (0, 75_000), (10, 73_000));
+            var rimpull = Curve(false, (20, 36_700), (0, 75_000), (10, 73_000));
             Assert.Equal(20 / 3.6, rimpull.GetMaxSpeed(), 9);
             Assert.Equal(15 / 3.6, rimpull.GetSpeedForForce(54_850, 1.0), 9);
             Assert.Equal(10 / 3.6, rimpull.GetSpeedForForce(36_500, 0.5), 9);
@@ -57,7 +50,7 @@ namespace AlmaSim.Tests
             Assert.Equal(0, rimpull.GetSpeedForForce(80_000, 1.0));
 
             // A retard curve that rises and then falls: the crossing on the falling side counts.
-            var retard = Curve((0, 20_000), (20, 60_000), (40, 30_000));
+            var retard = Curve(false, (0, 20_000), (20, 60_000), (40, 30_000));
             Assert.Equal(30 / 3.6, retard.GetSpeedForForce(45_000, 1.0), 9);
 
             // New points replace the prepared curve.
@@ -87,10 +80,10 @@ namespace AlmaSim.Tests
             Refused(new EnergyConsumption(new[] { new EnergyByLoadFactor(0, 10), new EnergyByLoadFactor(1.5, 20) }));
             Refused(new EnergyConsumption(new[] { new EnergyByLoadFactor(0, -1) }));
 
-            Refused(Curve((0, 1000)));
-            Refused(Curve((0, 1000), (10, -5)));
-            Refused(Curve((0, 0), (10, 0)));
-            var noEnergy = Curve((0, 1000), (10, 500));
+            Refused(Curve(false, (0, 1000)));
+            Refused(Curve(false, (0, 1000), (10, -5)));
+            Refused(Curve(false, (0, 0), (10, 0)));
+            var noEnergy = Curve(false, (0, 1000), (10, 500));
             noEnergy.SetEnergyConsumption(new EnergyConsumption(new EnergyByLoadFactor[0]));
             Refused(noEnergy);
 
@@ -100,7 +93,7 @@ namespace AlmaSim.Tests
             Refused(NewTruck(" "));
             Refused(new Truck("T", EquipmentWeight.Default, new[] { RimpullTable.Default }, new RimpullTable[0],
                 SpeedByGradePoints.Default, SpeedByGradePoints.Default, SpeedByDeflectionAnglePoints.Default, SpeedByDeflectionAnglePoints.Default));
-            Refused(new Truck("T", EquipmentWeight.Default, new[] { RimpullTable.Default, Curve((0, 1000)) }, new[] { RimpullTable.DefaultRetard },
+            Refused(new Truck("T", EquipmentWeight.Default, new[] { RimpullTable.Default, Curve(false, (0, 1000)) }, new[] { RimpullTable.DefaultRetard },
                 SpeedByGradePoints.Default, SpeedByGradePoints.Default, SpeedByDeflectionAnglePoints.Default, SpeedByDeflectionAnglePoints.Default));
         }
 

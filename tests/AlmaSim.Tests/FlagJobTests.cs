@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static AlmaSim.Tests.JobSteps;
 
 namespace AlmaSim.Tests
 {
@@ -86,20 +87,13 @@ namespace AlmaSim.Tests
         [Fact]
         public void ShowFlaggedSegmentsMarksTheSegmentsCarryingTheFlag()
         {
-            string csv = Path.Combine(PlayerRun.NewFolder(), "segs.csv");
-            File.WriteAllText(csv, "SegId,SegName,Easting,Northing,RL,FLAG_Wet\n" +
-                "S1,Ramp1,0,0,100,true\nS1,Ramp1,1000,2000,600,true\nS2,Haul1,1000,2000,600,false\nS2,Haul1,3000,0,1100,false\n");
-            string import = $"click ImportSegmentsCsvButton\nclick impSeg_mainSec_importSub_fldSegmentsBtn\n{csv}\nclick impSeg_bottomSec_importNextBtn\n" +
-                string.Concat(new[] { "SegId segmentId", "SegName segmentName", "Easting xCoordinate", "Northing yCoordinate", "RL zCoordinate" }
-                    .Select(p => p.Split(' ')).Select(p => $"click {p[0]}\nclick impSeg_field_{p[1]}_dropZone\n")) +
-                "click impSeg_bottomSec_mappingNextBtn\nwait 0.5\nclick impSeg_bottomSec_validationFinishBtn\nwait 0.5\n";
-            string output = PlayerRun.Run("wait 2\nclick unity-tab__header/Network\n" + import +
+            string output = PlayerRun.Run(OpenNetwork + ImportSegments(WetRampAndHaul) +
                 $"click FlagsToggle\nset {Table}/0/3 true\nwait 0.3\nscene\nset {Table}/0/3 false\nwait 0.3\nscene\nquit\n");
 
-            string[] scenes = output.Split(new[] { "ALMAManager [" }, System.StringSplitOptions.None);
-            Assert.Matches(@"Segment Ramp1 [^\n]* active Flagged Segment", scenes[1]);
-            Assert.DoesNotMatch(@"Segment Haul1 [^\n]*Flagged", scenes[1]);
-            Assert.DoesNotContain("Flagged Segment", scenes[2]);
+            string[] scenes = Scenes(output);
+            Assert.Matches(@"Segment Ramp1 [^\n]* active Flagged Segment", scenes[0]);
+            Assert.DoesNotMatch(@"Segment Haul1 [^\n]*Flagged", scenes[0]);
+            Assert.DoesNotContain("Flagged Segment", scenes[1]);
         }
     }
 }

@@ -42,12 +42,10 @@ namespace AlmaSim.Tests
         public void ACoreErrorShowsTheWarningDialogWhoseOkChecksTheLicenceAgain()
         {
             string home = PlayerRun.NewFolder();
-            string plan = Path.Combine(home, "plan.csv");
-            File.WriteAllText(plan, "Source,Destination,Start,End,Tonnes,FLAG_A\nA,B,2024-01-01,2024-01-02,5.5,maybe\n");
-            string map = string.Concat(Enumerable.Range(0, 5).Select(i => $"drag inputListview/Source {i} outputColumnListview/Source {i}\n"));
+            string plan = JobSteps.NewFile("plan.csv", "Source,Destination,Start,End,Tonnes,FLAG_A\nA,B,2024-01-01,2024-01-02,5.5,maybe\n");
 
             string output = PlayerRun.Run(
-                $"wait 2\nclick Mine Plan\nclick loadMinePlanButton\n{plan}\nwait 1\n{map}click OkButton\nwait 2\ndump WizardContainer\n" +
+                "wait 2\n" + JobSteps.LoadMinePlan(plan) + "dump WizardContainer\n" +
                 "click OkButton\nwait 1\ndump WizardContainer\nquit\n", home);
 
             Assert.Equal(new[] { "Error" }, Labels(output, "TitleLabel"));

@@ -1,7 +1,6 @@
-using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
+using static AlmaSim.Tests.JobSteps;
 
 namespace AlmaSim.Tests
 {
@@ -12,41 +11,20 @@ namespace AlmaSim.Tests
     /// </summary>
     public class MinePlanJobTests
     {
-        static string Csv(string name, string text)
-        {
-            string path = Path.Combine(PlayerRun.NewFolder(), name);
-            File.WriteAllText(path, text);
-            return path;
-        }
-
-        static string Place(string prefix, params string[] columnThenField) => string.Concat(Enumerable.Range(0, columnThenField.Length / 2)
-            .Select(i => $"click {columnThenField[2 * i]}\nclick {prefix}_field_{columnThenField[2 * i + 1]}_dropZone\n"));
-
-        static string Finish(string prefix) => $"click {prefix}_bottomSec_mappingNextBtn\nwait 0.5\nclick {prefix}_bottomSec_validationFinishBtn\nwait 0.5\n";
-
         // PitA climbs to J1, then flat to Crusher1; PitB reaches J1 only by Wet1, which the flag Wet closes both ways
-        static string Network => "wait 2\nclick unity-tab__header/Network\nclick ImportNodesCsvButton\nclick impNod_mainSec_importSub_fldNodesBtn\n" +
-            Csv("nodes.csv", "NodeName,Easting,Northing,RL\nPitA,0,0,100\nJ1,1000,0,150\nCrusher1,2000,0,150\nPitB,1000,1000,150\n") + "\nclick impNod_bottomSec_importNextBtn\n" +
-            Place("impNod", "NodeName", "nodeName", "Easting", "xCoordinate", "Northing", "yCoordinate", "RL", "zCoordinate") + Finish("impNod") +
-            "click ImportSegmentsCsvButton\nclick impSeg_mainSec_importSub_fldSegmentsBtn\n" +
-            Csv("segs.csv", "SegId,SegName,Easting,Northing,RL,FLAG_Wet:Both\nS1,Ramp1,0,0,100,false\nS1,Ramp1,1000,0,150,false\n" +
-                "S2,Haul1,1000,0,150,false\nS2,Haul1,2000,0,150,false\nS3,Wet1,1000,1000,150,true\nS3,Wet1,1000,0,150,true\n") +
-            "\nclick impSeg_bottomSec_importNextBtn\n" +
-            Place("impSeg", "SegId", "segmentId", "SegName", "segmentName", "Easting", "xCoordinate", "Northing", "yCoordinate", "RL", "zCoordinate") + Finish("impSeg") +
-            "click unity-tab__header/Equipment\nclick AddTruckButton\nset TruckNameField Hauler\nclick OkButton\nwait 0.3\n";
+        static string Network => OpenNetwork + ImportNodes(NewFile("nodes.csv", "NodeName,Easting,Northing,RL\nPitA,0,0,100\nJ1,1000,0,150\nCrusher1,2000,0,150\nPitB,1000,1000,150\n")) +
+            ImportSegments(NewFile("segs.csv", "SegId,SegName,Easting,Northing,RL,FLAG_Wet:Both\nS1,Ramp1,0,0,100,false\nS1,Ramp1,1000,0,150,false\n" +
+                "S2,Haul1,1000,0,150,false\nS2,Haul1,2000,0,150,false\nS3,Wet1,1000,1000,150,true\nS3,Wet1,1000,0,150,true\n")) +
+            "click unity-tab__header/Equipment\n" + AddTruck("Hauler");
 
         // valid; closed by the flag; an unknown location; valid (integer tonnes go to the Dry Tonnes field)
-        static string Load => Network + "click Mine Plan\nclick loadMinePlanButton\n" +
-            Csv("plan.csv", "Source,Destination,Start,End,Tonnes,FLAG_Wet\nPitA,Crusher1,2024-01-01,2024-01-31,1000,false\n" +
-                "PitB,Crusher1,2024-01-01,2024-01-31,500,true\nNowhere,Crusher1,2024-02-01,2024-02-29,200,false\nPitB,Crusher1,2024-02-01,2024-02-29,300,false\n") +
-            "\nwait 1\n" + string.Concat(Enumerable.Range(0, 5).Select(i => $"drag inputListview/Source {i} outputColumnListview/Source {i}\n")) +
-            "click OkButton\nwait 2\n";
+        static string Load => Network + LoadMinePlan(NewFile("plan.csv", "Source,Destination,Start,End,Tonnes,FLAG_Wet\nPitA,Crusher1,2024-01-01,2024-01-31,1000,false\n" +
+            "PitB,Crusher1,2024-01-01,2024-01-31,500,true\nNowhere,Crusher1,2024-02-01,2024-02-29,200,false\nPitB,Crusher1,2024-02-01,2024-02-29,300,false\n"));
 
         const string Locations = "click validateLocationsButton\nwait 1\n", Paths = "click validatePathsButton\nwait 1\n", Times = "click RunSimulationsButton\nwait 1\n";
 
         /// <summary>The rows of the last "dump MinePlanTemplate", as their cells without the date.</summary>
-        static string[][] Rows(string output) => Regex.Matches(output.Substring(output.LastIndexOf("#MinePlanTemplate")), @"\[\d+\] VisualElement((?:\s+Label ""[^""]*"")+)")
-            .Cast<Match>().Select(m => Regex.Matches(m.Groups[1].Value, @"""([^""]*)""").Cast<Match>().Select(c => c.Groups[1].Value).Where((c, i) => i != 1).ToArray()).ToArray();
+        static string[][] Rows(string output) => JobSteps.Rows(output, "#MinePlanTemplate").Select(r => r.Where((c, i) => i != 1).ToArray()).ToArray();
 
         static string Buttons(string output) => output.Substring(output.LastIndexOf("#MinePlanTemplate"));
 

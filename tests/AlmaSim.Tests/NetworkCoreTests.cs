@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -9,29 +8,8 @@ using ALMACore.UiHelper;
 using Xunit;
 using static ALMACore.HaulNet.HaulSegmentProperties;
 
-public class NetworkCoreTests : IDisposable
+public class NetworkCoreTests : AlmaSim.Tests.CoreBuild
 {
-    private readonly string dir = Path.Combine(Path.GetTempPath(), "almasim-net-" + Guid.NewGuid().ToString("N"));
-
-    public NetworkCoreTests()
-    {
-        Directory.CreateDirectory(dir);
-    }
-
-    public void Dispose()
-    {
-        Directory.Delete(dir, true);
-    }
-
-    private string WriteFile(string name, string text)
-    {
-        var path = Path.Combine(dir, name);
-        File.WriteAllText(path, text);
-        return path;
-    }
-
-    private static AlmaPoint P(double x, double y, double z) => new AlmaPoint(x, y, z);
-
     private static HaulSegmentRestrictionFlag Flag(string name, int index, HaulSegmentGeneralAccessFlagType type = HaulSegmentGeneralAccessFlagType.FullAccess)
         => new HaulSegmentRestrictionFlag { FlagName = name, FlagType = type, GlobalIndex = index };
 
@@ -44,15 +22,6 @@ public class NetworkCoreTests : IDisposable
                 $"{s.From}-{s.To} {s.Name.Name}/{s.Name.GroupName}/{s.Name.GeneratedBy} {s.RoadType} {s.RollingResistance} [{string.Join(",", s.Flags.Select(f => f.FlagName + ":" + f.FlagType))}]")
             .Concat(net.Junctions.OrderBy(j => j.Point).Select(j => j.ToString()))
             .Concat(net.GlobalFlags.Select(f => f.FlagName + ":" + f.FlagType)));
-    }
-
-    private static async Task<UiHelper> NetworkOf(params (AlmaPoint, AlmaPoint)[] segments)
-    {
-        var helper = new UiHelper();
-        Assert.True((await helper.UIHelper_Net_LoadDefaultHaulageNetwork_Async(null, null)).OK);
-        foreach (var (a, b) in segments)
-            Assert.True(helper.UIHelper_JoinAlmaSegment(a, b, "s", "test", "pit", null).OK);
-        return helper;
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System.IO;
 using Xunit;
+using static AlmaSim.Tests.JobSteps;
 
 namespace AlmaSim.Tests
 {
@@ -9,43 +10,16 @@ namespace AlmaSim.Tests
     /// </summary>
     public class NetworkJobTests
     {
-        const string Open = "wait 2\nclick unity-tab__header/Network\n";
-
-        static string Csv(string name, string text)
-        {
-            string path = Path.Combine(PlayerRun.NewFolder(), name);
-            File.WriteAllText(path, text);
-            return path;
-        }
-
-        static string Nodes => Csv("nodes.csv", "NodeName,Easting,Northing,RL,Kind\nPitA,0,0,100,Load\nCrusher1,3000,0,1100,Dump\nJ1,1000,2000,600,Junction\n");
+        static string Nodes => NewFile("nodes.csv", "NodeName,Easting,Northing,RL,Kind\nPitA,0,0,100,Load\nCrusher1,3000,0,1100,Dump\nJ1,1000,2000,600,Junction\n");
 
         // S1 carries the flag Wet and is a trolley road
-        static string Segments => Csv("segs.csv", "SegId,SegName,Easting,Northing,RL,FLAG_Wet,ROAD_Trolley\n" +
+        static string Segments => NewFile("segs.csv", "SegId,SegName,Easting,Northing,RL,FLAG_Wet,ROAD_Trolley\n" +
             "S1,Ramp1,0,0,100,true,true\nS1,Ramp1,1000,2000,600,true,true\nS2,Haul1,1000,2000,600,false,false\nS2,Haul1,3000,0,1100,false,false\n");
-
-        static string Place(string prefix, params string[] columnThenField)
-        {
-            string s = "";
-            for (int i = 0; i < columnThenField.Length; i += 2)
-                s += $"click {prefix}_mainSec_mappingSub_attrTbl/{columnThenField[i]}\nclick {prefix}_field_{columnThenField[i + 1]}_dropZone\n";
-            return s;
-        }
-
-        static string Finish(string prefix) => $"click {prefix}_bottomSec_mappingNextBtn\nwait 0.5\ndump {prefix}_mainSec_validationSub\nclick {prefix}_bottomSec_validationFinishBtn\nwait 0.5\n";
-
-        static string ImportNodes(string file, string name = "name", string x = "x", string y = "y", string z = "z") =>
-            $"click ImportNodesCsvButton\nclick impNod_mainSec_importSub_fldNodesBtn\n{file}\nclick impNod_bottomSec_importNextBtn\n" +
-            Place("impNod", name, "nodeName", x, "xCoordinate", y, "yCoordinate", z, "zCoordinate") + Finish("impNod");
-
-        static string ImportSegments(string file, string id = "id", string name = "name", string x = "x", string y = "y", string z = "z") =>
-            $"click ImportSegmentsCsvButton\nclick impSeg_mainSec_importSub_fldSegmentsBtn\n{file}\nclick impSeg_filePreview_changeBtn\n\nclick impSeg_bottomSec_importNextBtn\n" +
-            Place("impSeg", id, "segmentId", name, "segmentName", x, "xCoordinate", y, "yCoordinate", z, "zCoordinate") + Finish("impSeg");
 
         [Fact]
         public void ImportNodesPreviewsRefusesATextXAndDrawsTheNodesWithTheTypeUnmapped()
         {
-            string output = PlayerRun.Run(Open + "click ImportNodesCsvButton\nclick impNod_mainSec_importSub_fldNodesBtn\n" + Nodes +
+            string output = PlayerRun.Run(OpenNetwork + "click ImportNodesCsvButton\nclick impNod_mainSec_importSub_fldNodesBtn\n" + Nodes +
                 "\ndump impNod_filePreview\nclick impNod_bottomSec_importNextBtn\n" + Place("impNod", "NodeName", "xCoordinate") +
                 "dump StatusStageLabel\ndump impNod_bottomSec_mappingNextBtn\n" +
                 Place("impNod", "NodeName", "nodeName", "Easting", "xCoordinate", "Northing", "yCoordinate", "RL", "zCoordinate") + Finish("impNod") + "scene\nquit\n");
@@ -64,7 +38,7 @@ namespace AlmaSim.Tests
         [Fact]
         public void ImportSegmentsKeepsTheFileOnACancelledDialogAndDrawsAndListsTheSegments()
         {
-            string output = PlayerRun.Run(Open + ImportSegments(Segments, "SegId", "SegName", "Easting", "Northing", "RL") +
+            string output = PlayerRun.Run(OpenNetwork + ImportSegments(Segments) +
                 "click SegmentVisibilityToggle\nset SegmentVisibility/0/0 true\nset SegmentVisibility/1/0 true\ndump SegmentVisibility\nscene\nquit\n");
 
             Assert.Contains("2 segments (4 rows) will be imported", output);
@@ -79,10 +53,10 @@ namespace AlmaSim.Tests
         {
             string dir = PlayerRun.NewFolder();
             string n1 = Path.Combine(dir, "n1.csv"), s1 = Path.Combine(dir, "s1.csv"), n2 = Path.Combine(dir, "n2.csv"), s2 = Path.Combine(dir, "s2.csv");
-            string output = PlayerRun.Run(Open + ImportNodes(Nodes, "NodeName", "Easting", "Northing", "RL") + "dump ExportNodesCsvButton\n" +
-                ImportSegments(Segments, "SegId", "SegName", "Easting", "Northing", "RL") + "dump ExportSegmentsCsvButton\n" +
+            string output = PlayerRun.Run(OpenNetwork + ImportNodes(Nodes) + "dump ExportNodesCsvButton\n" +
+                ImportSegments(Segments) + "dump ExportSegmentsCsvButton\n" +
                 $"click ExportNodesCsvButton\n\nclick ExportSegmentsCsvButton\n\n" +
-                $"click ExportNodesCsvButton\n{n1}\nclick ExportSegmentsCsvButton\n{s1}\nwait 0.5\n" + ImportNodes(n1) + ImportSegments(s1) +
+                $"click ExportNodesCsvButton\n{n1}\nclick ExportSegmentsCsvButton\n{s1}\nwait 0.5\n" + ImportNodes(n1, "name", "x", "y", "z") + ImportSegments(s1, "id", "name", "x", "y", "z") +
                 $"click ExportNodesCsvButton\n{n2}\nclick ExportSegmentsCsvButton\n{s2}\nwait 0.5\nclick unity-tab__header/Console\ndump ConsolePanel\nquit\n");
 
             // the export buttons wait for segments
@@ -98,19 +72,19 @@ namespace AlmaSim.Tests
         [Fact]
         public void SegmentTreeHidesShowsSelectsAndIsolates()
         {
-            string output = PlayerRun.Run(Open + ImportSegments(Segments, "SegId", "SegName", "Easting", "Northing", "RL") +
+            string output = PlayerRun.Run(OpenNetwork + ImportSegments(Segments) +
                 "click SegmentVisibilityToggle\nset SegmentVisibility/0/1 false\nscene\nset SegmentVisibility/0/1 true\nscene\n" +
                 "select SegmentVisibility 1\ndump SegmentNameLabel\ndblclick Trolley\nscene\ndblclick Trolley\nscene\nquit\n");
 
-            string[] scenes = output.Split(new[] { "ALMAManager [" }, System.StringSplitOptions.None);
+            string[] scenes = Scenes(output);
             // untick Trolley, tick it again, isolate the selected Trolley, show all
-            Assert.Contains("Segment Ramp1 (0 0 100)-(1000 2000 600) [Segment] (0.50, 0.25, 1.00) inactive", scenes[1]);
-            Assert.Contains("Haul1 (1000 2000 600)-(3000 0 1100) [Segment] (2.00, 0.75, 1.00) active", scenes[1]);
-            Assert.DoesNotMatch(@"\[Segment\][^\n]*inactive", scenes[2]);
+            Assert.Contains("Segment Ramp1 (0 0 100)-(1000 2000 600) [Segment] (0.50, 0.25, 1.00) inactive", scenes[0]);
+            Assert.Contains("Haul1 (1000 2000 600)-(3000 0 1100) [Segment] (2.00, 0.75, 1.00) active", scenes[0]);
+            Assert.DoesNotMatch(@"\[Segment\][^\n]*inactive", scenes[1]);
             Assert.Contains("#SegmentNameLabel \"Haul1\"", output);
-            Assert.Contains("Haul1 (1000 2000 600)-(3000 0 1100) [Segment] (2.00, 0.75, 1.00) inactive", scenes[3]);
-            Assert.Contains("Ramp1 (0 0 100)-(1000 2000 600) [Segment] (0.50, 0.25, 1.00) active", scenes[3]);
-            Assert.Contains("Haul1 (1000 2000 600)-(3000 0 1100) [Segment] (2.00, 0.75, 1.00) active", scenes[4]);
+            Assert.Contains("Haul1 (1000 2000 600)-(3000 0 1100) [Segment] (2.00, 0.75, 1.00) inactive", scenes[2]);
+            Assert.Contains("Ramp1 (0 0 100)-(1000 2000 600) [Segment] (0.50, 0.25, 1.00) active", scenes[2]);
+            Assert.Contains("Haul1 (1000 2000 600)-(3000 0 1100) [Segment] (2.00, 0.75, 1.00) active", scenes[3]);
         }
     }
 }

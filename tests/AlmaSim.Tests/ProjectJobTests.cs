@@ -80,7 +80,7 @@ namespace AlmaSim.Tests
             string fixture = Fixture();
             string fresh = Path.Combine(dir, "new.almasim");
             string output = PlayerRun.Run(Start + Open(fixture) +
-                "click Equipment\nclick AddTruckButton\nset TruckNameField T2\nclick OkButton\nwait 0.3\n" + File + "click btnSaveProject\nwait 0.3\n" +
+                "click Equipment\n" + JobSteps.AddTruck("T2") + File + "click btnSaveProject\nwait 0.3\n" +
                 File + "click btnNewProject\nwait 0.5\n" + File + $"click btnSaveProject\n{fresh}\nwait 0.3\nclick Console\ndump ConsolePanel\nquit\n");
 
             Assert.Equal(2, ALMAProject.LoadFromFile(fixture).Data.Trucks.Count);

@@ -14,39 +14,12 @@ using static ALMACore.HaulNet.HaulSegmentProperties;
 
 namespace AlmaSim.Tests
 {
-    public class RoutesCoreTests : IDisposable
+    public class RoutesCoreTests : CoreBuild
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "almasim-routes-" + Guid.NewGuid().ToString("N"));
         private const AlmaNet.PathFindingCostFunction ByDistance = AlmaNet.PathFindingCostFunction.Distance;
         private const AlmaNet.PathFindingCostFunction ByTime = AlmaNet.PathFindingCostFunction.TravelTime;
 
-        public RoutesCoreTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
-        private string WriteFile(string name, string text)
-        {
-            var path = Path.Combine(dir, name);
-            File.WriteAllText(path, text);
-            return path;
-        }
-
-        private static AlmaPoint P(double x, double y, double z) => new AlmaPoint(x, y, z);
-
         private static AlmaJunction J(AlmaPoint p) => new AlmaJunction(p, p.ToString(), LocationType.Junction);
-
-        private static RimpullTable Curve(bool retard, params (double kph, double force)[] points)
-        {
-            var t = new RimpullTable("P", RimpullType.Diesel, SegmentRoadType.Standard, EnergyConsumption.Default, retard);
-            t.SetSpeedForcePoints(points.Select(p => new SpeedForce(p.kph, p.force, true)).ToArray());
-            return t;
-        }
 
         private static T Table<T>(params (double key, double kph)[] points) where T : SpeedByValuePoints, new()
         {
@@ -64,15 +37,6 @@ namespace AlmaSim.Tests
             new[] { Curve(false, (0, 30_000), (40, 10_000)) }, new[] { Curve(true, (0, 6_000), (48, 0)) },
             Table<SpeedByGradePoints>((-0.1, 50), (0, 50), (0.1, 30)), Table<SpeedByGradePoints>((-0.1, 50), (0, 50), (0.1, 30)),
             Table<SpeedByDeflectionAnglePoints>((0, 60), (180, 60)), Table<SpeedByDeflectionAnglePoints>((0, 60), (90, 20)));
-
-        private static async Task<UiHelper> NetworkOf(params (AlmaPoint, AlmaPoint)[] segments)
-        {
-            var helper = new UiHelper();
-            Assert.True((await helper.UIHelper_Net_LoadDefaultHaulageNetwork_Async(null, null)).OK);
-            foreach (var (a, b) in segments)
-                Assert.True(helper.UIHelper_JoinAlmaSegment(a, b, "s", "test", "pit", null).OK);
-            return helper;
-        }
 
         [Fact]
         public async Task A_flag_closes_a_segment_to_the_legs_its_type_names()

@@ -1,7 +1,7 @@
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static AlmaSim.Tests.JobSteps;
 
 namespace AlmaSim.Tests
 {
@@ -18,18 +18,10 @@ namespace AlmaSim.Tests
         /// <summary>The network, the surface, and the screen points the clicks below use.</summary>
         static string Start()
         {
-            string dir = PlayerRun.NewFolder(), segments = Path.Combine(dir, "segs.csv"), ground = Path.Combine(dir, "ground.dxf");
-            File.WriteAllText(segments, "SegId,SegName,Easting,Northing,RL,FLAG_Wet\nS1,Ramp1,0,0,100,true\nS1,Ramp1,1000,2000,600,true\n" +
-                "S2,Haul1,1000,2000,600,false\nS2,Haul1,3000,0,1100,false\n");
             string Face(string x, string y) => "0\n3DFACE\n8\nG\n10\n-500\n20\n-500\n30\n0\n11\n3500\n21\n2500\n31\n0\n" +
                 $"12\n{x}\n22\n{y}\n32\n0\n13\n{x}\n23\n{y}\n33\n0\n";
-            File.WriteAllText(ground, "0\nSECTION\n2\nHEADER\n9\n$ACADVER\n1\nAC1009\n0\nENDSEC\n0\nSECTION\n2\nENTITIES\n" +
-                Face("3500", "-500") + Face("-500", "2500") + "0\nENDSEC\n0\nEOF\n");
-            string map = string.Concat(new[] { "SegId segmentId", "SegName segmentName", "Easting xCoordinate", "Northing yCoordinate", "RL zCoordinate" }
-                .Select(p => p.Split(' ')).Select(p => $"click impSeg_mainSec_mappingSub_attrTbl/{p[0]}\nclick impSeg_field_{p[1]}_dropZone\n"));
-            return $"wait 2\nclick unity-tab__header/Network\nclick ImportSegmentsCsvButton\nclick impSeg_mainSec_importSub_fldSegmentsBtn\n{segments}\n" +
-                "click impSeg_filePreview_changeBtn\n\nclick impSeg_bottomSec_importNextBtn\n" + map +
-                $"click impSeg_bottomSec_mappingNextBtn\nwait 0.5\nclick impSeg_bottomSec_validationFinishBtn\nwait 0.5\nclick ImportSurfaceDxfButton\n{ground}\nwait 1\n" +
+            string ground = NewFile("ground.dxf", Dxf(Face("3500", "-500") + Face("-500", "2500")));
+            return OpenNetwork + ImportSegments(WetRampAndHaul) + $"click ImportSurfaceDxfButton\n{ground}\nwait 1\n" +
                 $"screen {Node0}\nscreen {Ramp}\nscreen {Haul}\nscreen {Node1}\nclick PropertiesToggle\n";
         }
 
@@ -42,9 +34,6 @@ namespace AlmaSim.Tests
         }
 
         static string Click(int x, int y, int button = 0) => $"pointer ScenePanel down {x} {y} {button}\npointer ScenePanel up {x} {y} {button}\nwait 0.2\n";
-
-        /// <summary>The sections of the output between one "scene" and the next.</summary>
-        static string[] Scenes(string output) => output.Split(new[] { "ALMAManager [" }, System.StringSplitOptions.None).Skip(1).ToArray();
 
         static string Material(string scene, string path) => Regex.Match(scene, Regex.Escape(path) + @" \[\w+\] \(.*?\) active (\w+)").Groups[1].Value;
 

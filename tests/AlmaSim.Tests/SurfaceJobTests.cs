@@ -19,8 +19,7 @@ namespace AlmaSim.Tests
             string dir = Path.Combine(Path.GetTempPath(), "almasim-surface-jobs");
             Directory.CreateDirectory(dir);
             string path = Path.Combine(dir, name);
-            string text = "0\nSECTION\n2\nHEADER\n9\n$ACADVER\n1\nAC1009\n0\nENDSEC\n0\nSECTION\n2\nENTITIES\n" + entities + "0\nENDSEC\n0\nEOF\n";
-            File.WriteAllText(path, text);
+            File.WriteAllText(path, JobSteps.Dxf(entities));
             return path;
         }
 
@@ -84,7 +83,7 @@ namespace AlmaSim.Tests
                 $"click RemoveSurfaceDxfButton\nclick OkButton\nwait 0.5\ndump {Table}\nclick SurfaceVisibilityToggle\nset SurfaceVisibility/0/0 true\nset SurfaceVisibility/1/0 true\ndump SurfaceVisibility\nscene\nquit\n");
 
             string[] tables = Tables(output);
-            string[] scenes = output.Split(new[] { "ALMAManager [" }, System.StringSplitOptions.None).Skip(1).ToArray();
+            string[] scenes = JobSteps.Scenes(output);
             Assert.Matches("Toggle = false\\s+TextField = DefaultGroup\\s+TextField = Zpit\\s", tables[0]);
             Assert.Matches("Toggle = true\\s+TextField = Waste\\s+TextField = dump\\s", tables[0]);
             Assert.False(Active(scenes[0], "Zpit"));
@@ -106,7 +105,7 @@ namespace AlmaSim.Tests
                 $"click SurfaceVisibilityToggle\nset {tree}/0/0 true\nset {tree}/1/0 true\nset {tree}/3/1 false\nscene\n" +
                 $"set {tree}/0/1 false\nscene\nset {tree}/0/1 true\nscene\ndump {tree}\nquit\n");
 
-            string[] scenes = output.Split(new[] { "ALMAManager [" }, System.StringSplitOptions.None).Skip(1).ToArray();
+            string[] scenes = JobSteps.Scenes(output);
             Assert.True(Active(scenes[0], "pit"));
             Assert.False(Active(scenes[0], "dump"));
             Assert.False(Active(scenes[1], "pit") || Active(scenes[1], "dump"));

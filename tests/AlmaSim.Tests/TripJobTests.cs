@@ -1,7 +1,6 @@
-using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
+using static AlmaSim.Tests.JobSteps;
 
 namespace AlmaSim.Tests
 {
@@ -14,35 +13,15 @@ namespace AlmaSim.Tests
     {
         const string Sim = "click unity-tab__header/Simulation\n";
 
-        static string Csv(string name, string text)
-        {
-            string path = Path.Combine(PlayerRun.NewFolder(), name);
-            File.WriteAllText(path, text);
-            return path;
-        }
-
-        static string Place(string prefix, params string[] columnThenField) => string.Concat(Enumerable.Range(0, columnThenField.Length / 2)
-            .Select(i => $"click {columnThenField[2 * i]}\nclick {prefix}_field_{columnThenField[2 * i + 1]}_dropZone\n"));
-
-        static string Finish(string prefix) => $"click {prefix}_bottomSec_mappingNextBtn\nwait 0.5\nclick {prefix}_bottomSec_validationFinishBtn\nwait 0.5\n";
-
         // Lone is on no segment: no route leads to it
-        static string Nodes => "wait 2\nclick unity-tab__header/Network\nclick ImportNodesCsvButton\nclick impNod_mainSec_importSub_fldNodesBtn\n" +
-            Csv("nodes.csv", "NodeName,Easting,Northing,RL\nPitA,0,0,100\nJ1,1000,0,150\nCrusher1,2000,0,150\nLone,5000,5000,0\n") + "\nclick impNod_bottomSec_importNextBtn\n" +
-            Place("impNod", "NodeName", "nodeName", "Easting", "xCoordinate", "Northing", "yCoordinate", "RL", "zCoordinate") + Finish("impNod");
+        static string Nodes => OpenNetwork + ImportNodes(NewFile("nodes.csv", "NodeName,Easting,Northing,RL\nPitA,0,0,100\nJ1,1000,0,150\nCrusher1,2000,0,150\nLone,5000,5000,0\n"));
 
         // a 5 % ramp up, then flat
-        static string Segments => "click ImportSegmentsCsvButton\nclick impSeg_mainSec_importSub_fldSegmentsBtn\n" +
-            Csv("segs.csv", "SegId,SegName,Easting,Northing,RL\nS1,Ramp1,0,0,100\nS1,Ramp1,1000,0,150\nS2,Haul1,1000,0,150\nS2,Haul1,2000,0,150\n") + "\nclick impSeg_bottomSec_importNextBtn\n" +
-            Place("impSeg", "SegId", "segmentId", "SegName", "segmentName", "Easting", "xCoordinate", "Northing", "yCoordinate", "RL", "zCoordinate") + Finish("impSeg");
+        static string Segments => ImportSegments(NewFile("segs.csv", "SegId,SegName,Easting,Northing,RL\nS1,Ramp1,0,0,100\nS1,Ramp1,1000,0,150\nS2,Haul1,1000,0,150\nS2,Haul1,2000,0,150\n"));
 
-        const string Truck = "click unity-tab__header/Equipment\nclick AddTruckButton\nset TruckNameField Hauler\nclick OkButton\nwait 0.3\n";
+        static readonly string Truck = "click unity-tab__header/Equipment\n" + AddTruck("Hauler");
 
         static string Run(string src, string dst) => Sim + $"set SrcDropdown {src}\nset DstDropdown {dst}\nset TruckDropdown Hauler\nclick RunButton\nwait 1\n";
-
-        /// <summary>The rows of the last "dump SimulationTemplate", as their cells.</summary>
-        static string[][] Rows(string output) => Regex.Matches(output.Substring(output.LastIndexOf("#SimulationTemplate")), @"\[\d+\] VisualElement((?:\s+Label ""[^""]*"")+)")
-            .Cast<Match>().Select(m => Regex.Matches(m.Groups[1].Value, @"""([^""]*)""").Cast<Match>().Select(c => c.Groups[1].Value).ToArray()).ToArray();
 
         [Fact]
         public void ListsShowTheLocationsAndTrucksAndStayFilledAfterATripWithNoRoute()
@@ -65,7 +44,7 @@ namespace AlmaSim.Tests
             string output = PlayerRun.Run(Nodes + Segments + Truck + Run("PitA", "Crusher1") + "dump SimulationTemplate\nclick ExportButton\nclipboard\n" +
                 "click unity-tab__header/Analytics\nchart\n" + Run("PitA", "Lone") + "chart\nquit\n");
 
-            string[][] rows = Rows(output);
+            string[][] rows = Rows(output, "#SimulationTemplate");
             Assert.Equal(new[] { "Ramp1 Loaded", "Haul1 Loaded", "Haul1 Empty", "Ramp1 Empty" }, rows.Select(r => r[1] + " " + r[2]));
             // distance, slope, rolling resistance, road type; the ramp up is slower loaded than the flat
             Assert.Equal(new[] { "1,001.2", "5.00", "2", "Standard" }, rows[0].Skip(3).Take(4));

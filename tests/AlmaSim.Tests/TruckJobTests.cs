@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static AlmaSim.Tests.JobSteps;
 
 namespace AlmaSim.Tests
 {
@@ -11,16 +12,8 @@ namespace AlmaSim.Tests
     {
         private const string Start = "wait 1\nclick Equipment\n";
 
-        private static string AddTruck(string name) => $"click AddTruckButton\nset TruckNameField {name}\nclick OkButton\nwait 0.3\n";
-
         /// <summary>The output of the last "dump TruckSection": the truck table's rows, as their cells.</summary>
-        private static string[][] TruckRows(string output)
-        {
-            string table = output.Substring(output.LastIndexOf("VisualElement #TruckSection"));
-            return Regex.Matches(table, @"\[\d+\] VisualElement((?:\s+Label ""[^""]*"")+)").Cast<Match>()
-                .Select(m => Regex.Matches(m.Groups[1].Value, @"""([^""]*)""").Cast<Match>().Select(c => c.Groups[1].Value).ToArray())
-                .ToArray();
-        }
+        private static string[][] TruckRows(string output) => Rows(output, "VisualElement #TruckSection");
 
         [Fact]
         public void AddTruckRejectsAnInvalidTruckThenAddsItToTheTableAndTheSimulation()
