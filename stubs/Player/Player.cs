@@ -157,6 +157,10 @@ public static class Player
                 ? UIHost.Walk(row).Where(e => e is Toggle || e is TextField || e is DropdownField).ElementAt(int.Parse(cell.Groups[3].Value))
                 : row;
         }
+        // "NAME[N]": the N-th displayed match from the top of the tree, where several share a name
+        var nth = System.Text.RegularExpressions.Regex.Match(path, @"^(.+)\[(\d+)\]$");
+        if (nth.Success)
+            return UIHost.FindAll(nth.Groups[1].Value).Where(UIHost.IsDisplayed).Reverse().ElementAt(int.Parse(nth.Groups[2].Value));
         return UIHost.Find(path) ?? throw new ArgumentException("no element " + path);
     }
 
