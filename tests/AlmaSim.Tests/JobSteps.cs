@@ -45,6 +45,15 @@ namespace AlmaSim.Tests
             $"click ImportSegmentsCsvButton\nclick impSeg_mainSec_importSub_fldSegmentsBtn\n{file}\nclick impSeg_filePreview_changeBtn\n\nclick impSeg_bottomSec_importNextBtn\n" +
             Place("impSeg", id, "segmentId", name, "segmentName", x, "xCoordinate", y, "yCoordinate", z, "zCoordinate") + Finish("impSeg");
 
+        /// <summary>
+        /// PitA climbs to J1, then flat to Crusher1; PitB reaches J1 only by Wet1, which the flag Wet
+        /// closes both ways; and the truck Hauler.
+        /// </summary>
+        public static string PitsAndCrusherWithTruck => OpenNetwork + ImportNodes(NewFile("nodes.csv", "NodeName,Easting,Northing,RL\nPitA,0,0,100\nJ1,1000,0,150\nCrusher1,2000,0,150\nPitB,1000,1000,150\n")) +
+            ImportSegments(NewFile("segs.csv", "SegId,SegName,Easting,Northing,RL,FLAG_Wet:Both\nS1,Ramp1,0,0,100,false\nS1,Ramp1,1000,0,150,false\n" +
+                "S2,Haul1,1000,0,150,false\nS2,Haul1,2000,0,150,false\nS3,Wet1,1000,1000,150,true\nS3,Wet1,1000,0,150,true\n")) +
+            "click unity-tab__header/Equipment\n" + AddTruck("Hauler");
+
         /// <summary>Adds a truck with the editor's defaults and this name (the Equipment tab open).</summary>
         public static string AddTruck(string name) => $"click AddTruckButton\nset TruckNameField {name}\nclick OkButton\nwait 0.3\n";
 

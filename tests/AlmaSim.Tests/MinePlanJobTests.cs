@@ -11,14 +11,8 @@ namespace AlmaSim.Tests
     /// </summary>
     public class MinePlanJobTests
     {
-        // PitA climbs to J1, then flat to Crusher1; PitB reaches J1 only by Wet1, which the flag Wet closes both ways
-        static string Network => OpenNetwork + ImportNodes(NewFile("nodes.csv", "NodeName,Easting,Northing,RL\nPitA,0,0,100\nJ1,1000,0,150\nCrusher1,2000,0,150\nPitB,1000,1000,150\n")) +
-            ImportSegments(NewFile("segs.csv", "SegId,SegName,Easting,Northing,RL,FLAG_Wet:Both\nS1,Ramp1,0,0,100,false\nS1,Ramp1,1000,0,150,false\n" +
-                "S2,Haul1,1000,0,150,false\nS2,Haul1,2000,0,150,false\nS3,Wet1,1000,1000,150,true\nS3,Wet1,1000,0,150,true\n")) +
-            "click unity-tab__header/Equipment\n" + AddTruck("Hauler");
-
         // valid; closed by the flag; an unknown location; valid (integer tonnes go to the Dry Tonnes field)
-        static string Load => Network + LoadMinePlan(NewFile("plan.csv", "Source,Destination,Start,End,Tonnes,FLAG_Wet\nPitA,Crusher1,2024-01-01,2024-01-31,1000,false\n" +
+        static string Load => PitsAndCrusherWithTruck + LoadMinePlan(NewFile("plan.csv", "Source,Destination,Start,End,Tonnes,FLAG_Wet\nPitA,Crusher1,2024-01-01,2024-01-31,1000,false\n" +
             "PitB,Crusher1,2024-01-01,2024-01-31,500,true\nNowhere,Crusher1,2024-02-01,2024-02-29,200,false\nPitB,Crusher1,2024-02-01,2024-02-29,300,false\n"));
 
         const string Locations = "click validateLocationsButton\nwait 1\n", Paths = "click validatePathsButton\nwait 1\n", Times = "click RunSimulationsButton\nwait 1\n";
