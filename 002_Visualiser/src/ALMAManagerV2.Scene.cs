@@ -210,6 +210,8 @@ public partial class ALMAManagerV2 : MonoBehaviour
         UpdateSelectedProperties();
         main?.SetSegmentsVisibility(segmentDictionary, sceneNet, false);
         main?.QueueSimulationDropDownListRebuild();
+        // the logo stands in the scene while it holds no network
+        main?.EnableAlmaSimLogo(points.Count == 0 && segmentKeys.Count == 0);
 
         if (wasEmpty && (points.Count > 0 || segmentKeys.Count > 0))
         {
