@@ -8,6 +8,7 @@ using ALMACore.HaulNet;
 using ALMACore.HaulNet.Optimiser;
 using ALMACore.UiHelper;
 using static ALMACore.HaulNet.HaulSegmentProperties;
+using static ALMACore.IO.CsvTable;
 
 namespace ALMACore.IO
 {
@@ -193,16 +194,6 @@ namespace ALMACore.IO
             }
             point = new AlmaPoint(values[0], values[1], values[2]);
             return null;
-        }
-
-        private static string NotA(string what, int line, string column, string value)
-        {
-            return $"Line {line}: '{value}' in column '{column}' is not a {what}";
-        }
-
-        private static string Cell(string[] cells, int index)
-        {
-            return index >= 0 && index < cells.Length ? cells[index] : "";
         }
 
         private static LocationType ParseLocationType(string text)

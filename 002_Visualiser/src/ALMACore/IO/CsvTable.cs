@@ -115,6 +115,22 @@ namespace ALMACore.IO
             }
         }
 
+        /// <summary>
+        /// The cell at index, or "" when the row is shorter or the column is absent (index -1).
+        /// </summary>
+        public static string Cell(string[] cells, int index)
+        {
+            return index >= 0 && index < cells.Length ? cells[index] : "";
+        }
+
+        /// <summary>
+        /// The error for a cell that does not hold what its column needs.
+        /// </summary>
+        public static string NotA(string what, int line, string column, string value)
+        {
+            return $"Line {line}: '{value}' in column '{column}' is not a {what}";
+        }
+
         public static string Format(double value)
         {
             return value.ToString("R", CultureInfo.InvariantCulture);

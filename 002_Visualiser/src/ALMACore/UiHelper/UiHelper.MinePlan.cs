@@ -50,8 +50,8 @@ namespace ALMACore.UiHelper
             var movements = new List<MinePlanMovement>();
             foreach (var (line, cells) in table.Rows)
             {
-                string Cell(int index) => index < cells.Length ? cells[index] : "";
-                string NotA(string what, int index) => $"Line {line}: '{Cell(index)}' in column '{header[index]}' is not a {what}";
+                string Cell(int index) => CsvTable.Cell(cells, index);
+                string NotA(string what, int index) => CsvTable.NotA(what, line, header[index], Cell(index));
 
                 if (!TryParseDate(Cell(col[2]), out var start))
                     return (UiResponse.Failure(NotA("date", col[2])), new MinePlan());
