@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UIElements;
 
 using ALMACore.IO;
+using static ALMACore.IO.CsvTable;
 
 public partial class ImportNodesWizard
 {
@@ -20,16 +21,7 @@ public partial class ImportNodesWizard
     {
         if (validationSub == null) return;
 
-        validationSub.Clear();
-
-        var countLabel = new Label { name = "impNod_validationPreview_count" };
-        countLabel.style.unityFontStyleAndWeight = FontStyle.Bold;
-        countLabel.style.marginBottom = 4;
-        validationSub.Add(countLabel);
-
-        var list = new ScrollView { name = "impNod_validationPreview_list" };
-        list.style.flexGrow = 1;
-        validationSub.Add(list);
+        var (countLabel, list) = ValidationPreview.Begin(validationSub, "impNod");
 
         try
         {
@@ -42,7 +34,6 @@ public partial class ImportNodesWizard
             // The columns as mapped; an unmapped optional type column reads as -1 and shows nothing.
             int Column(string dropZone) =>
                 mappingAssignments.TryGetValue(dropZone, out var column) ? CsvTable.IndexOf(table.Header, column) : -1;
-            string Cell(string[] cells, int index) => index >= 0 && index < cells.Length ? cells[index] : "";
 
             int nameIndex = Column(dropTargets[0]);
             int[] pointIndexes = { Column(dropTargets[1]), Column(dropTargets[2]), Column(dropTargets[3]) };
@@ -51,34 +42,14 @@ public partial class ImportNodesWizard
             int errorCount = 0;
             foreach (var (line, cells) in table.Rows)
             {
-                string error = null;
-                for (int i = 0; i < pointIndexes.Length && error == null; i++)
-                {
-                    var value = Cell(cells, pointIndexes[i]);
-                    if (!CsvTable.TryParseDouble(value, out _))
-                    {
-                        error = $"'{value}' in {"XYZ"[i]} is not a number";
-                    }
-                }
-
+                string error = ValidationPreview.PointError(cells, pointIndexes);
                 var type = Cell(cells, typeIndex);
                 var text = $"{Cell(cells, nameIndex)}  ({Cell(cells, pointIndexes[0])}, {Cell(cells, pointIndexes[1])}, {Cell(cells, pointIndexes[2])})"
                          + (type.Length > 0 ? $"  {type}" : "");
-
-                var row = new Label();
-                row.AddToClassList("validation-preview-row");
-                if (error != null)
+                if (ValidationPreview.AddRow(list, error != null ? $"Line {line}: {text}" : text, error))
                 {
                     errorCount++;
-                    row.text = $"\u2717 Line {line}: {text}: {error}";
-                    row.AddToClassList("validation-preview-error");
-                    row.style.color = Color.red;
                 }
-                else
-                {
-                    row.text = $"\u2713 {text}";
-                }
-                list.Add(row);
             }
 
             int nodeCount = table.Rows.Count;

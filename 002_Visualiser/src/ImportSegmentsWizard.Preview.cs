@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UIElements;
 using ALMACore.IO;
+using static ALMACore.IO.CsvTable;
 
 public partial class ImportSegmentsWizard
 {
@@ -20,16 +21,7 @@ public partial class ImportSegmentsWizard
     {
         if (validationSub == null) return;
 
-        validationSub.Clear();
-
-        var countLabel = new Label { name = "impSeg_validationPreview_count" };
-        countLabel.style.unityFontStyleAndWeight = FontStyle.Bold;
-        countLabel.style.marginBottom = 4;
-        validationSub.Add(countLabel);
-
-        var list = new ScrollView { name = "impSeg_validationPreview_list" };
-        list.style.flexGrow = 1;
-        validationSub.Add(list);
+        var (countLabel, list) = ValidationPreview.Begin(validationSub, "impSeg");
 
         try
         {
@@ -41,7 +33,6 @@ public partial class ImportSegmentsWizard
 
             int Column(string dropZone) =>
                 mappingAssignments.TryGetValue(dropZone, out var column) ? CsvTable.IndexOf(table.Header, column) : -1;
-            string Cell(string[] cells, int index) => index >= 0 && index < cells.Length ? cells[index] : "";
 
             int idIndex = Column(dropTargets[0]);
             int nameIndex = Column(dropTargets[1]);
@@ -71,15 +62,12 @@ public partial class ImportSegmentsWizard
                 string error = null;
                 foreach (var (line, cells) in rows)
                 {
-                    for (int i = 0; i < pointIndexes.Length && error == null; i++)
+                    error = ValidationPreview.PointError(cells, pointIndexes);
+                    if (error != null)
                     {
-                        var value = Cell(cells, pointIndexes[i]);
-                        if (!CsvTable.TryParseDouble(value, out _))
-                        {
-                            error = $"line {line}: '{value}' in {"XYZ"[i]} is not a number";
-                        }
+                        error = $"line {line}: {error}";
+                        break;
                     }
-                    if (error != null) break;
                 }
                 if (error == null && rows.Count < 2)
                 {
@@ -88,21 +76,10 @@ public partial class ImportSegmentsWizard
 
                 var first = rows[0].cells;
                 var text = $"{id}  {Cell(first, nameIndex)}  ({rows.Count} point{(rows.Count == 1 ? "" : "s")})  {Point(first)} \u2192 {Point(rows.Last().cells)}";
-
-                var label = new Label();
-                label.AddToClassList("validation-preview-row");
-                if (error != null)
+                if (ValidationPreview.AddRow(list, text, error))
                 {
                     errorCount++;
-                    label.text = $"\u2717 {text}: {error}";
-                    label.AddToClassList("validation-preview-error");
-                    label.style.color = Color.red;
                 }
-                else
-                {
-                    label.text = $"\u2713 {text}";
-                }
-                list.Add(label);
             }
 
             countLabel.text = errorCount == 0
