@@ -207,9 +207,9 @@ namespace ALMACore.IO
 
         /// <summary>
         /// A flag column's name after the prefix: the flag name, then optionally ':' and its type
-        /// (FullAccess when none is given).
+        /// (FullAccess when none is given). Segment and mine plan files name their flags alike.
         /// </summary>
-        private static HaulSegmentRestrictionFlag ParseFlagColumn(string text, int globalIndex)
+        internal static HaulSegmentRestrictionFlag ParseFlagColumn(string text, int globalIndex)
         {
             var flag = new HaulSegmentRestrictionFlag { FlagName = text, FlagType = HaulSegmentGeneralAccessFlagType.FullAccess, GlobalIndex = globalIndex };
             int colon = text.LastIndexOf(':');

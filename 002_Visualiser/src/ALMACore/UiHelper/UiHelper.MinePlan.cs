@@ -45,7 +45,7 @@ namespace ALMACore.UiHelper
                 return (UiResponse.Failure(error), new MinePlan());
 
             var flagColumns = GenericCsvColumnMappings.FindPrefixColumns(header, map.FlagPrefix, col);
-            var flags = flagColumns.Select((c, i) => ParseMinePlanFlag(header[c].Trim().Substring(map.FlagPrefix.Length), i)).ToArray();
+            var flags = flagColumns.Select((c, i) => AlmaTextFileImportExport.ParseFlagColumn(header[c].Trim().Substring(map.FlagPrefix.Length), i)).ToArray();
 
             var movements = new List<MinePlanMovement>();
             foreach (var (line, cells) in table.Rows)
@@ -88,18 +88,6 @@ namespace ALMACore.UiHelper
         {
             return DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
                 || DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out date);
-        }
-
-        private static HaulSegmentRestrictionFlag ParseMinePlanFlag(string text, int index)
-        {
-            var flag = new HaulSegmentRestrictionFlag { FlagName = text, FlagType = HaulSegmentGeneralAccessFlagType.FullAccess, GlobalIndex = index };
-            int colon = text.LastIndexOf(':');
-            if (colon >= 0 && Enum.TryParse(text.Substring(colon + 1), true, out HaulSegmentGeneralAccessFlagType type) && Enum.IsDefined(typeof(HaulSegmentGeneralAccessFlagType), type))
-            {
-                flag.FlagName = text.Substring(0, colon);
-                flag.FlagType = type;
-            }
-            return flag;
         }
     }
 }
