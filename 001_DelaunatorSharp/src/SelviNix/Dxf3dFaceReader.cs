@@ -12,7 +12,6 @@ namespace SelviNix
     /// </summary>
     public struct Dxf3DFace
     {
-        public string Layer;
         public Vector3f[] Corners;
 
         public bool IsTriangle => Corners[3].Equals(Corners[2]);
@@ -48,7 +47,7 @@ namespace SelviNix
                             if (string.Equals(value, "ENDSEC", StringComparison.OrdinalIgnoreCase))
                                 isEntities = false;
                             else if (isEntities && string.Equals(value, "3DFACE", StringComparison.OrdinalIgnoreCase))
-                                face = new Dxf3DFace { Layer = "", Corners = new Vector3f[4] };
+                                face = new Dxf3DFace { Corners = new Vector3f[4] };
                         }
                         else if (code == "2" && string.Equals(value, "ENTITIES", StringComparison.OrdinalIgnoreCase))
                         {
@@ -56,13 +55,7 @@ namespace SelviNix
                         }
                         else if (face != null && int.TryParse(code, NumberStyles.Integer, CultureInfo.InvariantCulture, out int group))
                         {
-                            if (group == 8)
-                            {
-                                var f = face.Value;
-                                f.Layer = value;
-                                face = f;
-                            }
-                            else if (group >= 10 && group <= 33 && group % 10 <= 3)
+                            if (group >= 10 && group <= 33 && group % 10 <= 3)
                             {
                                 if (!float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float coordinate))
                                 {

@@ -11,8 +11,6 @@ namespace DelaunatorSharp
         /// <summary>Three indices into the input points per triangle, counter-clockwise.</summary>
         public int[] Triangles { get; private set; }
 
-        public IPoint[] Points { get; private set; }
-
         private readonly List<int[]> vertex = new List<int[]>();
         private readonly List<int[]> neighbour = new List<int[]>();
         private readonly List<bool> alive = new List<bool>();
@@ -20,7 +18,6 @@ namespace DelaunatorSharp
 
         public Delaunator(IPoint[] points, IProgress<int> progress = null)
         {
-            Points = points ?? throw new ArgumentNullException(nameof(points));
             int n = points.Length;
             xs = new double[n + 3];
             ys = new double[n + 3];

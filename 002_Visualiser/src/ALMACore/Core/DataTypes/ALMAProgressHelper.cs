@@ -31,8 +31,6 @@ namespace ALMACore.Core.DataTypes
             this.weight = Math.Max(0, weight);
         }
 
-        public int Percent => percent;
-
         public ALMAProgressHelper CreateChild(string name, int weight)
         {
             return CreateChild(name, weight, type);
