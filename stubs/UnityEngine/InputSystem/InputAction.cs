@@ -156,7 +156,6 @@ namespace UnityEngine.InputSystem
             public bool canceled => phase == InputActionPhase.Canceled;
 
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(m_Value);
-            public bool ReadValueAsButton() => Convert<float>(m_Value) >= 0.5f;
         }
     }
 
@@ -178,16 +177,6 @@ namespace UnityEngine.InputSystem
             var action = new InputAction(name, type, binding) { actionMap = this };
             m_Actions.Add(action);
             return action;
-        }
-
-        public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
-        {
-            InputAction a = m_Actions.FirstOrDefault(x => string.Equals(x.name, actionNameOrId, StringComparison.OrdinalIgnoreCase));
-            if (a == null && throwIfNotFound)
-            {
-                throw new ArgumentException($"No action '{actionNameOrId}' in map '{name}'");
-            }
-            return a;
         }
 
         public void Enable() => m_Actions.ForEach(a => a.Enable());

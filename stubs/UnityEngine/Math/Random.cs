@@ -8,8 +8,6 @@ namespace UnityEngine
     {
         private static System.Random rng = new System.Random();
 
-        public static void InitState(int seed) => rng = new System.Random(seed);
-
         public static float value => (float)rng.NextDouble();
 
         /// <summary>A float in [min, max] (both ends included).</summary>
@@ -58,22 +56,6 @@ namespace UnityEngine
                 }
             }
             return -1;
-        }
-
-        public static string LayerToName(int layer) => layers.TryGetValue(layer, out string n) ? n : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l != -1)
-                {
-                    mask |= 1 << l;
-                }
-            }
-            return mask;
         }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public RenderTexture targetTexture { get; set; }
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
@@ -20,8 +19,6 @@ namespace UnityEngine
             get => m_Aspect ?? (pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight);
             set => m_Aspect = value;
         }
-
-        public void ResetAspect() => m_Aspect = null;
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
         public static Camera main
@@ -68,15 +65,6 @@ namespace UnityEngine
             float nx = local.x / (local.z * t * aspect);
             float ny = local.y / (local.z * t);
             return new Vector3((nx + 1f) * 0.5f * pixelWidth, (ny + 1f) * 0.5f * pixelHeight, local.z);
-        }
-
-        /// <summary>The world point at screen pixel (x, y) and depth z along the camera's forward axis.</summary>
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            float nx = 2f * position.x / pixelWidth - 1f;
-            float ny = 2f * position.y / pixelHeight - 1f;
-            var local = new Vector3(nx * TanHalfFov * aspect * position.z, ny * TanHalfFov * position.z, position.z);
-            return transform.position + transform.rotation * local;
         }
     }
 }

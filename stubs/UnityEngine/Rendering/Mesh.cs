@@ -10,7 +10,6 @@ namespace UnityEngine
         private Vector3[] m_Normals = new Vector3[0];
 
         public Bounds bounds { get; set; }
-        public int vertexCount => m_Vertices.Length;
 
         public Vector3[] vertices
         {

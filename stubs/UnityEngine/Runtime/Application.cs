@@ -7,9 +7,7 @@ namespace UnityEngine
     public static class Application
     {
         public static string productName => "AlmaSim";
-        public static string companyName => "AlmaSim";
         public static string version => "1.0.0";
-        public static bool isPlaying => true;
 
         /// <summary>~/.config/AlmaSim on Linux ($XDG_CONFIG_HOME/AlmaSim), %APPDATA%\AlmaSim on Windows; created on demand.</summary>
         public static string persistentDataPath

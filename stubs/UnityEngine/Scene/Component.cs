@@ -114,7 +114,5 @@ namespace UnityEngine
                 m_Coroutines.Clear();
             }
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

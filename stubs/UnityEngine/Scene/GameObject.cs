@@ -41,8 +41,6 @@ namespace UnityEngine
         public Transform transform => m_Transform;
         public GameObject gameObject => this;
 
-        public bool activeSelf => m_ActiveSelf;
-
         public bool activeInHierarchy
         {
             get
@@ -221,10 +219,5 @@ namespace UnityEngine
 
         public static GameObject FindWithTag(string tag) =>
             EngineHost.objects.FirstOrDefault(go => !go.m_Destroyed && go.activeInHierarchy && go.m_Tag == tag);
-
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) =>
-            EngineHost.objects.Where(go => !go.m_Destroyed && go.activeInHierarchy && go.m_Tag == tag).ToArray();
     }
 }

@@ -29,8 +29,6 @@ namespace UnityEngine
             }
         }
 
-        public int GetInstanceID() => m_InstanceID;
-
         private static bool IsAlive(Object o) => !ReferenceEquals(o, null) && !o.m_Destroyed;
 
         public static implicit operator bool(Object exists) => IsAlive(exists);

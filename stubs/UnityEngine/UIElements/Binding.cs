@@ -21,8 +21,6 @@ namespace Unity.Properties
             m_Path = path ?? string.Empty;
         }
 
-        public static PropertyPath FromName(string name) => new PropertyPath(name);
-
         public bool IsEmpty => string.IsNullOrEmpty(m_Path);
 
         /// <summary>The parts of the path: member names, and "[n]" for list indices.</summary>
@@ -109,7 +107,6 @@ namespace UnityEngine.UIElements
 
         public object dataSource { get; set; }
         public PropertyPath dataSourcePath { get; set; }
-        public Type dataSourceType { get; set; }
 
         public void SetBinding(BindingId bindingId, Binding binding)
         {
@@ -119,10 +116,6 @@ namespace UnityEngine.UIElements
 
         public Binding GetBinding(BindingId bindingId) =>
             m_Bindings != null && m_Bindings.TryGetValue(bindingId, out Binding b) ? b : null;
-
-        public bool TryGetBinding(BindingId bindingId, out Binding binding) => (binding = GetBinding(bindingId)) != null;
-
-        public void ClearBinding(BindingId bindingId) => m_Bindings?.Remove(bindingId);
 
         public void ClearBindings() => m_Bindings?.Clear();
 

@@ -61,21 +61,14 @@ namespace UnityEngine.UIElements
 
     public struct StartDragArgs
     {
-        private Dictionary<object, object> m_Data;
-
         public StartDragArgs(string title, DragVisualMode visualMode)
         {
             this.title = title;
             this.visualMode = visualMode;
-            m_Data = new Dictionary<object, object>();
         }
 
         public string title { get; }
         public DragVisualMode visualMode { get; }
-
-        public void SetGenericData(string key, object data) => (m_Data = m_Data ?? new Dictionary<object, object>())[key] = data;
-
-        internal object GetGenericData(string key) => m_Data != null && m_Data.TryGetValue(key, out object v) ? v : null;
     }
 
     public struct SetupDragAndDropArgs
@@ -181,7 +174,6 @@ namespace UnityEngine.UIElements
         public float fixedItemHeight { get; set; } = 22f;
         public CollectionVirtualizationMethod virtualizationMethod { get; set; }
         public AlternatingRowBackground showAlternatingRowBackgrounds { get; set; }
-        public bool showBorder { get; set; }
         public bool reorderable { get; set; }
         public string bindingPath { get; set; }
 
@@ -194,16 +186,6 @@ namespace UnityEngine.UIElements
 
         /// <summary>Binds the rows again on the next tick (rows are added or removed to match the item count).</summary>
         public void RefreshItems() => m_NeedsRefresh = true;
-
-        public void RefreshItem(int index) => m_NeedsRefresh = true;
-
-        public void ScrollToItem(int index)
-        {
-            if (index >= 0 && index < m_Rows.Count)
-            {
-                m_ScrollView.ScrollTo(m_Rows[index]);
-            }
-        }
 
         internal int ItemCount => ItemsForRows?.Count ?? 0;
 
@@ -284,8 +266,6 @@ namespace UnityEngine.UIElements
         public VisualElement GetRootElementForIndex(int index) =>
             index >= 0 && index < m_Rows.Count && !m_NeedsRebuild && m_Rows[index].hierarchy.parent == m_ScrollView.contentContainer ? m_Rows[index] : null;
 
-        public VisualElement GetRootElementForId(int id) => GetRootElementForIndex(GetIndexForId(id));
-
         /// <summary>The row of an element inside this view's content, or -1.</summary>
         internal int RowOf(VisualElement element)
         {
@@ -330,8 +310,6 @@ namespace UnityEngine.UIElements
         }
 
         public IEnumerable<int> selectedIndices => m_Selected.ToList();
-
-        public object selectedItem => selectedIndex < 0 ? null : ItemAt(selectedIndex);
 
         public IEnumerable<object> selectedItems => m_Selected.Select(ItemAt).ToList();
 
@@ -494,14 +472,7 @@ namespace UnityEngine.UIElements
             set => m_Header.text = value;
         }
 
-        public bool showFoldoutHeader
-        {
-            get => m_Header.resolvedStyle.display == DisplayStyle.Flex;
-            set => m_Header.style.display = value ? DisplayStyle.Flex : DisplayStyle.None;
-        }
-
         public bool showBoundCollectionSize { get; set; } = true;
-        public bool showAddRemoveFooter { get; set; }
     }
 
     public class ListView : BaseListView
@@ -528,11 +499,8 @@ namespace UnityEngine.UIElements
         public string title { get; set; }
         public Length width { get; set; }
         public Length minWidth { get; set; }
-        public Length maxWidth { get; set; }
         public bool stretchable { get; set; }
-        public bool sortable { get; set; } = true;
         public bool visible { get; set; } = true;
-        public bool resizable { get; set; } = true;
         public string bindingPath { get; set; }
         public Func<VisualElement> makeCell { get; set; }
         public Action<VisualElement, int> bindCell { get; set; }
@@ -689,7 +657,6 @@ namespace UnityEngine.UIElements
         public int id { get; }
         public T data { get; }
         public IEnumerable<TreeViewItemData<T>> children => m_Children ?? new List<TreeViewItemData<T>>();
-        public bool hasChildren => m_Children != null && m_Children.Count > 0;
 
         object ITreeViewItem.data => data;
         IEnumerable<ITreeViewItem> ITreeViewItem.childItems => children.Cast<ITreeViewItem>();
@@ -757,8 +724,6 @@ namespace UnityEngine.UIElements
 
         public override int GetIndexForId(int id) => m_Visible.FindIndex(v => v.item.id == id);
 
-        public bool IsExpanded(int id) => m_Expanded.Contains(id);
-
         public void ExpandItem(int id, bool expandAllChildren = false)
         {
             m_Expanded.Add(id);
@@ -777,23 +742,6 @@ namespace UnityEngine.UIElements
         public void CollapseItem(int id, bool collapseAllChildren = false)
         {
             m_Expanded.Remove(id);
-            UpdateVisible();
-            RefreshItems();
-        }
-
-        public void ExpandAll()
-        {
-            foreach (ITreeViewItem i in All(m_Roots))
-            {
-                m_Expanded.Add(i.id);
-            }
-            UpdateVisible();
-            RefreshItems();
-        }
-
-        public void CollapseAll()
-        {
-            m_Expanded.Clear();
             UpdateVisible();
             RefreshItems();
         }

@@ -279,9 +279,6 @@ namespace UnityEngine.UIElements
         }
 
         public bool isReadOnly { get; set; }
-        public bool multiline { get; set; }
-        public bool isDelayed { get; set; }
-        public int maxLength { get; set; } = -1;
 
         public override void SetValueWithoutNotify(string newValue) => base.SetValueWithoutNotify(newValue ?? string.Empty);
 
@@ -641,20 +638,9 @@ namespace UnityEngine.UIElements
         }
 
         public ScrollViewMode mode { get; set; }
-        public VisualElement contentViewport => m_Viewport;
         public override VisualElement contentContainer => m_Content;
         public Scroller verticalScroller { get; }
         public Scroller horizontalScroller { get; }
-
-        public Vector2 scrollOffset
-        {
-            get => new Vector2(horizontalScroller.value, verticalScroller.value);
-            set
-            {
-                horizontalScroller.value = value.x;
-                verticalScroller.value = value.y;
-            }
-        }
 
         public void ScrollTo(VisualElement child)
         {

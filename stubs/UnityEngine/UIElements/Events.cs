@@ -81,8 +81,6 @@ namespace UnityEngine.UIElements
             isImmediatePropagationStopped = true;
         }
 
-        public void PreventDefault() => isDefaultPrevented = true;
-
         public virtual void Dispose()
         {
         }
@@ -91,8 +89,6 @@ namespace UnityEngine.UIElements
     public abstract class EventBase<T> : EventBase where T : EventBase<T>, new()
     {
         private static readonly long s_TypeId = RegisterEventType();
-
-        public static long TypeId() => s_TypeId;
 
         public override long eventTypeId => s_TypeId;
 
@@ -183,7 +179,6 @@ namespace UnityEngine.UIElements
     {
         public Vector2 mousePosition => position;
         public Vector2 localMousePosition => localPosition;
-        public Vector2 mouseDelta => deltaPosition;
     }
 
     public sealed class MouseMoveEvent : MouseEventBase<MouseMoveEvent>

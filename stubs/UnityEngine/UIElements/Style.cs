@@ -288,8 +288,6 @@ namespace UnityEngine.UIElements
 
         public float value => m_Degrees;
 
-        public float ToDegrees() => m_Degrees;
-
         public static implicit operator Angle(float value) => new Angle(value);
     }
 

@@ -97,19 +97,6 @@ namespace UnityEngine.UIElements
             set => Activate(value);
         }
 
-        public int selectedTabIndex
-        {
-            get => Tabs.IndexOf(m_Active);
-            set
-            {
-                List<Tab> tabs = Tabs;
-                if (value >= 0 && value < tabs.Count)
-                {
-                    Activate(tabs[value]);
-                }
-            }
-        }
-
         internal void Activate(Tab tab)
         {
             if (tab == null || tab == m_Active || !Tabs.Contains(tab))

@@ -303,12 +303,6 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public PanelSettings panelSettings
-        {
-            get => m_PanelSettings;
-            set => m_PanelSettings = value;
-        }
-
         public float sortingOrder { get; set; }
 
         /// <summary>The document's root, built from visualTreeAsset when the document is enabled (or first asked for).</summary>

@@ -353,12 +353,6 @@ namespace UnityEngine.UIElements
             return view.Rows[row];
         }
 
-        public static int RowCount(BaseVerticalCollectionView view)
-        {
-            view.EnsureRows();
-            return view.Rows.Count;
-        }
-
         /// <summary>Selects rows by clicking them: the first plainly, the others with ctrl (added to a Multiple selection).</summary>
         public static void SelectRows(BaseVerticalCollectionView view, IList<int> rows)
         {

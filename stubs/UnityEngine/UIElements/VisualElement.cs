@@ -9,8 +9,6 @@ namespace UnityEngine.UIElements
     public abstract class Focusable : CallbackEventHandler
     {
         public virtual bool focusable { get; set; }
-        public int tabIndex { get; set; }
-        public bool delegatesFocus { get; set; }
 
         public virtual bool canGrabFocus =>
             this is VisualElement ve && focusable && ve.panel != null && ve.enabledInHierarchy && ve.IsDisplayedInHierarchy();
@@ -108,7 +106,6 @@ namespace UnityEngine.UIElements
         public object userData { get; set; }
         public string tooltip { get; set; }
         public PickingMode pickingMode { get; set; }
-        public string viewDataKey { get; set; }
 
         internal InlineStyle inlineStyle => m_Style;
 
@@ -125,8 +122,6 @@ namespace UnityEngine.UIElements
         public void RemoveFromClassList(string className) => m_ClassList.Remove(className);
 
         public bool ClassListContains(string cls) => m_ClassList.Contains(cls);
-
-        public void ToggleInClassList(string className) => EnableInClassList(className, !ClassListContains(className));
 
         public void EnableInClassList(string className, bool enable)
         {
@@ -340,8 +335,6 @@ namespace UnityEngine.UIElements
 
         public T GetFirstOfType<T>() where T : class => this as T ?? GetFirstAncestorOfType<T>();
 
-        public VisualElement GetRootVisualContainer() => m_Panel?.visualTree;
-
         // ---- panel ----
 
         public IPanel panel => m_Panel;
@@ -433,15 +426,9 @@ namespace UnityEngine.UIElements
 
         public Rect worldBound => m_WorldBound;
 
-        public Rect localBound => m_Layout;
-
         public Rect contentRect => new Rect(0, 0, m_Layout.width, m_Layout.height);
 
-        public bool ContainsPoint(Vector2 localPoint) => contentRect.Contains(localPoint);
-
         public Vector2 WorldToLocal(Vector2 p) => p - m_WorldBound.position;
-
-        public Vector2 LocalToWorld(Vector2 p) => p + m_WorldBound.position;
 
         internal static Vector3 WorldToLocalOf(IEventHandler handler, Vector3 p) =>
             handler is VisualElement ve ? (Vector3)ve.WorldToLocal(p) : p;
@@ -452,10 +439,6 @@ namespace UnityEngine.UIElements
             {
                 m_Panel.layoutDirty = true;
             }
-        }
-
-        public void MarkDirtyRepaint()
-        {
         }
 
         // ---- schedule ----
