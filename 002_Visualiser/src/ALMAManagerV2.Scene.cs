@@ -143,7 +143,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
         AlmaString[] strings = new AlmaString[0];
         AlmaJunction[] junctions = new AlmaJunction[0];
         ReadOnlyAlmaNet net = null;
-        if (alma != null && await HasSceneNetwork())
+        if (HasNetwork())
         {
             strings = await alma.GetAllAlmaSegments(progress, log) ?? new AlmaString[0];
             junctions = await alma.GetAllAlmaNodes(progress, log) ?? new AlmaJunction[0];
@@ -217,16 +217,6 @@ public partial class ALMAManagerV2 : MonoBehaviour
         {
             ResetCameraView();
         }
-    }
-
-    /// <summary>
-    /// The core holds a live network once one is loaded; it is the current project's first
-    /// network profile. Asking this way shows no error when there is none yet.
-    /// </summary>
-    private async Task<bool> HasSceneNetwork()
-    {
-        ALMAProject project = await alma.GetCurrentProject(true, null);
-        return project?.Data?.AlmaNetworkProfiles != null && project.Data.AlmaNetworkProfiles.Count > 0;
     }
 
     private void AddSceneNeighbour(AlmaPoint point, AlmaPoint neighbour)
