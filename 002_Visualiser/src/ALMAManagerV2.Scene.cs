@@ -1561,6 +1561,6 @@ public partial class ALMAManagerV2 : MonoBehaviour
     /// </summary>
     private Logger SceneLog(Logger log)
     {
-        return log ?? main?.GetLogHelper();
+        return log ?? this.log;
     }
 }
