@@ -1496,6 +1496,8 @@ public partial class ALMAManagerV2 : MonoBehaviour
             return;
         }
 
+        await SetAlmaPropertiesCore(log);
+        await SetAlmaPropertiesHaulnet(log);
         var flags = main != null ? main.GetActiveSegmentFlagsList() : new HaulSegmentFlagList();
         var batch = new List<(AlmaJunction, AlmaJunction, HaulSegmentFlagList)> { (SceneJunctionAt(from), SceneJunctionAt(to), flags) };
         var output = new List<(List<SpeedTime>, List<SpeedTime>, List<AlmaPoint>, List<AlmaPoint>)>();
@@ -1516,35 +1518,36 @@ public partial class ALMAManagerV2 : MonoBehaviour
         }
         ApplySceneMaterials();
 
+        main?.SetDataForCharts(new[] { (truck.VisibleName, loadedLegs, emptyLegs) }, ElevationProfile(loadedPath, emptyPath));
+        log?.Log($"Path from {from} to {to}: {loadedPath.Count - 1} segments, {loadedLegs.Sum(l => l.Distance):F0} m", ALMAProgressType.Information);
+    }
+
+    /// <summary>
+    /// The elevation along the loaded route and then the empty one, against the distance driven,
+    /// on the chart's distance axis: a point at each point of each route.
+    /// </summary>
+    private static Vector2[] ElevationProfile(List<AlmaPoint> loadedPath, List<AlmaPoint> emptyPath)
+    {
         var elevation = new List<Vector2>();
         double distance = 0;
-        AddElevation(elevation, loadedPath, loadedLegs, ref distance);
-        double loadedDistance = distance;
-        AddElevation(elevation, emptyPath, emptyLegs, ref distance);
-        main?.SetDataForCharts(new[] { (truck.VisibleName, loadedLegs, emptyLegs) }, elevation.ToArray());
-        log?.Log($"Path from {from} to {to}: {loadedPath.Count - 1} segments, {loadedDistance:F0} m", ALMAProgressType.Information);
+        AddElevation(elevation, loadedPath, ref distance);
+        AddElevation(elevation, emptyPath, ref distance);
+        return elevation.ToArray();
     }
 
     /// <summary>
     /// The elevation at each point of a route against the distance driven, carrying on from the
     /// distance already covered.
     /// </summary>
-    private static void AddElevation(List<Vector2> elevation, List<AlmaPoint> path, List<SpeedTime> legs, ref double distance)
+    private static void AddElevation(List<Vector2> elevation, List<AlmaPoint> path, ref double distance)
     {
         if (path.Count == 0)
             return;
         elevation.Add(new Vector2((float)distance, (float)path[0].Z));
         for (int i = 1; i < path.Count; i++)
         {
-            if (i - 1 < legs.Count)
-            {
-                distance += legs[i - 1].Distance;
-            }
-            else
-            {
-                AlmaString.ComputeSlopeAndDistances(path[i - 1], path[i], out _, out double d);
-                distance += d;
-            }
+            AlmaString.ComputeSlopeAndDistances(path[i - 1], path[i], out _, out double d);
+            distance += d;
             elevation.Add(new Vector2((float)distance, (float)path[i].Z));
         }
     }

@@ -648,27 +648,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
 
         main.SetSimulationResults(loaded, empty, loadedPath, emptyPath, truck, ReadNetwork(progress, log));
         main.SetSimulationDropDownSelection(source, destination, truck);
-        main.SetDataForCharts(new[] { (truck.VisibleName, loaded, empty) }, GetElevationProfile(loaded, loadedPath, empty, emptyPath));
-    }
-
-    /// <summary>
-    /// The elevation along the loaded route and then the empty one, against the distance driven,
-    /// on the chart's distance axis: a point at the start of each segment and at each route's end.
-    /// </summary>
-    private static Vector2[] GetElevationProfile(List<SpeedTime> loaded, List<AlmaPoint> loadedPath, List<SpeedTime> empty, List<AlmaPoint> emptyPath)
-    {
-        var profile = new List<Vector2>();
-        double distance = 0;
-        foreach (var (legs, path) in new[] { (loaded, loadedPath), (empty, emptyPath) })
-        {
-            foreach (var leg in legs)
-            {
-                profile.Add(new Vector2((float)distance, (float)leg.SegmentStartPoint.Z));
-                distance += leg.Distance;
-            }
-            profile.Add(new Vector2((float)distance, (float)path[path.Count - 1].Z));
-        }
-        return profile.ToArray();
+        main.SetDataForCharts(new[] { (truck.VisibleName, loaded, empty) }, ElevationProfile(loadedPath, emptyPath));
     }
 
     #endregion

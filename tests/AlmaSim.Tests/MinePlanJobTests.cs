@@ -60,9 +60,10 @@ namespace AlmaSim.Tests
             string output = PlayerRun.Run(Load + Locations + Paths + Times + "dump MinePlanTemplate\nquit\n");
 
             string[][] rows = Rows(output);
-            // the loaded trip climbs 50 m, the empty one comes down; PitB's route is flat both ways
+            // the loaded trip climbs 50 m, the empty one comes down; PitB's route is flat both ways, and
+            // loaded the truck is heavier and slower round the corner
             Assert.True(double.Parse(rows[0][6]) > double.Parse(rows[0][7]) && double.Parse(rows[0][7]) > 0);
-            Assert.Equal(rows[3][6], rows[3][7]);
+            Assert.True(double.Parse(rows[3][6]) > double.Parse(rows[3][7]));
             Assert.Equal(new[] { "...", "..." }, rows[1].Skip(6));
             Assert.Equal(new[] { "...", "..." }, rows[2].Skip(6));
         }
@@ -94,7 +95,7 @@ namespace AlmaSim.Tests
             Assert.Matches(@"Segment Ramp1 [^\n]*\[Segment\][^\n]* Path ", output);
             Assert.Matches(@"Segment Haul1 [^\n]*\[Segment\][^\n]* Path ", output);
             Assert.Matches(@"Segment Wet1 [^\n]*\[Segment\][^\n]* segmentMaterial ", output);
-            Assert.Matches(@"\nHauler: 0,0 1001.2,\S+ 2001.2,\S+ ", output);
+            Assert.Matches(@"\nHauler: 0,0 9.9,10.35 (\S+ ){99}1001.2,\S+ (\S+ ){99}2001.2,0 ", output);
             Assert.Contains("\nElevation: 0,100 1001.2,150 2001.2,150", output);
         }
     }

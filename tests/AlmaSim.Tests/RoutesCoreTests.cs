@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using ALMACore.Core.DataTypes;
@@ -8,6 +7,7 @@ using ALMACore.Equipment;
 using ALMACore.HaulNet;
 using ALMACore.HaulNet.Optimiser;
 using ALMACore.IO;
+using ALMACore.Parameters;
 using ALMACore.UiHelper;
 using Xunit;
 using static ALMACore.HaulNet.HaulSegmentProperties;
@@ -86,91 +86,96 @@ namespace AlmaSim.Tests
             Assert.True(byTime.Single().Item1.Sum(s => s.Time.Times.Sum()) < byDistance.Single().Item1.Sum(s => s.Time.Times.Sum()));
         }
 
-        [Fact]
-        public async Task The_travel_time_of_a_route_follows_the_truck_tables()
+        /// <summary>
+        /// The steps of the trip from a to c and back, 1000 m east then 1000 m north (rising by
+        /// 'rise'), at most 36 km/h, under these engine settings; the default rolling resistance is
+        /// set after the segments are drawn.
+        /// </summary>
+        private static async Task<(List<SpeedTime> loaded, List<SpeedTime> empty)> Trip(PropertiesCore core, double rollingResistance = 0.02, double rise = 0)
         {
-            // Up 5 % for 1000 m, then a right angle onto 1000 m of flat.
-            AlmaPoint a = P(0, 0, 0), b = P(1000, 0, 50), c = P(1000, 1000, 50);
-            var helper = new UiHelper();
-            var props = ALMACore.Parameters.PropertiesHaulnet.Default;
-            props.Global.GlobalSpeedLimitKph = 36;
-            props.Global.GlobalRollingResistance = 0.02;
-            await helper.UIHelper_Net_SetProperties_Async(props, null);
-            await helper.UIHelper_Net_LoadDefaultHaulageNetwork_Async(null, null);
-            helper.UIHelper_JoinAlmaSegment(a, b, "up", "test", "pit", null);
-            helper.UIHelper_JoinAlmaSegment(b, c, "flat", "test", "pit", null);
-
-            var batch = new List<(AlmaJunction, AlmaJunction, HaulSegmentFlagList)> { (J(a), J(c), new HaulSegmentFlagList()) };
-            var summary = new List<(CycleActivity, CycleActivity)>();
+            AlmaPoint a = P(0, 0, 0), b = P(1000, 0, 0), c = P(1000, 1000, rise);
+            var helper = await NetworkOf((a, b), (b, c));
+            var net = PropertiesHaulnet.Default;
+            net.Global.GlobalSpeedLimitKph = 36;
+            net.Global.GlobalRollingResistance = rollingResistance;
+            await helper.UIHelper_Net_SetProperties_Async(net, null);
+            await helper.UIHelper_Core_SetProperties_Async(core, null);
             var detail = new List<(List<SpeedTime>, List<SpeedTime>, List<AlmaPoint>, List<AlmaPoint>)>();
-            await helper.UIHelper_Net_Batch_GetAlmaTravelTimeSummaryAsync(summary, batch, ByTime, TestTruck(), OperatorBehaviour.Default, null, null);
-            await helper.UIHelper_Net_Batch_GetAlmaTravelTimeDetailAsync(detail, batch, ByTime, TestTruck(), OperatorBehaviour.Default, null, null);
+            await helper.UIHelper_Net_Batch_GetAlmaTravelTimeDetailAsync(detail, new List<(AlmaJunction, AlmaJunction, HaulSegmentFlagList)> { (J(a), J(c), new HaulSegmentFlagList()) },
+                ByDistance, TestTruck(), OperatorBehaviour.Default, null, null);
+            return (detail.Single().Item1, detail.Single().Item2);
+        }
 
-            double up = Math.Sqrt(1000 * 1000 + 50 * 50);
-            // Loaded: 200 t * (5 % + 2 %) = 14 t of rimpull, given up to 32 km/h; then the turn: 20 km/h.
-            // Empty: the speed limit, 36 km/h; then 100 t * (-5 % + 2 %) = 3 t of retard, held up to 24 km/h.
-            double loaded = up / (32 / 3.6) + 1000 / (20 / 3.6);
-            double empty = 1000 / (36 / 3.6) + up / (24 / 3.6);
-            Assert.Equal(loaded, summary.Single().Item1.Duration.Times.Sum(), 6);
-            Assert.Equal(empty, summary.Single().Item2.Duration.Times.Sum(), 6);
+        private static double Speed(SpeedTime step) => step.Speed.SpeedData.Speed.Sum();
 
-            // On the flat at 20 km/h the 4 t needed is a fifth of the 20 t the curve gives there.
-            var flat = detail.Single().Item1[1];
-            Assert.True(flat.Speed.IsPropulsion);
-            Assert.Equal(0.2, flat.Speed.LoadFactor.LoadFactorPropulsion.Sum(), 9);
-            Assert.False(detail.Single().Item2[1].Speed.IsPropulsion);
+        [Fact]
+        public async Task The_truck_starts_from_rest_slows_for_a_corner_and_stops_at_the_end()
+        {
+            var (loaded, empty) = await Trip(PropertiesCore.Default);
+
+            // 10 m steps; the first at the 1.5 km/h per second acceleration limit from rest
+            Assert.Equal(200, loaded.Count);
+            double first = Math.Sqrt(2 * 1.5 / 3.6 * 10);
+            Assert.Equal(first, Speed(loaded[0]), 9);
+            Assert.Equal(20 / first, loaded[0].Time.Times.Sum(), 9);
+            Assert.True(loaded.Zip(loaded.Skip(1), (x, y) => Math.Abs(Speed(y) * Speed(y) - Speed(x) * Speed(x))).All(d => d <= 2 * 1.5 / 3.6 * 10 + 1e-9));
+            // loaded it takes the right angle at 20 km/h, empty at the speed limit; both stop at the end
+            Assert.Equal(20 / 3.6, Speed(loaded[99]), 9);
+            Assert.Equal(36 / 3.6, Speed(empty[99]), 9);
+            Assert.Equal(36 / 3.6, loaded.Max(Speed), 9);
+            Assert.Equal(0, Speed(loaded.Last()));
+            Assert.False(loaded.Last().Speed.IsPropulsion);
+            Assert.Equal(2000, loaded.Sum(s => s.Distance), 6);
         }
 
         [Fact]
-        public async Task A_mine_plan_is_read_with_its_mapping()
+        public async Task Each_engine_setting_takes_effect()
+        {
+            // without the behaviour limit the first step takes the whole rimpull: 30 t less the 4 t (loaded) of rolling resistance
+            var core = PropertiesCore.Default;
+            core.Limits.EnabledPreferenceBehaviouralLinearAccelerations = false;
+            core.Limits.LimitTractionToAllLinearAccelerations = false;
+            Assert.Equal(Math.Sqrt(2 * 9.81 * 26 / 200 * 10), Speed((await Trip(core)).loaded[0]), 9);
+            // half the payload: 150 t loaded; the empty leg keeps its 100 t
+            core.Behaviour.DefaultMaxUseOfPayloadCapacity = 50;
+            var (loaded, empty) = await Trip(core);
+            Assert.Equal(Math.Sqrt(2 * 9.81 * 27 / 150 * 10), Speed(loaded[0]), 9);
+            Assert.Equal(Math.Sqrt(2 * 9.81 * 28 / 100 * 10), Speed(empty[0]), 9);
+            // the linear traction limit: 0.1 of 200 t
+            core = PropertiesCore.Default;
+            core.Limits.EnabledPreferenceBehaviouralLinearAccelerations = false;
+            core.Limits.CoefficientForFrictionLoaded = 0.1;
+            Assert.Equal(Math.Sqrt(2 * 9.81 * 16 / 200 * 10), Speed((await Trip(core)).loaded[0]), 9);
+            // below 24 km/h the retard gives its 6 t: the stop from two steps out takes 6 t + 4 t all the way
+            core.Limits.MinMechanicalBrakingSpeed = 24 / 3.6;
+            Assert.Equal(Math.Sqrt(2 * 9.81 * 10 / 200 * 20), Speed((await Trip(core)).loaded[197]), 9);
+
+            // the corner's radius is 1000 / √2 m: empty, √(0.001 g r) (linear traction off, or 0.1 t could not move it)
+            core = PropertiesCore.Default;
+            core.Limits.LimitTractionToAllLinearAccelerations = false;
+            core.Limits.CoefficientForFrictionEmpty = 0.001;
+            Assert.Equal(Math.Sqrt(0.001 * 9.81 * 1000 / Math.Sqrt(2)), Speed((await Trip(core)).empty[99]), 9);
+            // to stop within 10 m with 6 t of retard or less and 4 t of rolling resistance
+            core = PropertiesCore.Default;
+            core.Behaviour.DefaultBrakingDistanceLoaded = 10;
+            Assert.InRange((await Trip(core)).loaded.Max(Speed), Math.Sqrt(2 * 9.81 * 8.59 / 200 * 10), Math.Sqrt(2 * 9.81 * 10 / 200 * 10));
+            // 22 % up is more than the 30 t of rimpull can climb: the truck creeps on at the minimum speed
+            core.Limits.MinSpeed = 1;
+            Assert.Equal(1 / 3.6, Speed((await Trip(core, rise: 200)).loaded[198]), 9);
+            // the default rolling resistance reaches segments drawn before it changed: 20 t is given up to 20 km/h
+            Assert.Equal(20 / 3.6, (await Trip(PropertiesCore.Default, 0.1)).loaded.Max(Speed), 9);
+        }
+
+        [Fact]
+        public async Task A_mine_plan_with_a_cell_that_is_no_number_is_refused_naming_its_line()
         {
             var map = new MinePlanMappings();
             map.SetColumnMap(new[] { "From", "To", "Start", "End", "Tonnes" });
-            var good = WriteFile("plan.csv",
-                "Start,End,From,To,Tonnes,FLAG_Narrow,FLAG_Wet:Both\n" +
-                "2024-02-01,2024-02-29,Pit B,Crusher,1500.5,false,true\n" +
-                "2024-01-01,2024-01-31,Pit A,Crusher,1000,true,false\n" +
-                "2024-02-01,2024-02-29,Pit C,Stock,200,no,no\n");
-            var helper = new UiHelper();
-            var (resp, plan) = await helper.UIHelper_IO_GetAlmaMinePlanFromFile(good, map, null, null);
-            Assert.True(resp.OK, resp.Message);
-            Assert.Equal(new[] { new DateTime(2024, 1, 1), new DateTime(2024, 2, 1) }, plan.MinePlanMovements.Keys);
-            var feb = plan.MinePlanMovements[new DateTime(2024, 2, 1)];
-            Assert.Equal(new[] { "Pit B", "Pit C" }, feb.Select(m => m.Source));
-            Assert.Equal("Crusher", feb[0].Destination);
-            Assert.Equal(new DateTime(2024, 2, 29), feb[0].EndDate);
-            Assert.Equal(1500.5, feb[0].DryTonnes);
-            Assert.Equal("Wet", feb[0].Flags.Single().FlagName);
-            Assert.Equal(HaulSegmentGeneralAccessFlagType.Both, feb[0].Flags.Single().FlagType);
-            Assert.Equal("Narrow", plan.MinePlanMovements[new DateTime(2024, 1, 1)].Single().Flags.Single().FlagName);
-
             var bad = WriteFile("bad.csv", "Start,End,From,To,Tonnes\n2024-01-01,2024-01-31,Pit A,Crusher,1000\n2024-01-01,2024-01-31,Pit A,Crusher,lots\n");
-            (resp, plan) = await helper.UIHelper_IO_GetAlmaMinePlanFromFile(bad, map, null, null);
+            var (resp, plan) = await new UiHelper().UIHelper_IO_GetAlmaMinePlanFromFile(bad, map, null, null);
             Assert.False(resp.OK);
             Assert.Contains("Line 3", resp.Message);
             Assert.Empty(plan.MinePlanMovements);
-        }
-
-        [Fact]
-        public async Task The_licence_is_refused_and_the_core_status_stays_behind_it()
-        {
-            var helper = new UiHelper();
-            var none = await helper.UIHelper_License_SetLicensePath(Path.Combine(dir, "license.lic"), null, null);
-            Assert.False(none.OK);
-            Assert.Equal(CoreStatus.NoLicenceFile, none.Status);
-            Assert.Equal(CoreStatus.NoLicenceFile, helper.Status());
-
-            var path = WriteFile("license.lic", "ABCD-1234-EFGH\nsecond line\n");
-            await helper.UIHelper_Net_LoadDefaultHaulageNetwork_Async(null, null);
-            var refused = await helper.UIHelper_License_SetLicensePath(path, null, null);
-            Assert.False(refused.OK);
-            Assert.Equal(CoreStatus.LicenceVoid, refused.Status);
-            Assert.False(string.IsNullOrEmpty(refused.Message));
-            Assert.Equal(CoreStatus.LicenceVoid, helper.Status());
-
-            var beat = await helper.UIHelper_License_SendHeartBeat(new HeartbeatData { mac = "00", username = "u", client_version = "1", ip = "127.0.0.1", uptime = 120 }, null, null);
-            Assert.False(beat.OK);
-            Assert.Equal(CoreStatus.LicenceVoid, beat.Status);
         }
     }
 }

@@ -26,16 +26,23 @@ namespace AlmaSim.Tests
         }
 
         [Fact]
-        public void TheEngineSpeedLimitReachesTheSingleTrip()
+        public void TheEngineSettingsReachTheSingleTrip()
         {
             const string run = "set SrcDropdown PitA\nset DstDropdown Crusher1\nset TruckDropdown Hauler\nclick RunButton\nwait 1\n" +
                 "dump SimulationTemplate\n";
-            string output = PlayerRun.Run(PitsAndCrusherWithTruck + "click unity-tab__header/Simulation\n" + run + "click EngineToggle\nset FloatPropertyField[0] 20\n" + run + "quit\n");
+            string output = PlayerRun.Run(PitsAndCrusherWithTruck + "click unity-tab__header/Simulation\n" + run + "click EngineToggle\nset FloatPropertyField[17] 50\n" + run +
+                "set FloatPropertyField[0] 20\nset FloatPropertyField[1] 4\n" + run + "quit\n");
+            var runs = output.Split(new[] { "#SimulationTemplate" }, System.StringSplitOptions.None).Skip(1).Select(r => Rows("#SimulationTemplate" + r, "#SimulationTemplate")).ToArray();
 
-            // the flat Haul1, loaded: max speed and minutes
-            var haul = Regex.Matches(output, @"Label ""Haul1""\s+Label ""Loaded""(?:\s+Label ""[^""]*""){6}\s+Label ""([^""]*)""\s+Label ""[^""]*""\s+Label ""([^""]*)""")
-                .Cast<Match>().Select(m => m.Groups[1].Value + " " + m.Groups[2].Value);
-            Assert.Equal(new[] { "55.00 1.090909", "20.00 3.000000" }, haul);
+            // with half the payload the loaded climb is quicker, the empty leg the same
+            Assert.True(double.Parse(runs[1][0][11]) < double.Parse(runs[0][0][11]));
+            Assert.Equal(runs[0][3][11], runs[1][3][11]);
+            // the flat Haul1, loaded: up to the truck's 55 km/h; under a 20 km/h limit 963 m at 20 km/h, then 1.5 km/h per second to rest
+            Assert.Equal("55.00", runs[0][1][9]);
+            Assert.Equal("20.00", runs[2][1][9]);
+            Assert.Equal((1000 - 37.04) / (20 / 3.6) / 60 + 20 / 1.5 / 60, double.Parse(runs[2][1][11]), 2);
+            // the default rolling resistance reaches the segments imported before it changed
+            Assert.All(runs[2], r => Assert.Equal("4", r[5]));
         }
 
         [Fact]

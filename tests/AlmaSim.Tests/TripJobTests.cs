@@ -51,8 +51,9 @@ namespace AlmaSim.Tests
             Assert.Equal("-5.00", rows[3][4]);
             Assert.True(double.Parse(rows[0][10]) < double.Parse(rows[1][10]));
             Assert.Contains("2\tHaul1\tLoaded\t1,000.0\t0.00\t2\tStandard\t" + string.Join("\t", rows[1].Skip(7)), output);
-            // the speed along the distance, the elevation, then both cleared by the trip with no route
-            Assert.Matches(@"\nHauler: 0,0 1001.2,\S+ 2001.2,\S+ 3001.2,\S+ 4002.5,\S+\n", output);
+            // the speed along the distance in 10 m steps, from rest (the first at 1.5 km/h per second) to
+            // a stop at each leg's end; the elevation; then both cleared by the trip with no route
+            Assert.Matches(@"\nHauler: 0,0 9.9,10.35 (\S+ ){99}1001.2,\S+ (\S+ ){99}2001.2,0 (\S+ ){200}4002.5,0\n", output);
             Assert.Contains("\nElevation: 0,100 1001.2,150", output);
             Assert.Contains("\nHauler (hidden): \n", output);
             Assert.Contains("\nElevation (hidden): \n", output);

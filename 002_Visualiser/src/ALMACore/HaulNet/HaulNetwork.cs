@@ -18,9 +18,9 @@ namespace ALMACore.HaulNet
 
         /// <summary>
         /// The optimiser's network: each pair of neighbouring points of a string becomes a segment
-        /// with the string's names, road type, rolling resistance (or the default one) and flags.
+        /// with the string's names, road type, rolling resistance (if it has one) and flags.
         /// </summary>
-        public AlmaNet ToAlmaNet(double defaultRollingResistance)
+        public AlmaNet ToAlmaNet()
         {
             var net = new AlmaNet();
             foreach (var flag in GlobalFlags)
@@ -30,7 +30,7 @@ namespace ALMACore.HaulNet
                 var name = new AlmaNet.AlmaSegmentName(s.OriginalName, s.GroupName, s.GeneratedBy);
                 for (int i = 1; i < s.Points.Count; i++)
                 {
-                    if (!net.JoinSegment(s.Points[i - 1], s.Points[i], name, s.RollingResistance ?? defaultRollingResistance))
+                    if (!net.JoinSegment(s.Points[i - 1], s.Points[i], name, s.RollingResistance))
                         continue;
                     var segment = net.GetSegment(s.Points[i - 1], s.Points[i]);
                     segment.RoadType = s.RoadType;

@@ -152,7 +152,7 @@ namespace ALMACore.IO
             {
                 foreach (var p in s.Points)
                 {
-                    var row = new List<string> { s.OriginalID, s.OriginalName, CsvTable.Format(p.X), CsvTable.Format(p.Y), CsvTable.Format(p.Z), s.GroupName, s.GeneratedBy, CsvTable.Format(s.RollingResistance ?? 0) };
+                    var row = new List<string> { s.OriginalID, s.OriginalName, CsvTable.Format(p.X), CsvTable.Format(p.Y), CsvTable.Format(p.Z), s.GroupName, s.GeneratedBy, s.RollingResistance.HasValue ? CsvTable.Format(s.RollingResistance.Value) : "" };
                     row.AddRange(network.GlobalFlags.Select(f => s.Flags.HasFlag(f) ? "true" : "false"));
                     row.AddRange(roadTypes.Select(t => s.RoadType == t ? "true" : "false"));
                     lines.Add(CsvTable.JoinLine(row));

@@ -13,10 +13,9 @@ namespace ALMACore.UiHelper
     /// Routes over the live network and their travel times. A trip of a batch is a loaded route from
     /// its source to its destination and an empty route back. A segment carrying a restriction flag
     /// that is among the trip's flags is closed to the legs the flag's type names (Empty, Loaded or
-    /// Both; FullAccess closes nothing). On a segment the truck is driven at a steady speed: the
-    /// lowest of the global speed limit, its speed for the grade, its speed for the deflection at the
-    /// joint with the previous segment, and the speed its rimpull (uphill or on the flat) or retard
-    /// (downhill) curve gives for the force of grade plus rolling resistance at its mass.
+    /// Both; FullAccess closes nothing). A route is chosen by distance, or by the time of each
+    /// segment at its top speed; then the truck drives it in steps, from rest to a stop at its end,
+    /// under the engine settings (PropertiesCore) and the truck's tables.
     /// </summary>
     public partial class UiHelper
     {
@@ -53,7 +52,7 @@ namespace ALMACore.UiHelper
         }
 
         /// <summary>
-        /// A route: its points from start to end and how each segment between them is driven.
+        /// A route: its points from start to end and the steps the truck drives it in.
         /// </summary>
         private class Route
         {
@@ -77,8 +76,8 @@ namespace ALMACore.UiHelper
                 for (int i = 0; i < batch.Count; i++)
                 {
                     var (source, destination, flags) = batch[i];
-                    var loaded = FindRoute(net, source?.Point, destination?.Point, flags, true, costFunction, truck);
-                    var empty = FindRoute(net, destination?.Point, source?.Point, flags, false, costFunction, truck);
+                    var loaded = Drive(net, FindRoute(net, source?.Point, destination?.Point, flags, true, costFunction, truck), truck, true);
+                    var empty = Drive(net, FindRoute(net, destination?.Point, source?.Point, flags, false, costFunction, truck), truck, false);
                     if (loaded != null && empty != null)
                         found++;
                     add(loaded, empty);
@@ -90,9 +89,9 @@ namespace ALMACore.UiHelper
         }
 
         /// <summary>
-        /// The cheapest route from start to end for the leg, by distance or by travel time; null when
-        /// there is none. The search runs over arrivals (previous point, point), since the time of a
-        /// segment depends on the turn into it.
+        /// The cheapest route from start to end for the leg, by distance or by the time of each
+        /// segment at its top speed; null when there is none. The search runs over arrivals
+        /// (previous point, point), since the speed into a segment depends on the turn into it.
         /// </summary>
         private Route FindRoute(AlmaNet net, AlmaPoint start, AlmaPoint end, HaulSegmentFlagList flags, bool loaded, AlmaNet.PathFindingCostFunction costFunction, Truck truck)
         {
@@ -100,7 +99,7 @@ namespace ALMACore.UiHelper
                 return null;
             var first = ((AlmaPoint)null, start);
             var best = new Dictionary<(AlmaPoint, AlmaPoint), double> { [first] = 0 };
-            var parent = new Dictionary<(AlmaPoint, AlmaPoint), ((AlmaPoint, AlmaPoint) state, SpeedTime leg)>();
+            var parent = new Dictionary<(AlmaPoint, AlmaPoint), (AlmaPoint, AlmaPoint)>();
             var open = new SortedSet<(double cost, long order, (AlmaPoint previous, AlmaPoint at) state)>(
                 Comparer<(double cost, long order, (AlmaPoint, AlmaPoint) state)>.Create((x, y) => x.cost != y.cost ? x.cost.CompareTo(y.cost) : x.order.CompareTo(y.order)));
             long order = 0;
@@ -121,35 +120,32 @@ namespace ALMACore.UiHelper
                     var segment = net.GetSegment(at, next);
                     if (IsClosed(segment, flags, loaded))
                         continue;
-                    var leg = DriveSegment(segment, previous, at, next, truck, loaded);
-                    double step = costFunction == AlmaNet.PathFindingCostFunction.Distance ? leg.Distance : leg.Time.Times[0];
-                    if (double.IsInfinity(step))
-                        continue;
+                    var stretch = Measure(segment, at, next, truck, loaded);
+                    double step = costFunction == AlmaNet.PathFindingCostFunction.Distance ? stretch.Distance
+                        : stretch.Distance / Math.Max(previous == null ? stretch.Cap : Math.Min(stretch.Cap, TurnSpeed(previous, at, next, truck, loaded)), MinSpeed);
                     var state = (at, next);
                     double cost = current.cost + step;
                     if (best.TryGetValue(state, out double known) && known <= cost)
                         continue;
                     best[state] = cost;
-                    parent[state] = (current.state, leg);
+                    parent[state] = current.state;
                     open.Add((cost, order++, state));
                 }
             }
             return null;
         }
 
-        private static Route BuildRoute((AlmaPoint, AlmaPoint) last, Dictionary<(AlmaPoint, AlmaPoint), ((AlmaPoint, AlmaPoint) state, SpeedTime leg)> parent)
+        private static Route BuildRoute((AlmaPoint, AlmaPoint) last, Dictionary<(AlmaPoint, AlmaPoint), (AlmaPoint, AlmaPoint)> parent)
         {
             var route = new Route();
             var state = last;
             while (parent.TryGetValue(state, out var link))
             {
                 route.Points.Add(state.Item2);
-                route.Legs.Add(link.leg);
-                state = link.state;
+                state = link;
             }
             route.Points.Add(state.Item2);
             route.Points.Reverse();
-            route.Legs.Reverse();
             return route;
         }
 
@@ -165,32 +161,173 @@ namespace ALMACore.UiHelper
             return segment.Flags.Any(f => (f.FlagType == leg || f.FlagType == HaulSegmentGeneralAccessFlagType.Both) && tripFlags.HasFlag(f.FlagName));
         }
 
+        private const double Gravity = 9.81;
+
+        /// <summary>Metres: the longest step a segment is driven in.</summary>
+        private const double StepLength = 10;
+
+        /// <summary>m/s: what a computed speed at or under 0 becomes (the setting is in kph).</summary>
+        private double MinSpeed => coreProperties.Limits.MinSpeed / 3.6;
+
         /// <summary>
-        /// How the truck drives from 'from' to 'to', coming from previous (null at the start of a
-        /// route): the steady speed, the time (infinite when the truck cannot drive it) and the share
-        /// of the curve used. Forces are in kg, as the curves give them.
+        /// One segment of a route as the truck meets it: its length, the truck's mass, the force
+        /// (kg) of grade plus rolling resistance, the curves and their usable shares, the traction
+        /// limit (kg) and the top speed (m/s).
         /// </summary>
-        private SpeedTime DriveSegment(AlmaNet.AlmaSegment segment, AlmaPoint previous, AlmaPoint from, AlmaPoint to, Truck truck, bool loaded)
+        private class Stretch
+        {
+            public AlmaPoint From;
+            public double Distance, Mass, Resistance, RimpullShare, RetardShare, Traction, Cap;
+            public RimpullTable Rimpull, Retard;
+        }
+
+        /// <summary>
+        /// The segment from 'from' to 'to'. Loaded, the mass is the empty weight plus the nominal
+        /// payload times the payload setting. Its top speed is the lowest of the global speed limit,
+        /// the speed for the grade, the speed at which the usable rimpull (uphill or on the flat) or
+        /// retard (downhill) holds the resistance, and the speed from which 100 % retard stops the
+        /// truck within the braking distance.
+        /// </summary>
+        private Stretch Measure(AlmaNet.AlmaSegment segment, AlmaPoint from, AlmaPoint to, Truck truck, bool loaded)
         {
             AlmaString.ComputeSlopeAndDistances(from, to, out double grade, out double distance);
-            double speed = Limit(netProperties.Global.GlobalSpeedLimitKph / 3.6, truck.GetSpeedByGrade(loaded)?.interpolateSpeed(grade));
-            if (previous != null)
-                speed = Limit(speed, truck.GetSpeedByDeflection(loaded)?.interpolateSpeed(DeflectionAngle(previous, from, to)));
-
-            double force = truck.getMass(loaded) * (grade + segment.RollingResistance);
-            bool propulsion = force >= 0;
             var cache = truck.GetCache(HaulSegmentPropulsionOption.GetDefault(segment.RoadType));
-            var curve = propulsion ? cache.Rimpull : cache.Retard;
             var behaviour = coreProperties.Behaviour;
-            double share = (propulsion
-                ? (loaded ? behaviour.DefaultMaxUseOfRimpullLoaded : behaviour.DefaultMaxUseOfRimpullEmpty)
-                : (loaded ? behaviour.DefaultMaxUseOfRetardLoaded : behaviour.DefaultMaxUseOfRetardEmpty)) / 100.0;
-            speed = curve == null ? 0 : Limit(speed, curve.GetSpeedForForce(Math.Abs(force), share));
-            double load = curve == null ? 1 : LoadFactor(curve, Math.Abs(force), speed);
+            var limits = coreProperties.Limits;
+            var s = new Stretch
+            {
+                From = from, Distance = distance, Rimpull = cache.Rimpull, Retard = cache.Retard,
+                Mass = truck.getMass(false) + (loaded ? truck.Payload * behaviour.DefaultMaxUseOfPayloadCapacity / 100.0 : 0),
+                RimpullShare = (loaded ? behaviour.DefaultMaxUseOfRimpullLoaded : behaviour.DefaultMaxUseOfRimpullEmpty) / 100.0,
+                RetardShare = (loaded ? behaviour.DefaultMaxUseOfRetardLoaded : behaviour.DefaultMaxUseOfRetardEmpty) / 100.0
+            };
+            s.Resistance = s.Mass * (grade + (segment.RollingResistance ?? netProperties.Global.GlobalRollingResistance));
+            s.Traction = limits.LimitTractionToAllLinearAccelerations ? (loaded ? limits.CoefficientForFrictionLoaded : limits.CoefficientForFrictionEmpty) * s.Mass : double.PositiveInfinity;
 
-            double time = speed > 0 ? distance / speed : double.PositiveInfinity;
+            double cap = Limit(netProperties.Global.GlobalSpeedLimitKph / 3.6, truck.GetSpeedByGrade(loaded)?.interpolateSpeed(grade));
+            var curve = s.Resistance >= 0 ? s.Rimpull : s.Retard;
+            double share = s.Resistance >= 0 ? s.RimpullShare : s.RetardShare;
+            cap = curve == null || Math.Abs(s.Resistance) > s.Traction ? 0 : Math.Min(cap, curve.GetSpeedForForce(Math.Abs(s.Resistance), share));
+            s.Cap = BrakingSpeed(s, loaded ? behaviour.DefaultBrakingDistanceLoaded : behaviour.DefaultBrakingDistanceEmpty, cap);
+            return s;
+        }
+
+        /// <summary>
+        /// The highest speed (m/s) up to cap from which 100 % of the retard curve stops the truck on
+        /// the segment within the distance.
+        /// </summary>
+        private double BrakingSpeed(Stretch s, double distance, double cap)
+        {
+            if (s.Retard == null)
+                return 0;
+            const double dv = 0.05;
+            double travelled = 0;
+            for (double v = 0; v < cap; v += dv)
+            {
+                double decel = Gravity * (Force(s.Retard, v + dv / 2) + s.Resistance) / s.Mass;
+                if (decel <= 0)
+                    return v;
+                travelled += (v + dv / 2) * dv / decel;
+                if (travelled > distance)
+                    return v;
+            }
+            return cap;
+        }
+
+        /// <summary>
+        /// The highest speed (m/s) at the joint 'at' coming from previous and going on to next: the
+        /// speed for the deflection and, with lateral traction limits, √(friction × g × radius),
+        /// the radius being that of the circle through the three points in plan.
+        /// </summary>
+        private double TurnSpeed(AlmaPoint previous, AlmaPoint at, AlmaPoint next, Truck truck, bool loaded)
+        {
+            double angle = DeflectionAngle(previous, at, next);
+            double speed = Limit(double.PositiveInfinity, truck.GetSpeedByDeflection(loaded)?.interpolateSpeed(angle));
+            var limits = coreProperties.Limits;
+            if (!limits.LimitTractionToAllLateralAccelerations)
+                return speed;
+            double a = Math.Sqrt(Square(at.X - previous.X) + Square(at.Y - previous.Y));
+            double b = Math.Sqrt(Square(next.X - at.X) + Square(next.Y - at.Y));
+            double c = Math.Sqrt(Square(next.X - previous.X) + Square(next.Y - previous.Y));
+            double cross = Math.Abs((at.X - previous.X) * (next.Y - at.Y) - (at.Y - previous.Y) * (next.X - at.X));
+            double radius = cross > 1e-9 ? a * b * c / (2 * cross) : (angle > 90 ? 0 : double.PositiveInfinity);
+            return Math.Min(speed, Math.Sqrt((loaded ? limits.CoefficientForFrictionLoaded : limits.CoefficientForFrictionEmpty) * Gravity * radius));
+        }
+
+        private static double Square(double x) => x * x;
+
+        /// <summary>
+        /// The steps of the route from rest at its start to a stop at its end: each segment in steps
+        /// of at most StepLength, each step ending at the highest speed the truck reaches with the
+        /// usable rimpull (at most the traction and acceleration limits) and can still slow down
+        /// from, with the usable retard (at most the traction and deceleration limits), in time for
+        /// every lower limit ahead: a segment's top speed, a turn, the stop.
+        /// </summary>
+        private Route Drive(AlmaNet net, Route route, Truck truck, bool loaded)
+        {
+            if (route == null)
+                return null;
+            var limits = coreProperties.Limits;
+            bool behaviour = limits.EnabledPreferenceBehaviouralLinearAccelerations;
+            double maxAccel = behaviour ? (loaded ? limits.MaxAccelLoaded : limits.MaxAccelEmpty) / 3.6 : double.PositiveInfinity;
+            double maxDecel = behaviour ? (loaded ? limits.MaxDecelLoaded : limits.MaxDecelEmpty) / 3.6 : double.PositiveInfinity;
+
+            // the steps' segments and lengths, and the highest speed at each step's end
+            var steps = new List<(Stretch s, double length)>();
+            var top = new List<double>();
+            var p = route.Points;
+            for (int i = 0; i + 1 < p.Count; i++)
+            {
+                var s = Measure(net.GetSegment(p[i], p[i + 1]), p[i], p[i + 1], truck, loaded);
+                int n = Math.Max(1, (int)Math.Ceiling(s.Distance / StepLength));
+                if (i > 0)
+                    top[top.Count - 1] = Math.Min(Math.Min(top[top.Count - 1], s.Cap), TurnSpeed(p[i - 1], p[i], p[i + 1], truck, loaded));
+                for (int k = 0; k < n; k++)
+                {
+                    steps.Add((s, s.Distance / n));
+                    top.Add(s.Cap);
+                }
+            }
+            if (steps.Count == 0)
+                return route;
+            top[top.Count - 1] = 0;
+
+            // backwards: the speed at each step's end from which the truck can still slow in time
+            for (int j = steps.Count - 2; j >= 0; j--)
+            {
+                var (s, length) = steps[j + 1];
+                double decel = Math.Min(maxDecel, Gravity * (Math.Min(Force(s.Retard, top[j + 1]) * s.RetardShare, s.Traction) + s.Resistance) / s.Mass);
+                top[j] = Math.Min(top[j], Math.Sqrt(Square(top[j + 1]) + 2 * Math.Max(0, decel) * length));
+            }
+
+            // forwards from rest
+            double speed = 0;
+            for (int j = 0; j < steps.Count; j++)
+            {
+                var (s, length) = steps[j];
+                double accel = Math.Min(maxAccel, Gravity * (Math.Min(Force(s.Rimpull, speed) * s.RimpullShare, s.Traction) - s.Resistance) / s.Mass);
+                double end = Math.Min(Math.Sqrt(Math.Max(0, Square(speed) + 2 * accel * length)), top[j]);
+                if (end <= 0 && j + 1 < steps.Count)
+                    end = MinSpeed;
+                route.Legs.Add(Step(s, length, speed, end));
+                speed = end;
+            }
+            return route;
+        }
+
+        /// <summary>
+        /// A step from speed v0 to v1 over the length: its time, and the force (kg) it takes, over
+        /// the force the whole rimpull (propulsion) or retard (braking) curve gives at its mean speed.
+        /// </summary>
+        private SpeedTime Step(Stretch s, double length, double v0, double v1)
+        {
+            double time = v0 + v1 > 0 ? 2 * length / (v0 + v1) : length / MinSpeed;
+            double force = s.Mass * (Square(v1) - Square(v0)) / (2 * length * Gravity) + s.Resistance;
+            bool propulsion = force >= 0;
+            double available = Force(propulsion ? s.Rimpull : s.Retard, (v0 + v1) / 2);
+            double load = available > 0 ? Math.Min(1, Math.Abs(force) / available) : 1;
             var loadFactors = new SpeedTime.LoadFactors(new[] { propulsion ? load : 0 }, new[] { propulsion ? 0 : load });
-            return new SpeedTime(from, distance, new TimeSeries(time), new SpeedTime.SpeedState(propulsion, loadFactors, new SpeedTime.SpeedValues(speed)));
+            return new SpeedTime(s.From, length, new TimeSeries(time), new SpeedTime.SpeedState(propulsion, loadFactors, new SpeedTime.SpeedValues(v1)));
         }
 
         private static double Limit(double speed, double? limit)
@@ -199,13 +336,18 @@ namespace ALMACore.UiHelper
         }
 
         /// <summary>
-        /// The force asked for over the force the whole curve gives at the speed, at most 1.
+        /// The force (kg) the whole curve gives at the speed (m/s); 0 without a curve. Under the
+        /// maximum mechanical braking speed a retard curve gives its highest point below that speed.
         /// </summary>
-        private static double LoadFactor(RimpullTable curve, double force, double speed)
+        private double Force(RimpullTable curve, double speed)
         {
+            if (curve == null)
+                return 0;
             var points = curve.GetSpeedForcePoints().OrderBy(p => p.Speed).ThenByDescending(p => p.Force).ToArray();
-            double available = Interpolation.Linear(points, p => p.Speed, p => p.Force, speed * 3.6);
-            return available > 0 ? Math.Min(1, force / available) : 1;
+            double mechanical = coreProperties.Limits.MinMechanicalBrakingSpeed * 3.6;
+            if (curve.IsRetard && speed * 3.6 < mechanical && points.Any(p => p.Speed < mechanical))
+                return points.Where(p => p.Speed < mechanical).Max(p => p.Force);
+            return Interpolation.Linear(points, p => p.Speed, p => p.Force, speed * 3.6);
         }
 
         /// <summary>

@@ -147,7 +147,6 @@ namespace ALMACore.UiHelper
             try
             {
                 int digits = netProperties.Points.RoundDigits;
-                double rr = netProperties.Global.GlobalRollingResistance;
                 var (resp, net) = await Task.Run(() =>
                 {
                     var haulNet = new HaulNetwork();
@@ -165,7 +164,7 @@ namespace ALMACore.UiHelper
                             return (read.Response, (AlmaNet)null);
                         haulNet.Locations.AddRange(read.locations);
                     }
-                    return (UiResponse.Success(), haulNet.ToAlmaNet(rr));
+                    return (UiResponse.Success(), haulNet.ToAlmaNet());
                 });
                 if (!resp.OK)
                     return Failed(resp.Message, progress);
@@ -183,7 +182,7 @@ namespace ALMACore.UiHelper
         public async Task<(UiResponse Response, AlmaNet network)> UIHelper_IO_GetAlmaNetworkFromFile(string path, SegmentMappings map, ALMAProgressHelper progress, Logger log)
         {
             var (resp, haulNet) = await UIHelper_IO_GetNetworkFromFile(path, map, progress, log);
-            return (resp, haulNet?.ToAlmaNet(netProperties.Global.GlobalRollingResistance));
+            return (resp, haulNet?.ToAlmaNet());
         }
 
         /// <summary>
@@ -230,7 +229,7 @@ namespace ALMACore.UiHelper
         {
             if (almaNet == null)
                 return (NoNetwork(), null);
-            return (UiResponse.Success(), almaNet.ToReadOnly());
+            return (UiResponse.Success(), almaNet.ToReadOnly(netProperties.Global.GlobalRollingResistance));
         }
 
         public Task<(UiResponse Response, HaulSegmentRestrictionFlag[] list)> GetGlobalAlmaFlags(ALMAProgressHelper progress, Logger log)
@@ -301,7 +300,7 @@ namespace ALMACore.UiHelper
         {
             if (almaNet == null)
                 return NoNetwork();
-            if (!almaNet.JoinSegment(from, to, name, netProperties.Global.GlobalRollingResistance))
+            if (!almaNet.JoinSegment(from, to, name, null))
                 return UiResponse.Failure($"Cannot join {from} to {to}");
             return UiResponse.Success("Segment joined");
         }

@@ -64,9 +64,10 @@ namespace ALMACore.HaulNet.Optimiser
             public AlmaSegmentName Name { get; set; } = AlmaSegmentName.Default;
             public SegmentRoadType RoadType { get; set; }
             /// <summary>
-            /// As a fraction: 0.02 is 2 % of effective grade.
+            /// As a fraction: 0.02 is 2 % of effective grade; null when the segment has none of its
+            /// own and takes the default one.
             /// </summary>
-            public double RollingResistance { get; set; }
+            public double? RollingResistance { get; set; }
             public HaulSegmentFlagList Flags { get; set; } = new HaulSegmentFlagList();
 
             [JsonIgnore]
@@ -139,7 +140,7 @@ namespace ALMACore.HaulNet.Optimiser
         /// Joins a and b. Joining an existing segment only renames it. A point cannot be joined to
         /// itself.
         /// </summary>
-        public bool JoinSegment(AlmaPoint a, AlmaPoint b, AlmaSegmentName name, double rollingResistance)
+        public bool JoinSegment(AlmaPoint a, AlmaPoint b, AlmaSegmentName name, double? rollingResistance)
         {
             if (a == null || b == null || a.Equals(b))
                 return false;
@@ -292,9 +293,10 @@ namespace ALMACore.HaulNet.Optimiser
         }
 
         /// <summary>
-        /// A copy of the network's read-out for the tables and trees.
+        /// A copy of the network's read-out for the tables and trees; a segment without a rolling
+        /// resistance of its own shows the default one.
         /// </summary>
-        public ReadOnlyAlmaNet ToReadOnly()
+        public ReadOnlyAlmaNet ToReadOnly(double defaultRollingResistance)
         {
             var net = new ReadOnlyAlmaNet
             {
@@ -319,7 +321,7 @@ namespace ALMACore.HaulNet.Optimiser
                 net.SegmentFlags[s.Key] = new HaulSegmentFlagList(s.Flags.Select(f => f.Clone()));
                 net.SegmentPropulsionOptions[s.Key] = HaulSegmentPropulsionOption.GetDefault(s.RoadType);
                 net.RoadTypes[s.Key] = s.RoadType;
-                net.RollingResistance[s.Key] = s.RollingResistance;
+                net.RollingResistance[s.Key] = s.RollingResistance ?? defaultRollingResistance;
             }
             return net;
         }
