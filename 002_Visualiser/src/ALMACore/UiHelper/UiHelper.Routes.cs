@@ -120,9 +120,16 @@ namespace ALMACore.UiHelper
                     var segment = net.GetSegment(at, next);
                     if (IsClosed(segment, flags, loaded))
                         continue;
-                    var stretch = Measure(segment, at, next, truck, loaded);
-                    double step = costFunction == AlmaNet.PathFindingCostFunction.Distance ? stretch.Distance
-                        : stretch.Distance / Math.Max(previous == null ? stretch.Cap : Math.Min(stretch.Cap, TurnSpeed(previous, at, next, truck, loaded)), MinSpeed);
+                    double step;
+                    if (costFunction == AlmaNet.PathFindingCostFunction.Distance)
+                    {
+                        AlmaString.ComputeSlopeAndDistances(at, next, out _, out step);
+                    }
+                    else
+                    {
+                        var stretch = Measure(segment, at, next, truck, loaded);
+                        step = stretch.Distance / Math.Max(previous == null ? stretch.Cap : Math.Min(stretch.Cap, TurnSpeed(previous, at, next, truck, loaded)), MinSpeed);
+                    }
                     var state = (at, next);
                     double cost = current.cost + step;
                     if (best.TryGetValue(state, out double known) && known <= cost)
