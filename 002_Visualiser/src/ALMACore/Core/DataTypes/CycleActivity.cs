@@ -1,7 +1,7 @@
 namespace ALMACore.Core.DataTypes
 {
     /// <summary>
-    /// One leg of a haul cycle, loaded or empty: how long each of its segments takes.
+    /// One leg of a haul cycle, loaded or empty: how long each of its steps takes.
     /// </summary>
     public class CycleActivity
     {

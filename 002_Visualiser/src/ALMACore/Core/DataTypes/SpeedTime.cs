@@ -3,9 +3,9 @@ using ALMACore.HaulNet.Optimiser;
 namespace ALMACore.Core.DataTypes
 {
     /// <summary>
-    /// How a truck drives one segment of a route: where the segment starts, its length in metres,
-    /// the time it takes in seconds and the speed (m/s) it is driven at, with the share of the
-    /// rimpull or retard curve that speed uses.
+    /// How a truck drives one step of a route: where the step's segment starts, the step's length
+    /// in metres, the time it takes in seconds and the speed (m/s) at its end, with the share of the
+    /// rimpull or retard curve it uses.
     /// </summary>
     public class SpeedTime
     {
@@ -23,7 +23,7 @@ namespace ALMACore.Core.DataTypes
         }
 
         /// <summary>
-        /// The speed and whether the truck drives (propulsion) or holds back (braking) to keep it.
+        /// The speed and whether the truck drives (propulsion) or holds back (braking) to reach it.
         /// </summary>
         public class SpeedState
         {
