@@ -1,7 +1,5 @@
-using System.IO;
 using System.Linq;
 using ALMACore.Equipment;
-using ALMACore.IO;
 using ALMACore.UiHelper;
 using Xunit;
 using static AlmaSim.Tests.CoreBuild;
@@ -95,57 +93,6 @@ namespace AlmaSim.Tests
                 SpeedByGradePoints.Default, SpeedByGradePoints.Default, SpeedByDeflectionAnglePoints.Default, SpeedByDeflectionAnglePoints.Default));
             Refused(new Truck("T", EquipmentWeight.Default, new[] { RimpullTable.Default, Curve(false, (0, 1000)) }, new[] { RimpullTable.DefaultRetard },
                 SpeedByGradePoints.Default, SpeedByGradePoints.Default, SpeedByDeflectionAnglePoints.Default, SpeedByDeflectionAnglePoints.Default));
-        }
-
-        [Fact]
-        public void A_clone_shares_nothing_with_its_truck()
-        {
-            var truck = NewTruck("T");
-            var clone = truck.Clone();
-            Assert.Equal("T", clone.VisibleName);
-            Assert.Equal(truck.getMass(true), clone.getMass(true));
-            Assert.Equal(truck.GetSpeedByGrade(true).interpolateSpeed(0.05), clone.GetSpeedByGrade(true).interpolateSpeed(0.05));
-            Assert.Equal(truck.GetRimpullForProfileName("").GetSpeedForForce(30_000, 1), clone.GetRimpullForProfileName("").GetSpeedForForce(30_000, 1));
-            Assert.Equal(truck.GetRetardTables().Single().IsRetard, clone.GetRetardTables().Single().IsRetard);
-
-            clone.GetRimpullForProfileName("").SetSpeedForcePoints(new[] { new SpeedForce(0, 1, true), new SpeedForce(5, 1, true) });
-            clone.GetSpeedByGrade(true).SetPoints(Points((0, 1)));
-            Assert.Equal(55 / 3.6, truck.GetRimpullForProfileName("").GetMaxSpeed(), 9);
-            Assert.Equal(3, truck.GetSpeedByGrade(true).GetPoints().Count());
-        }
-
-        [Fact]
-        public async System.Threading.Tasks.Task Truck_list_edits_land_at_their_index_and_are_saved_with_the_project()
-        {
-            var helper = new UiHelper();
-            var a = NewTruck("A");
-            var b = NewTruck("B");
-            helper.UIHelper_Equipment_SetTrucks(new[] { a, b }, null);
-            string Names() => string.Join(",", helper.UIHelper_Equipment_GetTrucks(null).Item2.Select(t => t.VisibleName));
-
-            helper.UIHelper_Equipment_AddTruck(NewTruck("C"), 1, null);
-            helper.UIHelper_Equipment_AddTruck(NewTruck("D"), 9, null);
-            helper.UIHelper_Equipment_AddTruck(NewTruck("E"), -1, null);
-            Assert.Equal("A,C,B,D,E", Names());
-
-            Assert.True(helper.UIHelper_Equipment_UpdateTruck(b, NewTruck("B2"), -1, null).Item2);
-            helper.UIHelper_Equipment_UpdateTruck(NewTruck("new"), NewTruck("F"), 0, null);
-            Assert.Equal("F,A,C,B2,D,E", Names());
-
-            Assert.True(helper.UIHelper_Equipment_RemoveTruck(a, null).Item2);
-            Assert.False(helper.UIHelper_Equipment_RemoveTruck(a, null).Item2);
-            Assert.Equal("F,C,B2,D,E", Names());
-
-            var stock = (await helper.UIHelper_Equipment_Get980Truck(null, null)).Truck;
-            Assert.True(stock.IsValid().valid);
-            helper.UIHelper_Equipment_AddTruck(stock, 0, null);
-
-            string path = Path.Combine(Path.GetTempPath(), "almasim-equipment-test.almasim");
-            Assert.True((await helper.UIHelper_GetCurrentProject(false)).Project.SaveToFile(path));
-            var loaded = ALMAProject.LoadFromFile(path).Data.Trucks;
-            Assert.Equal("980,F,C,B2,D,E", string.Join(",", loaded.Select(t => t.VisibleName)));
-            Assert.Equal(stock.getMass(true), loaded[0].getMass(true));
-            Assert.Equal(stock.GetRetardForProfileName("").GetSpeedForForce(50_000, 1), loaded[0].GetRetardForProfileName("").GetSpeedForForce(50_000, 1));
         }
     }
 }

@@ -45,10 +45,14 @@ namespace AlmaSim.Tests
         [Fact]
         public void DuplicateTruckInsertsTheCloneAtTheSelectedRow()
         {
-            string output = PlayerRun.Run(Start + AddTruck("T1") + AddTruck("T2") +
+            string output = PlayerRun.Run(Start + "click AddTruckButton\nset TruckNameField T1\nset RearLoadedField 235\nclick OkButton\nwait 0.3\n" + AddTruck("T2") +
                 "select T1 0\nclick DuplicateTruckButton\nwait 0.3\ndump TruckSection\nquit\n");
 
-            Assert.Equal(new[] { "T1", "T1", "T2" }, TruckRows(output).Select(r => r[0]));
+            string[][] rows = TruckRows(output);
+            Assert.Equal(new[] { "T1", "T1", "T2" }, rows.Select(r => r[0]));
+            // the clone has its truck's weights and tables, not the editor's defaults
+            Assert.Equal("200.0", rows[0][1]);
+            Assert.Equal(rows[0], rows[1]);
         }
 
         [Fact]
