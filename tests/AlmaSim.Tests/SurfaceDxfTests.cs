@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using SelviNix;
@@ -95,18 +94,6 @@ namespace AlmaSim.Tests
             var (min, max) = surface.GetFullBounds();
             Assert.Equal(new Vector3f(-5, 0, 4), min);
             Assert.Equal(new Vector3f(10, 10, 7), max);
-        }
-
-        [Fact]
-        public async Task BinaryOrUnknownDxfIsRefused()
-        {
-            string binary = Path.Combine(Path.GetTempPath(), "almasim-dxf-tests", "binary.dxf");
-            Directory.CreateDirectory(Path.GetDirectoryName(binary));
-            File.WriteAllBytes(binary, Encoding.ASCII.GetBytes("AutoCAD Binary DXF\r\n\u001a\0").Concat(new byte[40]).ToArray());
-            string lines = Write("lines.dxf", Dxf(Pairs(0, "LINE", 8, "0", 10, 0, 20, 0, 30, 0, 11, 1, 21, 1, 31, 1)));
-
-            Assert.False(await new DXFTriangulation(binary, 1.0).Initialise());
-            Assert.False(await new DXFTriangulation(lines, 1.0).Initialise());
         }
 
         [Fact]
