@@ -143,53 +143,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => !c.m_Destroyed && type.IsInstanceOfType(c));
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed).OfType<T>().ToArray();
-
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
-        public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
-        {
-            var result = new List<T>();
-            Collect(this, includeInactive, result);
-            return result.ToArray();
-        }
-
-        private static void Collect<T>(GameObject go, bool includeInactive, List<T> result)
-        {
-            if (!includeInactive && !go.activeInHierarchy)
-            {
-                return;
-            }
-            result.AddRange(go.GetComponents<T>());
-            foreach (Transform child in go.m_Transform.m_Children)
-            {
-                Collect(child.m_GameObject, includeInactive, result);
-            }
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                T c = t.m_GameObject.GetComponent<T>();
-                if (c != null)
-                {
-                    return c;
-                }
-            }
-            return default;
-        }
-
         // ---- find ----
 
         /// <summary>The first active GameObject with this name, or a path "A/B/C" from a root ("/A/B" too).</summary>
@@ -216,8 +169,5 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag) =>
-            EngineHost.objects.FirstOrDefault(go => !go.m_Destroyed && go.activeInHierarchy && go.m_Tag == tag);
     }
 }
