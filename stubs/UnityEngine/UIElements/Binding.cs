@@ -114,9 +114,6 @@ namespace UnityEngine.UIElements
             binding.MarkDirty();
         }
 
-        public Binding GetBinding(BindingId bindingId) =>
-            m_Bindings != null && m_Bindings.TryGetValue(bindingId, out Binding b) ? b : null;
-
         public void ClearBindings() => m_Bindings?.Clear();
 
         internal bool HasBindings => m_Bindings != null && m_Bindings.Count > 0;

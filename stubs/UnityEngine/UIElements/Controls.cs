@@ -641,13 +641,5 @@ namespace UnityEngine.UIElements
         public override VisualElement contentContainer => m_Content;
         public Scroller verticalScroller { get; }
         public Scroller horizontalScroller { get; }
-
-        public void ScrollTo(VisualElement child)
-        {
-            if (child != null && m_Content.Contains(child))
-            {
-                verticalScroller.value = child.worldBound.y - m_Content.worldBound.y;
-            }
-        }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UI Toolkit's UQuery: Q/Query by type, name and USS classes over an element and its descendants
-// (depth first, the element itself included), with UQueryBuilder's ToList/First/Last/AtIndex/ForEach/Where.
+// (depth first, the element itself included), with UQueryBuilder's ToList/First/Last/ForEach/Where.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -67,8 +67,6 @@ namespace UnityEngine.UIElements
         public T First() => Matches().FirstOrDefault();
 
         public T Last() => Matches().LastOrDefault();
-
-        public T AtIndex(int index) => Matches().ElementAtOrDefault(index);
 
         public void ForEach(Action<T> funcCall)
         {

@@ -22,14 +22,6 @@ namespace UnityEngine.UIElements
                 focusController.SwitchFocus(this);
             }
         }
-
-        public virtual void Blur()
-        {
-            if (focusController?.focusedElement == this)
-            {
-                focusController.SwitchFocus(null);
-            }
-        }
     }
 
     /// <summary>The panel's focus: sends FocusOut, FocusIn, Blur and Focus when the focused element changes.</summary>
@@ -333,8 +325,6 @@ namespace UnityEngine.UIElements
             return null;
         }
 
-        public T GetFirstOfType<T>() where T : class => this as T ?? GetFirstAncestorOfType<T>();
-
         // ---- panel ----
 
         public IPanel panel => m_Panel;
@@ -425,8 +415,6 @@ namespace UnityEngine.UIElements
         public Rect layout => m_Layout;
 
         public Rect worldBound => m_WorldBound;
-
-        public Rect contentRect => new Rect(0, 0, m_Layout.width, m_Layout.height);
 
         public Vector2 WorldToLocal(Vector2 p) => p - m_WorldBound.position;
 

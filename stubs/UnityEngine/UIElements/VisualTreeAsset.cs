@@ -49,14 +49,9 @@ namespace UnityEngine.UIElements
             Resources.RegisterLoader(LoadFromResources);
         }
 
-        /// <summary>The folder that holds 002_Visualiser: ALMASIM_ROOT, else the first parent of the working or base directory that has it.</summary>
+        /// <summary>The folder that holds 002_Visualiser: the first parent of the working or base directory that has it.</summary>
         internal static string ProjectRoot()
         {
-            string env = Environment.GetEnvironmentVariable("ALMASIM_ROOT");
-            if (!string.IsNullOrEmpty(env))
-            {
-                return env;
-            }
             foreach (string start in new[] { Directory.GetCurrentDirectory(), AppDomain.CurrentDomain.BaseDirectory })
             {
                 for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
