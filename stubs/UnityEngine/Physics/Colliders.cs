@@ -187,11 +187,7 @@ namespace UnityEngine
                 float facing = Vector3.Dot(d, n);
                 if (facing >= 0f)
                 {
-                    if (!Physics.queriesHitBackfaces)
-                    {
-                        continue;
-                    }
-                    n = -n;
+                    continue;
                 }
                 Vector3 offset = n * r;
                 if (RayTriangle(o, d, a + offset, b + offset, c + offset, out float tt) && tt < t)

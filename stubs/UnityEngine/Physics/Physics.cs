@@ -24,9 +24,6 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
 
-        /// <summary>Whether mesh triangles are also hit from their back side (Unity's default: no).</summary>
-        public static bool queriesHitBackfaces { get; set; }
-
         private static IEnumerable<Collider> Colliders(int layerMask)
         {
             foreach (GameObject go in EngineHost.objects.ToArray())
@@ -45,9 +42,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask);
@@ -55,16 +49,11 @@ namespace UnityEngine
             return hits.Length > 0;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
-            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-
-        public static RaycastHit[] RaycastAll(Ray ray) => RaycastAll(ray, float.PositiveInfinity, DefaultRaycastLayers);
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => RaycastAll(ray, maxDistance, DefaultRaycastLayers);
 
         /// <summary>Every collider the ray meets within maxDistance, nearest first.</summary>
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => SphereCastAll(ray, 0f, maxDistance, layerMask);
 
-        public static RaycastHit[] SphereCastAll(Ray ray, float radius) => SphereCastAll(ray, radius, float.PositiveInfinity, DefaultRaycastLayers);
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance) => SphereCastAll(ray, radius, maxDistance, DefaultRaycastLayers);
 
         /// <summary>
