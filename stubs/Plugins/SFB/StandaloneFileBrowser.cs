@@ -7,14 +7,11 @@ namespace SFB
 {
     public class StandaloneFileBrowser
     {
-        /// <summary>Where the answer line comes from (standard input unless a host sets its own reader).</summary>
-        public static Func<string> ReadLine = () => Console.In.ReadLine();
-
         private static string[] Ask(string kind, string title, string extension, string detail)
         {
             Console.Out.WriteLine($"[{kind}] {title} (filter: {(string.IsNullOrEmpty(extension) ? "*" : "*." + extension)}){detail}");
             Console.Out.Flush();
-            string line = ReadLine();
+            string line = Console.In.ReadLine();
             return string.IsNullOrWhiteSpace(line)
                 ? new string[0]
                 : line.Split(';').Select(p => p.Trim()).Where(p => p.Length > 0).ToArray();

@@ -43,7 +43,6 @@ namespace XCharts.Runtime
         public string serieName { get; set; }
         public int index { get; internal set; }
         public List<SerieData> data { get; } = new List<SerieData>();
-        public int dataCount => data.Count;
     }
 
     public class Line : Serie
