@@ -781,7 +781,7 @@ public class ALMA
         {
             return names;
         }
-        // On failure, every segment reads as Road.
+        // On failure, every segment reads as Standard.
         return segments.Select(s => SegmentRoadType.Standard).ToArray();
     }
 

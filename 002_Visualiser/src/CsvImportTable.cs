@@ -574,9 +574,9 @@ public class CsvImportTable
 
         int output = arg.insertAtIndex;
 
-        // A drop is accepted when the types match exactly, or when the target field is String or
-        // Time, which take any input type. The same rule is checked in the drag update so the drop
-        // cursor agrees with the result.
+        // A drop is accepted when the types match exactly, when the target field is String or
+        // Time, which take any input type, or when an Integer column goes on a Double field. The
+        // same rule is checked in the drag update so the drop cursor agrees with the result.
         if (map.GetColumnMapTypes()[output] == inputTuple.Item3
             || map.GetColumnMapTypes()[output] == GenericCsvColumnMappingsColumnType.String
             || map.GetColumnMapTypes()[output] == GenericCsvColumnMappingsColumnType.Time

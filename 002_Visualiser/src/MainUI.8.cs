@@ -697,8 +697,8 @@ public partial class MainUI : MonoBehaviour {
     {
         simulationHelper.ClearSelection();
         QueueSimulationDropDownListRebuild();
-        // Selection is cleared first and always. A rebuild is queued only when there were results
-        // to remove.
+        // The selection is cleared and the lists rebuilt every time. A results rebuild is queued
+        // only when there were results to remove.
         if(SimulationElements == null || SimulationElements.Count == 0) return;
         SimulationElements = new List<SimulationDataClass>();
         QueueSimulationResultRebuild();
