@@ -172,7 +172,7 @@ public class CameraRigController : MonoBehaviour
     {
         // Key spins always orbit the model centre, never a picked pivot.
         ResetRotationPivotPoint();
-        Rotate(delta, EQKeyRotateScalar, EQKeyRotateScalar);
+        Rotate(delta, EQKeyRotateScalar, EQKeyRotateScalar, RotatePivotCentrePoint);
     }
 
 
@@ -222,7 +222,7 @@ public class CameraRigController : MonoBehaviour
     public void SetRotationPivotPoint(Vector3 worldPoint)
     {
         // When rotation is set to happen at the camera, the pivot is left unchanged and this call
-        // does nothing.
+        // does nothing: a mouse rotation then turns about the camera's own position.
         if (CameraUiProperties.mouse1RotateAtCamera.Value == false)
         {
             RotatePivotCentrePoint = worldPoint;
@@ -233,7 +233,7 @@ public class CameraRigController : MonoBehaviour
 
     public void RotateByMouse(Vector2 delta)
     {
-        Rotate(delta, mouse1xRotateScalar, mouse1yRotateScalar);
+        Rotate(delta, mouse1xRotateScalar, mouse1yRotateScalar, CameraUiProperties.mouse1RotateAtCamera.Value ? transform.position : RotatePivotCentrePoint);
     }
 
 
@@ -242,7 +242,7 @@ public class CameraRigController : MonoBehaviour
     /// rotation is applied to the offset and the orientation so the camera orbits the pivot and
     /// keeps aiming the same way relative to it.
     /// </summary>
-    void Rotate(Vector2 delta, float xScalar, float yScalar)
+    void Rotate(Vector2 delta, float xScalar, float yScalar, Vector3 pivot)
     {
         if (MainUI.showContextMenu)
         {
@@ -258,12 +258,12 @@ public class CameraRigController : MonoBehaviour
         Quaternion combined = xRotation * yRotation;
 
         // Rotate around the pivot point
-        Vector3 offsetFromPivot = transform.position - RotatePivotCentrePoint;
+        Vector3 offsetFromPivot = transform.position - pivot;
         offsetFromPivot = combined * offsetFromPivot;
 
         // Apply the combined rotation and reposition
         transform.rotation = combined * transform.rotation;
-        transform.position = RotatePivotCentrePoint + offsetFromPivot;
+        transform.position = pivot + offsetFromPivot;
     }
 
     public void RotateToFace(Vector3 direction)

@@ -4,7 +4,7 @@
 public enum Mouse1AlternativeMode
 {
     None,
-    Select,
+    Select = None,
     ZoomIn,
     ZoomOut,
     Rotate,

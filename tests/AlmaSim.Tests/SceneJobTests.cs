@@ -43,14 +43,14 @@ namespace AlmaSim.Tests
             string output = Run(Click(428, 589) + "dump NodeSegmentInfo\n" + Click(757, 470) + "dump NodeSegmentInfo\n" +
                 "key ControlButton down\n" + Click(428, 589) + "key ControlButton up\nscene\n" +
                 "pointer ScenePanel down 1100 300 0\npointer ScenePanel move 1050 350 0\npointer ScenePanel move 1000 400 0\npointer ScenePanel up 1000 400 0\nscene\n" +
-                "pointer ScenePanel down 1000 300 0\npointer ScenePanel move 1100 400 0\npointer ScenePanel up 1100 400 0\nscene\n");
+                "click ToolsSelectToggle\npointer ScenePanel down 1000 300 0\npointer ScenePanel move 1100 400 0\npointer ScenePanel up 1100 400 0\nscene\n");
 
             Assert.Matches("NodeTypeLabel \"Junction\"\\s+Label #NodeXLabel \"0.000\"\\s+Label #NodeYLabel \"0.000\"\\s+Label #NodeZLabel \"100.000\"\\s+VisualElement #SegmentInfo \\[hidden\\]", output);
             Assert.Matches("NodeInfo \\[hidden\\]\\s+VisualElement #SegmentInfo\\s+Label #SegmentNameLabel \"Ramp1\"\\s+Label #SegmentGroupNameLabel \"Default\"\\s+" +
                 "Label #SegmentTypeLabel \"Standard\"\\s+Label #SegmentLengthLabel \"2291.3m\"\\s+Label #SegmentSlopeLabel \"22.36%\"\\s+Label #SegmentRRLabel \"2.00%\"\\s+Label #SegmentConnectionsLabel \"1\"", output);
             string[] scenes = Scenes(output);
             Assert.Equal(new[] { "selectedPointMaterial", "selectedSegmentMaterial", "pointMaterial" }, new[] { Node0, Ramp, Node1 }.Select(p => Material(scenes[0], p)));
-            // dragged up and left: only what lies inside; down and right: also what the rectangle touches
+            // dragged up and left: only what lies inside; down and right (with Select clicked): also what the rectangle touches
             Assert.Equal(new[] { "pointMaterial", "steepSegmentMaterial", "steepSegmentMaterial", "selectedPointMaterial" }, new[] { Node0, Ramp, Haul, Node1 }.Select(p => Material(scenes[1], p)));
             Assert.Equal(new[] { "pointMaterial", "selectedSegmentMaterial", "selectedSegmentMaterial", "selectedPointMaterial" }, new[] { Node0, Ramp, Haul, Node1 }.Select(p => Material(scenes[2], p)));
         }
