@@ -113,8 +113,8 @@ public partial class MainUI : MonoBehaviour
 
         // Create all Bottom element-based panels
         MainBottomTabView = MainBottomElement.Q<TabView>();
-        // Found by USS class, not by name, because the built-in TabView viewport carries no name.
-        MainBottomTabViewHeader = MainBottomTabView.Q<VisualElement>(null, "unity-tab-view__content-viewport");
+        // Found by USS class, not by name, because the built-in TabView header container carries no name.
+        MainBottomTabViewHeader = MainBottomTabView.Q<VisualElement>(null, "unity-tab-view__header-container");
         
         MainBottomAnalyticsTab = MainBottomElement.Q<VisualElement>("AnalyticsTab");
         // Find with GameObject.Find skips inactive objects, so a separate lookup is used for the
