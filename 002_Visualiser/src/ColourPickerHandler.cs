@@ -66,8 +66,6 @@ public class ColourPickerHandler
 
         // Set Colour Pointer position based on the colour
         ColorPointer.style.position = Position.Absolute;
-        // GetXFromColor scales by 149, while GetRGBA divides by 150, so a round trip shifts hue
-        // slightly, e.g. hue 1 becomes 149/150.
         ColorPointer.style.left = GetXFromColor(color, 150);
         ColorPointer.style.display = DisplayStyle.Flex;
 
@@ -78,8 +76,8 @@ public class ColourPickerHandler
 
         // Set 2D spectrum Pointer position based on the Brightness and Saturation from the HSV values
         SaturationBrightnessPointer.style.position = Position.Absolute;
-        SaturationBrightnessPointer.style.left = (1f - v) * 150f;
-        SaturationBrightnessPointer.style.top = s * 150f;
+        SaturationBrightnessPointer.style.left = s * 150f;
+        SaturationBrightnessPointer.style.top = (1f - v) * 150f;
         SaturationBrightnessPointer.style.display = DisplayStyle.Flex;
 
         // Rebuilds the preview texture and hex text from the restored state and pushes the colour
@@ -175,7 +173,7 @@ public class ColourPickerHandler
         }
         else
         {
-            ColorSliderStartDrag = false;
+            ColorBoxStartDrag = false;
         }
     }
 
@@ -390,6 +388,6 @@ public class ColourPickerHandler
     {
         Color.RGBToHSV(color, out var hue, out _, out _);
         
-        return Mathf.RoundToInt(hue * (textureWidth - 1));
+        return Mathf.RoundToInt(hue * textureWidth);
     }
 }
