@@ -69,7 +69,7 @@ namespace AlmaSim.Tests
             Assert.Matches(@"HexField 'Hex' = (?!00FF00FF)\w+\n(.*\n)*.*HexField 'Hex' = 00FF00FF\n", output);
             // the hue drag goes on over the box to the strip's end; reopened, the colour keeps its markers and its hex
             string[] marks = Regex.Matches(output, @"^(Pointer|SatBriPicker|TextField #HexField) .*$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Value).Skip(2).ToArray();
-            Assert.StartsWith("Pointer 1080 ", marks[0]);
+            Assert.StartsWith("Pointer 1892 ", marks[0]);
             Assert.Equal(marks.Take(3), marks.Skip(3));
             Assert.Contains("Exception: System.EntryPointNotFoundException", output);
             Assert.Contains("MaximumButton_clicked", output);

@@ -16,12 +16,15 @@ namespace AlmaSim.Tests
         public void HoveringAnElementWithATooltipShowsItBelowThePointerAfterHalfASecond()
         {
             string output = PlayerRun.Run(OpenNetwork + "click ImportSegmentsCsvButton\nclick impSeg_bottomSec_importCancelBtn\nwait 0.5\n" +
-                "bounds MaximiseApplicationButton\npointer MaximiseApplicationButton move 50% 50%\nwait 0.1\ndump Tooltip\nwait 0.6\ndump Tooltip\nbounds Tooltip\nquit\n").Replace("\r", "");
+                "bounds ToolsRedoButton\npointer ToolsRedoButton move 50% 50%\nwait 0.1\ndump Tooltip\nwait 0.6\ndump Tooltip\nbounds Tooltip\n" +
+                "pointer MaximiseApplicationButton move 50% 50%\nwait 0.6\ndump Tooltip\nquit\n").Replace("\r", "");
 
-            Assert.Contains("MaximiseApplicationButton 0 18 1920 18\n", output);
+            Assert.Contains("ToolsRedoButton 0 18 1920 18\n", output);
             string[] tips = output.Split(new[] { "VisualElement #Tooltip" }, System.StringSplitOptions.None);
             Assert.StartsWith(" [hidden]", tips[1]);
-            Assert.StartsWith("\n  Label #TooltipLabel \"Maximise\"", tips[2]);
+            Assert.StartsWith("\n  Label #TooltipLabel \"Redo (Ctrl+Y)\"", tips[2]);
+            // a left panel button over the scene shows its own
+            Assert.StartsWith("\n  Label #TooltipLabel \"Maximise\"", tips[3]);
             Assert.Contains("\nTooltip 960 48 ", output);
         }
 
