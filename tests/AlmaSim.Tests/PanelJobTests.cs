@@ -39,11 +39,13 @@ namespace AlmaSim.Tests
                 + "pointer MainBottomResizer down 100 700\npointer MainBottomResizer move 100 600\npointer MainBottomResizer up 100 600\nbounds MainBottom\n"
                 + "click EngineToggle\nbounds MainRight\npointer MainRightResizer down 500 500\npointer MainRightResizer move 400 500\npointer MainRightResizer up 400 500\nbounds MainRight\n"
                 + "click errorToggle\nclick warningToggle\ndump ConsolePanel\nclick ClearConsoleButton\ndump ConsolePanel\n"
-                + "click unity-tab__header\ndump MainBottomResizer\nquit\n");
+                + "click unity-tab__header\ndump MainBottomResizer\nbounds MainBottom\nbounds unity-tab__header\nquit\n");
 
             float[] heights = Sizes(output, "MainBottom", 3), widths = Sizes(output, "MainRight", 2);
             Assert.True(heights[1] > heights[0] + 50, string.Join(" ", heights));
             Assert.True(widths[1] > widths[0] + 50, string.Join(" ", widths));
+            // collapsed, the panel is as high as its tab header
+            Assert.Equal(Sizes(output, "unity-tab__header", 3).Single(), heights.Last());
             // errors (the window title's failure among them) and warnings hidden, then all cleared
             int first = output.IndexOf("ScrollView #ConsolePanel"), second = output.IndexOf("ScrollView #ConsolePanel", first + 1);
             string filtered = output.Substring(first, second - first);
@@ -59,10 +61,16 @@ namespace AlmaSim.Tests
         {
             string output = PlayerRun.Run("wait 1\nclick CameraToggle\nclick PointsButton\nset HexField 00FF00FF\nclick OkBut\ndump ColorWheelPanel\n"
                 + "click SegmentsButton\ndump HexField\nclick CancelBut\nclick PointsButton\ndump HexField\n"
+                + "pointer ColourWheel down 0% 0%\npointer PreviewPanel move 100% 0%\npointer PreviewPanel up 100% 0%\npointer PreviewPanel down 62.5% 0%\npointer PreviewPanel move 62.5% 0%\n"
+                + "pointer PreviewPanel up 62.5% 0%\nbounds Pointer\nbounds SatBriPicker\ndump HexField\nclick OkBut\nclick PointsButton\nbounds Pointer\nbounds SatBriPicker\ndump HexField\n"
                 + "click MaximiseApplicationButton\nclick MinimiseApplicationButton\nclick ExitApplicationButton\ndump\n");
 
             Assert.Contains("VisualElement #ColorWheelPanel [hidden]", output);
             Assert.Matches(@"HexField 'Hex' = (?!00FF00FF)\w+\n(.*\n)*.*HexField 'Hex' = 00FF00FF\n", output);
+            // the hue drag goes on over the box to the strip's end; reopened, the colour keeps its markers and its hex
+            string[] marks = Regex.Matches(output, @"^(Pointer|SatBriPicker|TextField #HexField) .*$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Value).Skip(2).ToArray();
+            Assert.StartsWith("Pointer 1892 ", marks[0]);
+            Assert.Equal(marks.Take(3), marks.Skip(3));
             Assert.Contains("Exception: System.EntryPointNotFoundException", output);
             Assert.Contains("MaximumButton_clicked", output);
             Assert.Contains("MinimiseButton_clicked", output);
