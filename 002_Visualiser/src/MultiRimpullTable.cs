@@ -243,13 +243,13 @@ public class MultiRimpullTable : IValidator
         if (rimpullListView.selectedIndex >= 0)
         {
             // The energy table is set explicitly so a new row starts with a default fuel table.
-            RimpullTable newTable = RimpullTable.Default;
+            RimpullTable newTable = isRetard ? RimpullTable.DefaultRetard : RimpullTable.Default;
             newTable.SetEnergyConsumption(EnergyConsumption.Default);
             Insert(rimpullListView.selectedIndex + 1, newTable);
         }
         else
         {
-            RimpullTable newTable = RimpullTable.Default;
+            RimpullTable newTable = isRetard ? RimpullTable.DefaultRetard : RimpullTable.Default;
             newTable.SetEnergyConsumption(EnergyConsumption.Default);
             Insert(list.Count, newTable);
         }

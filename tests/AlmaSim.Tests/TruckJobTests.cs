@@ -86,12 +86,15 @@ namespace AlmaSim.Tests
                 "click AddTruckButton\nclick unity-tab__header/Rimpull\nset RimpullTab/profileName First\nset First[Diesel] false\n" +
                 "click RimpullTab/add\nwait 0.2\nset RimpullTab/profileName Second\nset First[Diesel] false\nset Second[Diesel] false\n" +
                 "select First[Diesel] 0\nclick RimpullTab/remove\nwait 0.2\n" +
-                "click RimpullTab/Rimpull/add\nclick RimpullTab/Fuel/add\nwait 0.2\ndump RimpullTab\nquit\n");
+                "click RimpullTab/Rimpull/add\nclick RimpullTab/Fuel/add\nwait 0.2\ndump RimpullTab\n" +
+                "click unity-tab__header/Retard\nset RetardTab/profileName Brake\nset Brake[Diesel] false\nclick RetardTab/add\nwait 0.2\ndump RetardTab\nquit\n");
 
             string tab = output.Substring(output.LastIndexOf("Tab #RimpullTab"));
             Assert.Matches(@"ListView rows: 1 [^\n]*\n[^#]*#Foldout[^\n]*\n\s*TextField #profileName 'Profile name' = Second", tab);
             // the shown profile got the speed-force point and the fuel row
             Assert.Matches(@"#Rimpull\s[\s\S]*ListView rows: 7[\s\S]*#Fuel\s[\s\S]*ListView rows: 3", tab);
+            // the Retard tab's Add makes a retard profile: the default's five retard points, as the first has
+            Assert.Equal(2, Regex.Matches(output.Substring(output.LastIndexOf("Tab #RetardTab")), "ListView rows: 5 ").Count);
         }
     }
 }
