@@ -405,7 +405,9 @@ public partial class ALMAManagerV2 : MonoBehaviour
 
         // A copy: the screen's flag object may change before an undo or a redo runs.
         var removed = flag.Clone();
-        undoRedoManager.ExecuteAction(ALMAActionList.RemoveGlobalFlag(removed, alma, log));
+        // The segments carrying it lose it first, so an undo gives it back to them once the flag is back.
+        var carriers = ReadNetwork(null, log).SegmentFlags.Where(s => s.Value.HasFlag(removed)).Select(s => s.Key).ToArray();
+        undoRedoManager.ExecuteAction(CombineSceneActions(new List<IUndoableAction> { ALMAActionList.SetAlmaSegmentFlag(carriers, removed, false, alma, log), ALMAActionList.RemoveGlobalFlag(removed, alma, log) }));
         return FindGlobalFlag(removed.GlobalIndex, removed.FlagName, removed.FlagType) == null;
     }
 

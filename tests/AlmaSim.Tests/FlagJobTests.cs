@@ -42,12 +42,16 @@ namespace AlmaSim.Tests
         [Fact]
         public void RemoveDropsTheFlagAndUndoBringsItBack()
         {
-            string output = PlayerRun.Run(NewProject + $"click add\nset {Table}/0/1 Ore\nclick add\nwait 0.3\nselect {Table} 0\nclick remove\nwait 0.3\ndump Flags\n" +
-                "key Undo\nwait 0.5\ndump Flags\nquit\n");
+            string output = PlayerRun.Run(OpenNetwork + ImportSegments(WetRampAndHaul) + $"click FlagsToggle\nclick add\nwait 0.3\nselect {Table} 0\nclick remove\nwait 0.3\ndump Flags\n" +
+                $"key Undo\nwait 0.5\ndump Flags\nset {Table}/0/3 true\nwait 0.3\nscene\nkey Redo\nwait 0.5\ndump Flags\nquit\n");
 
-            string afterRemove = output.Substring(0, output.LastIndexOf("VisualElement #Flags"));
+            string afterUndo = output.Substring(0, output.LastIndexOf("VisualElement #Flags"));
+            string afterRemove = afterUndo.Substring(0, afterUndo.LastIndexOf("VisualElement #Flags"));
             Assert.Equal(new[] { "New Flag FullAccess false false" }, Rows(afterRemove));
-            Assert.Equal(new[] { "Ore FullAccess false false", "New Flag FullAccess false false" }, Rows(output));
+            Assert.Equal(new[] { "Wet FullAccess false false", "New Flag FullAccess false false" }, Rows(afterUndo));
+            // the undone removal gives the flag back to the segment that carried it, and the redo takes it away again
+            Assert.Matches(@"Segment Ramp1 [^\n]* active Flagged Segment", Scenes(output)[0]);
+            Assert.Equal(new[] { "New Flag FullAccess false false" }, Rows(output));
         }
 
         [Fact]
