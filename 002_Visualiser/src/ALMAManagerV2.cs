@@ -210,6 +210,21 @@ public partial class ALMAManagerV2 : MonoBehaviour
     }
 
     /// <summary>
+    /// Runs the edit, and puts it on the history only when taken says the core took it: a refused
+    /// edit changed nothing, so it has nothing to undo.
+    /// </summary>
+    private bool ExecuteIfTaken(IUndoableAction action, Func<bool> taken)
+    {
+        action.Do();
+        if (!taken())
+            return false;
+        // the history's first Do is the run above
+        bool ran = true;
+        undoRedoManager.ExecuteAction(new ActionCommand(() => { if (!ran) action.Do(); ran = false; }, action.Undo));
+        return true;
+    }
+
+    /// <summary>
     /// A replaced network starts a new history: the old actions name points it may not have.
     /// </summary>
     private void ClearHistory()
@@ -422,8 +437,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
         }
 
         var original = flag.Clone();
-        undoRedoManager.ExecuteAction(ALMAActionList.ChangeGlobalFlagName(original, name, alma, log));
-        return FindGlobalFlag(original.GlobalIndex, name, original.FlagType) != null;
+        return ExecuteIfTaken(ALMAActionList.ChangeGlobalFlagName(original, name, alma, log), () => FindGlobalFlag(original.GlobalIndex, name, original.FlagType) != null);
     }
 
     /// <summary>
@@ -437,8 +451,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
         }
 
         var original = flag.Clone();
-        undoRedoManager.ExecuteAction(ALMAActionList.ChangeGlobalFlagType(original, type, alma, log));
-        return FindGlobalFlag(original.GlobalIndex, original.FlagName, type) != null;
+        return ExecuteIfTaken(ALMAActionList.ChangeGlobalFlagType(original, type, alma, log), () => FindGlobalFlag(original.GlobalIndex, original.FlagName, type) != null);
     }
 
     /// <summary>

@@ -57,14 +57,18 @@ namespace AlmaSim.Tests
         [Fact]
         public void RenameToAnotherFlagsNameIsRefusedAndTheRowKeepsItsFlag()
         {
-            string output = PlayerRun.Run(NewProject + $"click add\nclick add\nwait 0.3\nset {Table}/0/1 Ore\nset {Table}/1/1 ore\nwait 0.3\n" +
-                $"dump MessageLabel\ndump Flags\nselect {Table} 1\nclick remove\nwait 0.3\ndump Flags\ndump FlagListContainer/Ore\nquit\n");
+            string output = PlayerRun.Run(NewProject + $"click add\nclick add\nwait 0.3\nset {Table}/1/1 Mud\nset {Table}/0/1 Ore\nset {Table}/1/1 ore\nwait 0.3\n" +
+                $"dump MessageLabel\ndump Flags\nselect {Table} 1\nclick remove\nwait 0.3\ndump Flags\ndump FlagListContainer/Ore\n" +
+                "key Undo\nwait 0.5\nkey Undo\nwait 0.5\ndump Flags\nquit\n");
 
             Assert.Contains("Another flag is named ore", output);
-            string beforeRemove = output.Substring(0, output.LastIndexOf("VisualElement #Flags"));
-            Assert.Equal(new[] { "Ore FullAccess false false", "New Flag FullAccess false false" }, Rows(beforeRemove));
+            string beforeUndo = output.Substring(0, output.LastIndexOf("VisualElement #Flags"));
+            string beforeRemove = beforeUndo.Substring(0, beforeUndo.LastIndexOf("VisualElement #Flags"));
+            Assert.Equal(new[] { "Ore FullAccess false false", "Mud FullAccess false false" }, Rows(beforeRemove));
             // the refused row still holds the core's flag, so it can be removed
-            Assert.Equal(new[] { "Ore FullAccess false false" }, Rows(output));
+            Assert.Equal(new[] { "Ore FullAccess false false" }, Rows(beforeUndo));
+            // the refused rename is on no history: the Undo after the remove's takes back the rename to Ore
+            Assert.Equal(new[] { "New Flag FullAccess false false", "Mud FullAccess false false" }, Rows(output));
             // the segment context menu lists the new name
             Assert.DoesNotContain("no element", output);
         }
