@@ -87,8 +87,9 @@ namespace AlmaSim.Tests
         [Fact]
         public void EnableByTheToggleThenADoubleClickShowsTheNewState()
         {
-            string output = PlayerRun.Run(NewProject + $"click add\nwait 0.3\nset {Table}/0/0 true\ndblclick {Table} 0\nwait 0.3\ndump Flags\nquit\n");
+            string output = PlayerRun.Run(NewProject + $"click add\nwait 0.3\nset {Table}/0/0 true\nwait 0.3\ndump Flags\ndblclick {Table} 0\nwait 0.3\ndump Flags\nquit\n");
 
+            Assert.Equal(new[] { "New Flag FullAccess true false" }, Rows(output.Substring(0, output.LastIndexOf("VisualElement #Flags"))));
             Assert.Equal(new[] { "New Flag FullAccess false false" }, Rows(output));
         }
 
