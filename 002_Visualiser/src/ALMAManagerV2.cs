@@ -210,6 +210,21 @@ public partial class ALMAManagerV2 : MonoBehaviour
     }
 
     /// <summary>
+    /// Runs the edit, and puts it on the history only when taken says the core took it: a refused
+    /// edit changed nothing, so it has nothing to undo.
+    /// </summary>
+    private bool ExecuteIfTaken(IUndoableAction action, Func<bool> taken)
+    {
+        action.Do();
+        if (!taken())
+            return false;
+        // the history's first Do is the run above
+        bool ran = true;
+        undoRedoManager.ExecuteAction(new ActionCommand(() => { if (!ran) action.Do(); ran = false; }, action.Undo));
+        return true;
+    }
+
+    /// <summary>
     /// A replaced network starts a new history: the old actions name points it may not have.
     /// </summary>
     private void ClearHistory()
@@ -405,7 +420,9 @@ public partial class ALMAManagerV2 : MonoBehaviour
 
         // A copy: the screen's flag object may change before an undo or a redo runs.
         var removed = flag.Clone();
-        undoRedoManager.ExecuteAction(ALMAActionList.RemoveGlobalFlag(removed, alma, log));
+        // The segments carrying it lose it first, so an undo gives it back to them once the flag is back.
+        var carriers = ReadNetwork(null, log).SegmentFlags.Where(s => s.Value.HasFlag(removed)).Select(s => s.Key).ToArray();
+        undoRedoManager.ExecuteAction(CombineSceneActions(new List<IUndoableAction> { ALMAActionList.SetAlmaSegmentFlag(carriers, removed, false, alma, log), ALMAActionList.RemoveGlobalFlag(removed, alma, log) }));
         return FindGlobalFlag(removed.GlobalIndex, removed.FlagName, removed.FlagType) == null;
     }
 
@@ -420,8 +437,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
         }
 
         var original = flag.Clone();
-        undoRedoManager.ExecuteAction(ALMAActionList.ChangeGlobalFlagName(original, name, alma, log));
-        return FindGlobalFlag(original.GlobalIndex, name, original.FlagType) != null;
+        return ExecuteIfTaken(ALMAActionList.ChangeGlobalFlagName(original, name, alma, log), () => FindGlobalFlag(original.GlobalIndex, name, original.FlagType) != null);
     }
 
     /// <summary>
@@ -435,8 +451,7 @@ public partial class ALMAManagerV2 : MonoBehaviour
         }
 
         var original = flag.Clone();
-        undoRedoManager.ExecuteAction(ALMAActionList.ChangeGlobalFlagType(original, type, alma, log));
-        return FindGlobalFlag(original.GlobalIndex, original.FlagName, type) != null;
+        return ExecuteIfTaken(ALMAActionList.ChangeGlobalFlagType(original, type, alma, log), () => FindGlobalFlag(original.GlobalIndex, original.FlagName, type) != null);
     }
 
     /// <summary>

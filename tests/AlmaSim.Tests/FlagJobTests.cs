@@ -42,25 +42,33 @@ namespace AlmaSim.Tests
         [Fact]
         public void RemoveDropsTheFlagAndUndoBringsItBack()
         {
-            string output = PlayerRun.Run(NewProject + $"click add\nset {Table}/0/1 Ore\nclick add\nwait 0.3\nselect {Table} 0\nclick remove\nwait 0.3\ndump Flags\n" +
-                "key Undo\nwait 0.5\ndump Flags\nquit\n");
+            string output = PlayerRun.Run(OpenNetwork + ImportSegments(WetRampAndHaul) + $"click FlagsToggle\nclick add\nwait 0.3\nselect {Table} 0\nclick remove\nwait 0.3\ndump Flags\n" +
+                $"key Undo\nwait 0.5\ndump Flags\nset {Table}/0/3 true\nwait 0.3\nscene\nkey Redo\nwait 0.5\ndump Flags\nquit\n");
 
-            string afterRemove = output.Substring(0, output.LastIndexOf("VisualElement #Flags"));
+            string afterUndo = output.Substring(0, output.LastIndexOf("VisualElement #Flags"));
+            string afterRemove = afterUndo.Substring(0, afterUndo.LastIndexOf("VisualElement #Flags"));
             Assert.Equal(new[] { "New Flag FullAccess false false" }, Rows(afterRemove));
-            Assert.Equal(new[] { "Ore FullAccess false false", "New Flag FullAccess false false" }, Rows(output));
+            Assert.Equal(new[] { "Wet FullAccess false false", "New Flag FullAccess false false" }, Rows(afterUndo));
+            // the undone removal gives the flag back to the segment that carried it, and the redo takes it away again
+            Assert.Matches(@"Segment Ramp1 [^\n]* active Flagged Segment", Scenes(output)[0]);
+            Assert.Equal(new[] { "New Flag FullAccess false false" }, Rows(output));
         }
 
         [Fact]
         public void RenameToAnotherFlagsNameIsRefusedAndTheRowKeepsItsFlag()
         {
-            string output = PlayerRun.Run(NewProject + $"click add\nclick add\nwait 0.3\nset {Table}/0/1 Ore\nset {Table}/1/1 ore\nwait 0.3\n" +
-                $"dump MessageLabel\ndump Flags\nselect {Table} 1\nclick remove\nwait 0.3\ndump Flags\ndump FlagListContainer/Ore\nquit\n");
+            string output = PlayerRun.Run(NewProject + $"click add\nclick add\nwait 0.3\nset {Table}/1/1 Mud\nset {Table}/0/1 Ore\nset {Table}/1/1 ore\nwait 0.3\n" +
+                $"dump MessageLabel\ndump Flags\nselect {Table} 1\nclick remove\nwait 0.3\ndump Flags\ndump FlagListContainer/Ore\n" +
+                "key Undo\nwait 0.5\nkey Undo\nwait 0.5\ndump Flags\nquit\n");
 
             Assert.Contains("Another flag is named ore", output);
-            string beforeRemove = output.Substring(0, output.LastIndexOf("VisualElement #Flags"));
-            Assert.Equal(new[] { "Ore FullAccess false false", "New Flag FullAccess false false" }, Rows(beforeRemove));
+            string beforeUndo = output.Substring(0, output.LastIndexOf("VisualElement #Flags"));
+            string beforeRemove = beforeUndo.Substring(0, beforeUndo.LastIndexOf("VisualElement #Flags"));
+            Assert.Equal(new[] { "Ore FullAccess false false", "Mud FullAccess false false" }, Rows(beforeRemove));
             // the refused row still holds the core's flag, so it can be removed
-            Assert.Equal(new[] { "Ore FullAccess false false" }, Rows(output));
+            Assert.Equal(new[] { "Ore FullAccess false false" }, Rows(beforeUndo));
+            // the refused rename is on no history: the Undo after the remove's takes back the rename to Ore
+            Assert.Equal(new[] { "New Flag FullAccess false false", "Mud FullAccess false false" }, Rows(output));
             // the segment context menu lists the new name
             Assert.DoesNotContain("no element", output);
         }
@@ -79,8 +87,9 @@ namespace AlmaSim.Tests
         [Fact]
         public void EnableByTheToggleThenADoubleClickShowsTheNewState()
         {
-            string output = PlayerRun.Run(NewProject + $"click add\nwait 0.3\nset {Table}/0/0 true\ndblclick {Table} 0\nwait 0.3\ndump Flags\nquit\n");
+            string output = PlayerRun.Run(NewProject + $"click add\nwait 0.3\nset {Table}/0/0 true\nwait 0.3\ndump Flags\ndblclick {Table} 0\nwait 0.3\ndump Flags\nquit\n");
 
+            Assert.Equal(new[] { "New Flag FullAccess true false" }, Rows(output.Substring(0, output.LastIndexOf("VisualElement #Flags"))));
             Assert.Equal(new[] { "New Flag FullAccess false false" }, Rows(output));
         }
 
