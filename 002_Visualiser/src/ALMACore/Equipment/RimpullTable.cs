@@ -141,6 +141,15 @@ namespace ALMACore.Equipment
         }
 
         /// <summary>
+        /// The force (kg) the whole curve gives at the speed (m/s), read linearly between the
+        /// points; beyond either end that end point's force.
+        /// </summary>
+        public double GetForceForSpeed(double speed)
+        {
+            return Interpolation.Linear(Curve, p => p.Speed, p => p.Force, speed * 3.6);
+        }
+
+        /// <summary>
         /// Refuses a curve of fewer than two points, a negative speed or force, a curve that gives no
         /// force or reaches no speed, and a missing or invalid energy table.
         /// </summary>

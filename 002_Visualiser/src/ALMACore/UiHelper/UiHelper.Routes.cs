@@ -350,11 +350,11 @@ namespace ALMACore.UiHelper
         {
             if (curve == null)
                 return 0;
-            var points = curve.GetSpeedForcePoints().OrderBy(p => p.Speed).ThenByDescending(p => p.Force).ToArray();
             double mechanical = coreProperties.Limits.MinMechanicalBrakingSpeed * 3.6;
-            if (curve.IsRetard && speed * 3.6 < mechanical && points.Any(p => p.Speed < mechanical))
-                return points.Where(p => p.Speed < mechanical).Max(p => p.Force);
-            return Interpolation.Linear(points, p => p.Speed, p => p.Force, speed * 3.6);
+            var below = curve.GetSpeedForcePoints().Where(p => p.Speed < mechanical);
+            if (curve.IsRetard && speed * 3.6 < mechanical && below.Any())
+                return below.Max(p => p.Force);
+            return curve.GetForceForSpeed(speed);
         }
 
         /// <summary>
