@@ -39,13 +39,15 @@ namespace AlmaSim.Tests
                 + "pointer MainBottomResizer down 100 700\npointer MainBottomResizer move 100 600\npointer MainBottomResizer up 100 600\nbounds MainBottom\n"
                 + "click EngineToggle\nbounds MainRight\npointer MainRightResizer down 500 500\npointer MainRightResizer move 400 500\npointer MainRightResizer up 400 500\nbounds MainRight\n"
                 + "click errorToggle\nclick warningToggle\ndump ConsolePanel\nclick ClearConsoleButton\ndump ConsolePanel\n"
-                + "click unity-tab__header\ndump MainBottomResizer\nbounds MainBottom\nbounds unity-tab__header\nquit\n");
+                + "click unity-tab__header\ndump MainBottomResizer\nbounds MainBottom\nbounds unity-tab__header\nclick unity-tab__header\nbounds MainBottom\nquit\n");
 
             float[] heights = Sizes(output, "MainBottom", 3), widths = Sizes(output, "MainRight", 2);
-            Assert.True(heights[1] > heights[0] + 50, string.Join(" ", heights));
+            // a 100 px drag makes the panel 100 px taller; collapsed then expanded, it has that height again
+            Assert.Equal(heights[0] + 100, heights[1], 1);
+            Assert.Equal(heights[1], heights[3], 1);
             Assert.True(widths[1] > widths[0] + 50, string.Join(" ", widths));
             // collapsed, the panel is as high as its tab header
-            Assert.Equal(Sizes(output, "unity-tab__header", 3).Single(), heights.Last());
+            Assert.Equal(Sizes(output, "unity-tab__header", 3).Single(), heights[2]);
             // errors (the window title's failure among them) and warnings hidden, then all cleared
             int first = output.IndexOf("ScrollView #ConsolePanel"), second = output.IndexOf("ScrollView #ConsolePanel", first + 1);
             string filtered = output.Substring(first, second - first);
