@@ -12,9 +12,6 @@ using UnityEngine.UIElements;
 
 public static class Player
 {
-    private static readonly Stopwatch clock = Stopwatch.StartNew();
-    private static double lastFrame;
-
     public static void Main(string[] args)
     {
         EngineHost.Init();
@@ -43,19 +40,22 @@ public static class Player
         Console.Out.Flush();
     }
 
-    /// <summary>Runs frames for a time, letting background work finish between them.</summary>
+    /// <summary>
+    /// Runs frames for a time: the frame clock advances by a fixed step a frame, whatever the machine's
+    /// load, so one command list gives the same frame times on every run. The frames keep pace with
+    /// the real clock where they can, letting background work finish between them.
+    /// </summary>
     private static void RunFor(double seconds)
     {
-        double end = clock.Elapsed.TotalSeconds + seconds;
-        do
+        const float step = 0.02f;
+        var real = Stopwatch.StartNew();
+        int frames = Math.Max(1, (int)Math.Round(seconds / step));
+        for (int frame = 1; frame <= frames && !EngineHost.QuitRequested; frame++)
         {
-            Thread.Sleep(15);
-            double now = clock.Elapsed.TotalSeconds;
-            EngineHost.Tick((float)(now - lastFrame));
+            Thread.Sleep(Math.Max(0, (int)(frame * step * 1000 - real.ElapsedMilliseconds)));
+            EngineHost.Tick(step);
             UIHost.Tick();
-            lastFrame = now;
         }
-        while (clock.Elapsed.TotalSeconds < end && !EngineHost.QuitRequested);
     }
 
     private static void Execute(string line)
