@@ -94,6 +94,9 @@ namespace AlmaSim.Tests
             var (min, max) = surface.GetFullBounds();
             Assert.Equal(new Vector3f(-5, 0, 4), min);
             Assert.Equal(new Vector3f(10, 10, 7), max);
+            // a file of the entities section alone is read as well
+            var alone = await Load(Write("alone.dxf", Pairs(0, "SECTION", 2, "ENTITIES") + Face((0, 0, 5), (10, 0, 5), (10, 10, 6), (10, 10, 6)) + Pairs(0, "ENDSEC", 0, "EOF")));
+            Assert.Equal(DxfReader.DxfType.Dxf3DFace, alone.Type);
         }
 
         [Fact]

@@ -94,8 +94,10 @@ namespace SelviNix
                                     //100
                                     //AcDbPolyline
                                     sr.ReadLine();
+                                    sr.ReadLine();
 
                                     //8
+                                    sr.ReadLine();
                                     string layer = sr.ReadLine();
 
 

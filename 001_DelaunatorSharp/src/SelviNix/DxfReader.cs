@@ -56,8 +56,9 @@ namespace SelviNix
                         }
                     }
                     
-                    // The reader continues after the 22 bytes already read, which is harmless
-                    // because the scan looks only for a whole "ENTITIES" line.
+                    // The scan starts again at the file's beginning, so a section line within the
+                    // first 22 bytes is read whole.
+                    fs.Position = 0;
                     using (var sr = new System.IO.StreamReader(fs))
                     {
                         while ((line = sr.ReadLine()) != null)
