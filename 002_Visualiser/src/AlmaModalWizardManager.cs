@@ -113,9 +113,10 @@ public static class AlmaModalWizardManager
         // Add the overlay to the page
         var root = GetRoot();
         // Without the "FullExcludingStatus" element there is nowhere to host the overlay, so the
-        // wizard is silently not shown while the chart canvas stays lowered.
+        // wizard is silently not shown and the chart canvas goes back up.
         if (root == null)
         {
+            CloseWizard();
             return;
         }
 
@@ -155,8 +156,10 @@ public static class AlmaModalWizardManager
             }
             else
             {
-                // This branch adds a null overlay when the template asset failed to load.
-                root.Add(overlay);
+                // Without the overlay template no wizard can be shown.
+                Debug.LogError($"WizardSpawner<{wizard.GetName()}>: the overlay template was not loaded from Resources.");
+                CloseWizard();
+                return;
             }
         }
 
@@ -171,7 +174,8 @@ public static class AlmaModalWizardManager
         if (!WizardDictionary.ContainsKey(wizard.GetWizardTemplatePath()))
         {
             Debug.LogError($"Wizard Template<{wizard.GetName()}> {wizard.GetWizardTemplatePath()}.uxml was not preloaded from Resources.");
-            // Returning here leaves the overlay hidden but the chart canvas already lowered.
+            // The overlay stays hidden and the chart canvas goes back up.
+            CloseWizard();
             return;
         }
 
@@ -180,6 +184,7 @@ public static class AlmaModalWizardManager
         if (visualTree == null)
         {
             Debug.LogError($"WizardSpawner<{wizard.GetName()}>: Could not load {wizard.GetWizardTemplatePath()}.uxml from Resources.");
+            CloseWizard();
             return;
         }
 
