@@ -321,10 +321,10 @@ public partial class ImportNodesWizard : IWizard
         else if (tabName == "validation")
         {
             // Delay setup to ensure UI is fully rendered
-            root.schedule.Execute(() => {
+            root.schedule.Execute(async () => {
                 RenderValidationPreview();
                 SetupValidationBottomButtons();
-                CallAlmaNodeCreation();
+                await CallAlmaNodeCreation();
             }).ExecuteLater(1);
         }
     }
@@ -453,6 +453,10 @@ public partial class ImportNodesWizard : IWizard
     private void SetSelectedFile(string path)
     {
         selectedFilePath = path;
+        // A new file takes the mapping and validation steps back until Next reads its headers.
+        importComplete = false;
+        mappingComplete = false;
+        UpdateTabIndicators();
         progress?.Report($"File selected: {Path.GetFileName(path)}", 0, ALMAProgressType.Info);
         ShowFilePreview();
         Debug.Log($"ImportNodesWizard: File selected - {path}");
@@ -775,6 +779,7 @@ public partial class ImportNodesWizard : IWizard
     {
         // Clear mapping assignments
         mappingAssignments.Clear();
+        mappingComplete = false;
         selectedAttribute = null;
         
         // Reset template drop buttons to original state
@@ -1046,9 +1051,8 @@ public partial class ImportNodesWizard : IWizard
     /// </summary>
     private ValidationResult ValidateNameField(string dropZoneId, string columnName, ColumnAnalysis analysis)
     {
-        // The duplicate check comes first and returns a valid warning, so a name column that has
-        // duplicates is never tested for the 5% empty limit.
-        if (analysis.DuplicateCount > 0)
+        // Duplicates give a valid warning, unless over 5% of the names are empty.
+        if (analysis.DuplicateCount > 0 && analysis.EmptyPercentage <= 0.05f)
         {
             return new ValidationResult(true,
                 $"Found {analysis.DuplicateCount} duplicate names. This may cause issues.",
@@ -1237,6 +1241,7 @@ public partial class ImportNodesWizard : IWizard
         }
         else
         {
+            mappingComplete = false;
             nextBtn.AddToClassList("button-disabled");
             var errorCount = requiredFields.Count(f => !validationState.ContainsKey(f) || !validationState[f].IsValid);
             progress?.Report($"{errorCount} required field(s) need attention", 0, ALMAProgressType.Warning);

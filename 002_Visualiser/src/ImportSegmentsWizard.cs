@@ -254,15 +254,15 @@ public partial class ImportSegmentsWizard : IWizard
         else if (tabName == "validation")
         {
             // Deferred by one millisecond so the validation tab is laid out before the preview
-            // renders and the network build starts; the returned task is not awaited, so the
-            // wizard does not wait for the build to finish.
-            root.schedule.Execute(() =>
+            // renders and the network build starts; the wizard does not wait for the build to
+            // finish, and a build that fails is logged.
+            root.schedule.Execute(async () =>
             { 
                 RenderValidationPreview();
                 SetupValidationBottomButtons();
                 // Each visit to the validation tab starts a new build from the file and replaces
                 // haulNetwork_raw when it completes.
-                CallAlmaSegmentCreation();
+                await CallAlmaSegmentCreation();
             }).ExecuteLater(1);
         }
     }
@@ -395,6 +395,10 @@ public partial class ImportSegmentsWizard : IWizard
     private void SetSelectedFile(string path)
     {
         selectedFilePath = path;
+        // A new file takes the mapping and validation steps back until Next reads its headers.
+        importComplete = false;
+        mappingComplete = false;
+        UpdateTabIndicators();
         progress?.Report($"File selected: {System.IO.Path.GetFileName(path)}");
         ShowFilePreview();
         Debug.Log($"ImportSegmentsWizard: File selected - {path}");
@@ -663,6 +667,7 @@ public partial class ImportSegmentsWizard : IWizard
     private void ResetMappingState()
     {
         mappingAssignments.Clear();
+        mappingComplete = false;
         selectedAttribute = null;
 
         foreach (var btn in templateDropButtons)
@@ -955,7 +960,7 @@ public partial class ImportSegmentsWizard : IWizard
     private ValidationResult ValidateNameField(string dropZoneId, string columnName, ColumnAnalysis analysis)
     {
         // Segment names are expected to have duplicates (start/end points)
-        if (analysis.DuplicateCount > 0)
+        if (analysis.DuplicateCount > 0 && analysis.EmptyPercentage <= 0.05f)
         {
             // Assumes two rows per segment (start and end point); for example 10 rows gives about
             // 5 segments. Integer division rounds down.
@@ -1198,6 +1203,7 @@ public partial class ImportSegmentsWizard : IWizard
         }
         else
         {
+            mappingComplete = false;
             nextBtn.AddToClassList("button-disabled");
             int errorCount = requiredFields.Count(f => !validationState.ContainsKey(f) || !validationState[f].IsValid);
             progress?.Report($"{errorCount} required field(s) need attention", 0, ALMAProgressType.Warning);

@@ -21,9 +21,13 @@ namespace AlmaSim.Tests
         {
             string output = PlayerRun.Run(OpenNetwork + "click ImportNodesCsvButton\nclick impNod_mainSec_importSub_fldNodesBtn\n" + Nodes +
                 "\ndump impNod_filePreview\nclick impNod_bottomSec_importNextBtn\n" + Place("impNod", "NodeName", "xCoordinate") +
-                "dump StatusStageLabel\ndump impNod_bottomSec_mappingNextBtn\n" +
+                "dump StatusStageLabel\ndump impNod_bottomSec_mappingNextBtn\n" + Place("impNod", "NodeName", "nodeName", "Easting", "xCoordinate", "Northing", "yCoordinate", "RL", "zCoordinate") +
+                "click impNod_bottomSec_mappingNextBtn\nclick impNod_bottomSec_validationBackBtn\nclick impNod_bottomSec_mappingBackBtn\nclick impNod_bottomSec_importNextBtn\n" +
+                "click impNod_tabsSec_validationBtn\nclick impNod_bottomSec_mappingBackBtn\nclick impNod_filePreview_changeBtn\n" + Nodes + "\nclick impNod_tabsSec_mappingBtn\nclick impNod_bottomSec_importNextBtn\n" +
                 Place("impNod", "NodeName", "nodeName", "Easting", "xCoordinate", "Northing", "yCoordinate", "RL", "zCoordinate") + Finish("impNod") + "scene\nquit\n");
 
+            // going on from the file again, or choosing another, takes the later steps back until they are done anew
+            Assert.DoesNotContain("User navigated to", output);
             Assert.Contains("#impNod_filePreview_fileName \"nodes.csv\"", output);
             Assert.Contains("Rows: 3", output);
             Assert.Contains("Label \"Kind\"", output);
