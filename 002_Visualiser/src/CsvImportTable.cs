@@ -126,7 +126,7 @@ public class CsvImportTable
                         {
                             // If a later row has more fields than the first data row,
                             // inputColumnHeaders[i] throws and the read fails. Shorter rows only
-                            // update the columns they have.
+                            // update the columns they have, and are counted as lacking the others.
                             for (int i = 0; i < columns.Length; i++)
                             {
                                 GenericCsvColumnMappingsColumnType type = GetType(columns[i]);
@@ -149,7 +149,7 @@ public class CsvImportTable
                                         // is counted too. For example, if a column holds 3 in
                                         // three sampled rows, the third row gives a count of 3 > 2
                                         // and the column is marked Double.
-                                        if (inputColumnSample.Select(s => s[i]).Where(t => t == columns[i]).Count() > 2)
+                                        if (inputColumnSample.Select(s => s.ElementAtOrDefault(i)).Where(t => t == columns[i]).Count() > 2)
                                         {
                                             inputColumnHeaders[i] = (inputColumnHeaders[i].Item1, inputColumnHeaders[i].Item2, GenericCsvColumnMappingsColumnType.Double);
                                         }
@@ -524,9 +524,9 @@ public class CsvImportTable
                     cb.userData = currentIndex;
                     if (cb.userData is int index)
                     {
-                        // A sampled row shorter than the header-derived column count would throw
-                        // here when bound.
-                        cb.text = inputColumnSample[i][index];
+                        // A sampled row shorter than the header-derived column count shows its
+                        // missing fields blank.
+                        cb.text = inputColumnSample[i].ElementAtOrDefault(index);
                         cb.ClearClassList();
                         cb.AddToClassList("almaCell");
                         if (inputColumnHeaders[index].Item3 == GenericCsvColumnMappingsColumnType.Boolean)
@@ -573,6 +573,9 @@ public class CsvImportTable
         var inputTuple = inputColumnHeaders[selectedInput];
 
         int output = arg.insertAtIndex;
+        // A drop past the field list is refused, as the drag update refuses it.
+        if (output < 0 || output >= map.GetColumnMapTypes().Length)
+            return DragVisualMode.Rejected;
 
         // A drop is accepted when the types match exactly, when the target field is String or
         // Time, which take any input type, or when an Integer column goes on a Double field. The

@@ -36,6 +36,17 @@ namespace AlmaSim.Tests
         }
 
         [Fact]
+        public void TheColumnMapperSamplesEveryRowAndShowsAShortRowsMissingFieldsBlank()
+        {
+            string output = PlayerRun.Run("wait 1\nclick Mine Plan\nclick loadMinePlanButton\n" + NewFile("plan.csv", "Source,Destination,Start,End,Tonnes\nPitA,Crusher1,2024-01-01,2024-01-31,1000\n" +
+                "PitB,Crusher1\nPitA,Crusher1,2024-02-01,2024-02-29,1000\nPitB,Crusher1,2024-03-01,2024-03-31,500\n") + "\nwait 1\ndump listViewSample\nquit\n");
+
+            Assert.Contains("columns: Source | Destination | Start | End | Tonnes rows: 4", output);
+            Assert.Matches("Label \"PitB\"\\s+Label \"Crusher1\"\\s+Label\\s+Label\\s+Label\\s+\\[2\\]", output);
+            Assert.DoesNotContain("IndexOutOfRangeException", output);
+        }
+
+        [Fact]
         public void ValidateLocationsMarksTheUnknownLocationInvalidAndEnablesValidatePaths()
         {
             string output = PlayerRun.Run(Load + Locations + "set hideValidToggle true\nwait 0.5\ndump MinePlanTemplate\nquit\n");
