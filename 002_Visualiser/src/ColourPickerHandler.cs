@@ -22,16 +22,18 @@ public class ColourPickerHandler
     private bool ColorSliderStartDrag = false;
     private bool ColorBoxStartDrag = false;
     private Material material;
+    private Color openingColour;
     private System.Action<Color> successCallBack;
 
     /// <summary>
     /// The callback is invoked on every colour change while editing, not only on OK, and the
-    /// material is edited in place as the user drags.
+    /// material is edited in place as the user drags; Cancel gives both the opening colour back.
     /// </summary>
     public ColourPickerHandler(VisualElement element, Material material, System.Action<Color> callBackOnSuccess)
     {
         Rootelement = element;
         this.material = material;
+        openingColour = material.color;
         successCallBack = callBackOnSuccess;
         PreviewPanel = element.Q<VisualElement>("PreviewPanel");
         SaturationBrightnessPointer = element.Q<VisualElement>("SatBriPicker");
@@ -127,6 +129,7 @@ public class ColourPickerHandler
 
     private void CancelClicked(ClickEvent evt)
     {
+        ColorChanged(openingColour);
         Close();
         Rootelement.style.display = DisplayStyle.None;
     }
@@ -335,10 +338,12 @@ public class ColourPickerHandler
     private void ColorChanged(Color c)
     {
         ValueTextBox.SetValueWithoutNotify(ColorUtility.ToHtmlStringRGBA(c)); // Display as HTML for Hex Field (RRGGBBAA)
-        // A new 150x150 texture is allocated on every change, including each pointer move while
-        // dragging.
+        // A new 150x150 texture is made on every change, including each pointer move while
+        // dragging; the one it replaces is destroyed.
         Texture2D tex = CreateHueTexture(ColorPointer.style.left.value.value / 150, 150, 150); // 2D Spectrum for Preview Panel
+        Texture2D old = PreviewPanel.style.backgroundImage.value.texture;
         PreviewPanel.style.backgroundImage = new StyleBackground(tex);
+        if (old != null) Object.Destroy(old);
             
         material.color = c;
         successCallBack.Invoke(c);

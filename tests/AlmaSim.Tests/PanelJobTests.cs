@@ -62,15 +62,18 @@ namespace AlmaSim.Tests
         public void ColourPickerChangesTheMaterialAndTheWindowButtonsCallTheWindow()
         {
             string output = PlayerRun.Run("wait 1\nclick CameraToggle\nclick PointsButton\nset HexField 00FF00FF\nclick OkBut\ndump ColorWheelPanel\n"
-                + "click SegmentsButton\ndump HexField\nclick CancelBut\nclick PointsButton\ndump HexField\n"
+                + "click SegmentsButton\ndump HexField\nset HexField FF0000FF\nclick CancelBut\nclick SegmentsButton\ndump HexField\nclick CancelBut\nclick PointsButton\ndump HexField\n"
                 + "pointer ColourWheel down 0% 0%\npointer PreviewPanel move 100% 0%\npointer PreviewPanel up 100% 0%\npointer PreviewPanel down 62.5% 0%\npointer PreviewPanel move 62.5% 0%\n"
                 + "pointer PreviewPanel up 62.5% 0%\nbounds Pointer\nbounds SatBriPicker\ndump HexField\nclick OkBut\nclick PointsButton\nbounds Pointer\nbounds SatBriPicker\ndump HexField\n"
                 + "click MaximiseApplicationButton\nclick MinimiseApplicationButton\nclick ExitApplicationButton\ndump\n");
 
             Assert.Contains("VisualElement #ColorWheelPanel [hidden]", output);
             Assert.Matches(@"HexField 'Hex' = (?!00FF00FF)\w+\n(.*\n)*.*HexField 'Hex' = 00FF00FF\n", output);
+            // a cancelled edit gives the material back the colour the picker opened with
+            string[] hex = Regex.Matches(output, @"HexField 'Hex' = (\w+)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(hex[0], hex[1]);
             // the hue drag goes on over the box to the strip's end; reopened, the colour keeps its markers and its hex
-            string[] marks = Regex.Matches(output, @"^(Pointer|SatBriPicker|TextField #HexField) .*$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Value).Skip(2).ToArray();
+            string[] marks = Regex.Matches(output, @"^(Pointer|SatBriPicker|TextField #HexField) .*$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Value).Skip(3).ToArray();
             Assert.StartsWith("Pointer 1892 ", marks[0]);
             Assert.Equal(marks.Take(3), marks.Skip(3));
             Assert.Contains("Exception: System.EntryPointNotFoundException", output);
