@@ -98,7 +98,7 @@ public class CameraRigController : MonoBehaviour
         almaWorldMaxBound = upperBounds;
 
         //Move calls whole rig cause the camera is on that same rig.
-        transform.parent.position = new Vector3();
+        cameraRig.position = new Vector3();
         CentreCameraView();
     }
 

@@ -261,10 +261,9 @@ public class GizmoCube : MonoBehaviour
     // Ensures the gizmo is rendered by the correct camera
     private void ForceGizmoRender()
     {
-        // If no object has that name or it has no Camera, the null-conditional calls skip the
-        // render without error.
+        // If no object has that name or it has no Camera, the render is skipped without error.
         var renderCamera = GameObject.Find("GizmoRenderCamera")?.GetComponent<Camera>();
-        renderCamera?.Render();
+        if (renderCamera != null) renderCamera.Render();
     }
 
 }

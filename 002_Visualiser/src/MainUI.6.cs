@@ -659,7 +659,7 @@ public partial class MainUI : MonoBehaviour
 
                 // Only the one starting from the top-left corner
                 bool fromTopLeft = lastMouse0PositionDuringDrag.x < initialMouse0Position.x
-                                   && lastMouse0PositionDuringDrag.y > initialMouse0Position.y;
+                                   && lastMouse0PositionDuringDrag.y < initialMouse0Position.y;
 
                 Rect bounds = root.worldBound;
                 // Converts to 0–1 viewport coordinates with y flipped to bottom-up. For example,

@@ -340,7 +340,9 @@ public partial class MainUI : MonoBehaviour
         //========================================
         // Hotkeys
         //========================================
-        input = new RTSInputAction();
+        // One input action asset serves every enable; OnDisable only disables it.
+        if (input == null)
+            input = new RTSInputAction();
         map = input.UI;
 
         input.Enable();

@@ -31,9 +31,9 @@ public class MatrixBackground : MonoBehaviour
         {
             // Y sits 0.01 above the plane so the lights draw over it.
             Vector3 startPos = new Vector3(
-                Random.Range(-planeSize.x / 2f, planeSize.x / 2f),
+                transform.position.x + Random.Range(-planeSize.x / 2f, planeSize.x / 2f),
                 transform.position.y + 0.01f,
-                Random.Range(-planeSize.z / 2f, planeSize.z / 2f)
+                transform.position.z + Random.Range(-planeSize.z / 2f, planeSize.z / 2f)
             );
 
             lights[i] = Instantiate(lightPrefab, startPos, Quaternion.identity, transform);
@@ -79,7 +79,7 @@ public class MatrixBackground : MonoBehaviour
             lights[i].transform.position += directions[i] * speed * Time.deltaTime;
 
             // Wrap position within plane
-            Vector3 pos = transform.InverseTransformPoint(lights[i].transform.position);
+            Vector3 pos = lights[i].transform.position - transform.position;
 
             if (pos.x > planeSize.x / 2f)
                 pos.x = -planeSize.x / 2f;
@@ -91,7 +91,7 @@ public class MatrixBackground : MonoBehaviour
             else if (pos.z < -planeSize.z / 2f)
                 pos.z = planeSize.z / 2f;
 
-            lights[i].transform.position = transform.TransformPoint(pos);
+            lights[i].transform.position = transform.position + pos;
         }
     }
 }

@@ -42,7 +42,7 @@ namespace AlmaSim.Tests
         {
             string output = Run(Click(428, 589) + "dump NodeSegmentInfo\n" + Click(757, 470) + "dump NodeSegmentInfo\n" +
                 "key ControlButton down\n" + Click(428, 589) + "key ControlButton up\nscene\n" +
-                "pointer ScenePanel down 1100 300 0\npointer ScenePanel move 1050 350 0\npointer ScenePanel move 1000 400 0\npointer ScenePanel up 1000 400 0\nscene\n" +
+                "pointer ScenePanel down 1100 400 0\npointer ScenePanel move 1050 350 0\npointer ScenePanel move 1000 300 0\npointer ScenePanel up 1000 300 0\nscene\n" +
                 "click ToolsSelectToggle\npointer ScenePanel down 1000 300 0\npointer ScenePanel move 1100 400 0\npointer ScenePanel up 1100 400 0\nscene\n");
 
             Assert.Matches("NodeTypeLabel \"Junction\"\\s+Label #NodeXLabel \"0.000\"\\s+Label #NodeYLabel \"0.000\"\\s+Label #NodeZLabel \"100.000\"\\s+VisualElement #SegmentInfo \\[hidden\\]", output);
