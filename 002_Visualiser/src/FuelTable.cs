@@ -111,9 +111,9 @@ public class FuelTable : IValidator
     /// </summary>
     public void InitialiseFuelPanel(VisualElement root, int parentListIndex)
     {
+        this.parentListIndex = parentListIndex;
         if (listView?.parent != root)
         {
-            this.parentListIndex = parentListIndex;
             // Add event handlers
             var goButton = root.Q<Button>("add");
             var clickMe = root.Q<Button>("remove");

@@ -482,15 +482,15 @@ public partial class MainUI : MonoBehaviour {
     /// </summary>
     public void QueueFlagsRefresh()
     {
-        pendingFlagsListRebuild = true;
+        pendingFlagsListRefresh = true;
     }
 
     /// <summary>
-    /// Queues an update of the flags list.
+    /// Queues a rebuild of the flags list.
     /// </summary>
     public void QueueFlagsRebuild()
     {
-        pendingFlagsListRefresh = true;
+        pendingFlagsListRebuild = true;
     }
     #endregion
 

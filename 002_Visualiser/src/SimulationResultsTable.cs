@@ -370,9 +370,15 @@ public class SimulationResultsTable
             makeCell = () => new Label(),
             bindCell = (e, i) => ((Label)e).text = list[i].ElectricityBraking,
         });
-        // Each call creates a new view and adds it to the container without removing the old one.
+        // Each call creates a new view; a table from an earlier call is removed first, so the
+        // container holds only one list view.
         multiColumnListView.itemsSource = list;
         multiColumnListView.RegisterCallback<PointerDownEvent>(HandleDoubleClickEdit);
+        var oldTable = listViewContainer.Q<MultiColumnListView>();
+        if (oldTable != null)
+        {
+            listViewContainer.Remove(oldTable);
+        }
         listViewContainer.Add(multiColumnListView);
     }
 

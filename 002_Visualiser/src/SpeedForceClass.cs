@@ -101,9 +101,9 @@ public class SingleRimpullTable : ALMACore.UiHelper.IValidator
     /// </summary>
     public void InitialiseSingleRimpullPanel(VisualElement root, int parentListIndex)
     {
+        this.parentListIndex = parentListIndex;
         if (profileName != root.Q<TextField>("profileName"))
         {
-            this.parentListIndex = parentListIndex;
             profileName = root.Q<TextField>("profileName");
             profileName.RegisterValueChangedCallback(ProfileNameChanged);
             profileName.RegisterCallback<FocusEvent>(FocusChanged, TrickleDown.TrickleDown);

@@ -149,10 +149,12 @@ public class SurfaceImportTable
         }
 
         // Polls every 100 ms and redraws at most once per poll, however many progress reports
-        // arrived in between.
-        root.schedule.Execute(() => { if (needsRefresh) { multiColumnListView.RefreshItems(); needsRefresh = false; } }).Every(100);
+        // arrived in between. The poll stops when the reads end, after one last redraw.
+        var poll = root.schedule.Execute(() => { if (needsRefresh) { multiColumnListView.RefreshItems(); needsRefresh = false; } }).Every(100);
 
         await Task.WhenAll(tasks);
+        poll.Pause();
+        multiColumnListView.RefreshItems();
 
         // CompleteAction is null after Cancel, so no completion is reported in that case.
         if (CompleteAction != null)

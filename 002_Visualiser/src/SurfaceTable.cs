@@ -143,7 +143,7 @@ public class SurfaceTable
             bindCell = (e, i) =>
             {
                 var toggle = (Toggle)e;
-                toggle.value = list[i].IsVisible;
+                toggle.SetValueWithoutNotify(list[i].IsVisible);
                 toggle.AddToClassList("almaSurfaceToggle");
                 // Cells are reused when rows scroll. The handler left by the previous binding is
                 // removed before a new one is added, and userData keeps it for that removal.
@@ -170,7 +170,7 @@ public class SurfaceTable
             {
                 var text = (TextField)e;
                 text.AddToClassList("almaSurfaceTextField");
-                text.value = list[i].GroupName;
+                text.SetValueWithoutNotify(list[i].GroupName);
                 // Same reuse rule as the visibility toggle: drop the old handler before binding
                 // this row's.
                 if (text.userData is EventCallback<ChangeEvent<string>> ev)
@@ -194,7 +194,7 @@ public class SurfaceTable
             {
                 var text = (TextField)e;
                 text.AddToClassList("almaSurfaceTextField");
-                text.value = list[i].Name;
+                text.SetValueWithoutNotify(list[i].Name);
                 // Same reuse rule: the previous row's name handler is removed first, so an edit
                 // changes only the row bound now.
                 if (text.userData is EventCallback<ChangeEvent<string>> ev)
