@@ -116,8 +116,7 @@ namespace SelviNix
 
             // FolderName is the name of the immediate parent directory only; for example,
             // "a/b/c.dxf" gives "b".
-            string tmp = Path.GetDirectoryName(filename);
-            FolderName = Path.GetFileName(tmp);
+            FolderName = Path.GetFileName(Path.GetDirectoryName(filename));
             GroupName = "DefaultGroup";
             Type = DxfType.Unknown;
 
@@ -133,16 +132,11 @@ namespace SelviNix
         {
             return Task.Run(() =>
             {
-                bool first = true;
                 // serialise the surface properties to the first line;
                 string surfaceJson = JsonConvert.SerializeObject(surface);
                 using (StreamWriter file = new StreamWriter(filename))
                 {
-                    if (first)
-                    {
-                        file.WriteLine(surfaceJson);
-                        first = false;
-                    }
+                    file.WriteLine(surfaceJson);
 
                     for (int i = 0, n = surface.Vertices.Count; i < n; i++)
                     {
@@ -314,11 +308,8 @@ namespace SelviNix
         {
             return await Task.Run(() =>
             {
-                // The names are swapped here: "max" collects the smallest coordinates and "min"
-                // the largest. Both are returned in that order, so the caller's (min, max)
-                // receives them correctly.
-                Vector3f max = Vector3f.Max;
-                Vector3f min = Vector3f.Min;
+                Vector3f min = Vector3f.Max;
+                Vector3f max = Vector3f.Min;
 
                 ALMAProgressHelper progressSetup = progress?.CreateChild("Setup",2);
                 ALMAProgressHelper progressTriangualte = progress?.CreateChild("Triangulate", 50);
@@ -330,7 +321,7 @@ namespace SelviNix
                 // copy to array the right type
                 IPoint[] pointsList = list.Select(u => { return (IPoint)u; }).ToArray();
                 progressSetup?.Report(100);
-                var delaunator = new Delaunator(pointsList.ToArray(), progressTriangualte);
+                var delaunator = new Delaunator(pointsList, progressTriangualte);
 
                 // find a sensible division to break up progress updates
                 int gap = (int)((delaunator.Triangles.Length / 100.0)) + 1;
@@ -346,32 +337,32 @@ namespace SelviNix
                     // pIdx refers to the input list, so the Z value comes from the original point
                     // even though triangulation used only X and Y.
                     Vector3f vert = list[pIdx];
-                    vertices.Add(new Vector3f((float)vert.X, (float)vert.Y, (float)vert.Z));
+                    vertices.Add(vert);
 
                     //Calculate max coordinates to display the terrain at the center of the screen
-                    if (vert.X < max.X)
+                    if (vert.X < min.X)
                     {
-                        max.X = (float)vert.X;
+                        min.X = vert.X;
                     }
-                    if (vert.Y < max.Y)
+                    if (vert.Y < min.Y)
                     {
-                        max.Y = (float)vert.Y;
+                        min.Y = vert.Y;
                     }
-                    if (vert.Z < max.Z)
+                    if (vert.Z < min.Z)
                     {
-                        max.Z = (float)vert.Z;
+                        min.Z = vert.Z;
                     }
-                    if (vert.X > min.X)
+                    if (vert.X > max.X)
                     {
-                        min.X = (float)vert.X;
+                        max.X = vert.X;
                     }
-                    if (vert.Y > min.Y)
+                    if (vert.Y > max.Y)
                     {
-                        min.Y = (float)vert.Y;
+                        max.Y = vert.Y;
                     }
-                    if (vert.Z > min.Z)
+                    if (vert.Z > max.Z)
                     {
-                        min.Z = (float)vert.Z;
+                        max.Z = vert.Z;
                     }
 
                     if (i % gap == 0)
@@ -384,7 +375,7 @@ namespace SelviNix
 
                 progress?.Report(100);
 
-                return (max, min);
+                return (min, max);
             });
         }
     }
