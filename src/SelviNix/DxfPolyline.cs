@@ -106,17 +106,14 @@ namespace SelviNix
                     // Step count comes from the squared length, not the length: a 40-unit gap
                     // gives 1600/400 = 4 steps, so 3 points are inserted at 1/4, 2/4 and 3/4.
                     int steps = (int)(d2 / MinLengthSquared);
-                    var end = vertex;
 
                     for (int i = 1; i < steps; i++)
                     {
-                        float s = ((float)i) / ((float)steps);
+                        float s = (float)i / steps;
 
                         // Interpolation runs in 3D, so inserted points also blend Z between the
                         // two vertices.
-                        var v = previousVertex + (end - previousVertex) * s;
-
-                        _vertices.Add(new Vector3f(v.X, v.Y, v.Z));
+                        _vertices.Add(previousVertex + (vertex - previousVertex) * s);
                     }
 
                 }
@@ -138,14 +135,12 @@ namespace SelviNix
 
             float total = 0;
 
-            int count = _vertices.Count;
-            for (int i = 1; i < count; i++)
+            for (int i = 1; i < _vertices.Count; i++)
             {
                 var v1 = _vertices[i - 1];
                 var v2 = _vertices[i];
 
-                var temp = v1 - v2;
-                total += temp.Length2D;
+                total += (v1 - v2).Length2D;
             }
 
             return total;

@@ -19,7 +19,7 @@ namespace SelviNix
             ALMAProgressHelper progress = null,
             Logger log = null)
         {
-            var result = Task.Run(() =>
+            return Task.Run(() =>
             {
                 Vector3f node = new Vector3f();
                 // The default struct has a null vertex list, and Empty = true here keeps a stray
@@ -31,7 +31,7 @@ namespace SelviNix
                 long size = 0;
                 long currentLine = 0;
 
-                long next = 100000;
+                long progressInterval = 100000;
 
                 using (var fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
                 {
@@ -170,7 +170,7 @@ namespace SelviNix
                             // Progress is reported every 100000 loop iterations and is based on
                             // the stream position, which runs ahead of the reader because of
                             // buffering.
-                            if (currentLine % next == 0)
+                            if (currentLine % progressInterval == 0)
                             {
                                 // Multiplying in long before dividing keeps the percentage exact
                                 // for large files; an empty file never gets here because no line
@@ -187,8 +187,6 @@ namespace SelviNix
 
                 return true;
             });
-
-            return result;
         }
     }
 }
