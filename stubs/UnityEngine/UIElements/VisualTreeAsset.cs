@@ -1,4 +1,4 @@
-// Stand-in for UI Toolkit's VisualTreeAsset: a UXML document (Unity 6 syntax) read from 002_Visualiser/Resources/<path>.uxml
+// Stand-in for UI Toolkit's VisualTreeAsset: a UXML document (Unity 6 syntax) read from Resources/<path>.uxml
 // through Resources.Load<VisualTreeAsset>(path); Instantiate/CloneTree build its elements with their attributes, inline
 // styles, <Bindings> (DataBinding), MultiColumnListView <Columns>, and Template/Instance. Unknown attributes are skipped;
 // an unknown element type becomes a VisualElement (logged).
@@ -49,14 +49,14 @@ namespace UnityEngine.UIElements
             Resources.RegisterLoader(LoadFromResources);
         }
 
-        /// <summary>The folder that holds 002_Visualiser: the first parent of the working or base directory that has it.</summary>
+        /// <summary>The folder that holds Resources: the first parent of the working or base directory that has it.</summary>
         internal static string ProjectRoot()
         {
             foreach (string start in new[] { Directory.GetCurrentDirectory(), AppDomain.CurrentDomain.BaseDirectory })
             {
                 for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
                 {
-                    if (Directory.Exists(Path.Combine(d.FullName, "002_Visualiser")))
+                    if (Directory.Exists(Path.Combine(d.FullName, "Resources")))
                     {
                         return d.FullName;
                     }
@@ -70,7 +70,7 @@ namespace UnityEngine.UIElements
         /// <summary>The asset at a Resources path, read once (as Unity, the same asset each time), or null if there is no file.</summary>
         private static VisualTreeAsset LoadFromResources(string path)
         {
-            string file = Path.Combine(ProjectRoot(), "002_Visualiser", "Resources", path + ".uxml");
+            string file = Path.Combine(ProjectRoot(), "Resources", path + ".uxml");
             if (!s_Loaded.TryGetValue(file, out VisualTreeAsset asset) && File.Exists(file))
             {
                 s_Loaded[file] = asset = FromFile(file);
