@@ -495,17 +495,17 @@ public class ALMAActionList
     /// Undo promotes the point again from the junction object's Name and Type as they stand when
     /// undo runs.
     /// </summary>
-    internal static IUndoableAction DeleteAlmaLocation(AlmaJunction loadLoc, ALMA alma, Logger log)
+    internal static IUndoableAction DeleteAlmaLocation(AlmaJunction location, ALMA alma, Logger log)
     {
         return new ActionCommand(
             new ALMAAction(null, () =>
             {
-                alma.UIHelper_RemoveOrDowngradeAlmaLocation(loadLoc.Point, log);
+                alma.UIHelper_RemoveOrDowngradeAlmaLocation(location.Point, log);
             }),
 
             new ALMAAction(null, () =>
             {
-                alma.UIHelper_PromoteAlmaPoint(loadLoc.Point, loadLoc.Name, loadLoc.Type, log);
+                alma.UIHelper_PromoteAlmaPoint(location.Point, location.Name, location.Type, log);
             })
         );
     }

@@ -357,12 +357,12 @@ public class ALMA
     }
 
     /// <summary>
-    /// top is taken as each string's minimum corner and bot as its maximum. For example, bounds
+    /// Each string's bounds give a minimum and a maximum corner. For example, bounds
     /// (0,5,1)-(10,20,3) and (-4,8,0)-(6,30,2) give (-4,5,0)-(10,30,3). An empty array returns an
     /// inverted box with minimum corner double.MaxValue and maximum corner double.MinValue on each
     /// axis.
     /// </summary>
-    public (AlmaPoint topleft, AlmaPoint botttom) GetFullAlmaBounds(AlmaString[] strings)
+    public (AlmaPoint min, AlmaPoint max) GetFullAlmaBounds(AlmaString[] strings)
     {
 
         double xmin = double.MaxValue;
@@ -377,13 +377,13 @@ public class ALMA
         
         foreach (var str in strings)
         {
-            var (top, bot) = str.GetBounds();
-            if (top.X < xmin) xmin = top.X;
-            if (bot.X > xmax) xmax = bot.X;
-            if (top.Y < ymin) ymin = top.Y;
-            if (bot.Y > ymax) ymax = bot.Y;
-            if (top.Z < zmin) zmin = top.Z;
-            if (bot.Z > zmax) zmax = bot.Z;
+            var (min, max) = str.GetBounds();
+            if (min.X < xmin) xmin = min.X;
+            if (max.X > xmax) xmax = max.X;
+            if (min.Y < ymin) ymin = min.Y;
+            if (max.Y > ymax) ymax = max.Y;
+            if (min.Z < zmin) zmin = min.Z;
+            if (max.Z > zmax) zmax = max.Z;
         }
 
         return (new AlmaPoint(xmin, ymin,zmin), new AlmaPoint(xmax, ymax, zmax));
@@ -701,12 +701,12 @@ public class ALMA
     /// position.
     /// </summary>
     public bool[] UIHelper_GetAlmaSegmentFlagEnabledList((AlmaPoint, AlmaPoint)[] segments,
-        HaulSegmentRestrictionFlag globalFlagIndex,
+        HaulSegmentRestrictionFlag globalFlag,
         Logger log)
     {
-        var (resp,ok) = uiHelper.UIHelper_GetAlmaSegmentFlagEnabledList(segments, globalFlagIndex,log);
+        var (resp,enabled) = uiHelper.UIHelper_GetAlmaSegmentFlagEnabledList(segments, globalFlag,log);
         if (resp.OK)
-            return ok;
+            return enabled;
         return segments.Select(s => false).ToArray();
     }
 
@@ -776,10 +776,10 @@ public class ALMA
 
     public SegmentRoadType[] UIHelper_GetAlmaSegmentRoadTypes((AlmaPoint, AlmaPoint)[] segments, Logger log)
     {
-        var (resp, names) = uiHelper.UIHelper_GetAlmaSegmentRoadTypes(segments,log);
+        var (resp, roadTypes) = uiHelper.UIHelper_GetAlmaSegmentRoadTypes(segments,log);
         if (resp.OK)
         {
-            return names;
+            return roadTypes;
         }
         // On failure, every segment reads as Standard.
         return segments.Select(s => SegmentRoadType.Standard).ToArray();
@@ -787,10 +787,10 @@ public class ALMA
 
     public double[] UIHelper_GetAlmaSegmentRollingResistance((AlmaPoint, AlmaPoint)[] segments, Logger log)
     {
-        var (resp, names) = uiHelper.UIHelper_GetAlmaSegmentRollingResistance(segments, log);
+        var (resp, rollingResistances) = uiHelper.UIHelper_GetAlmaSegmentRollingResistance(segments, log);
         if (resp.OK)
         {
-            return names;
+            return rollingResistances;
         }
         // On failure, every segment reads as a rolling resistance of 0.0.
         return segments.Select(s => 0.0).ToArray();
@@ -826,9 +826,9 @@ public class ALMA
 
     public ReadOnlyAlmaNet UIHelper_Net_GetAlmaNetProperties(ALMAProgressHelper progress, Logger log)
     {
-        var (resp, npro) =  uiHelper.UIHelper_Net_GetAlmaNetProperties(progress,log);
+        var (resp, net) =  uiHelper.UIHelper_Net_GetAlmaNetProperties(progress,log);
         if(resp.OK)
-            return npro;
+            return net;
         HandleError(resp, false, progress, log);
         // On failure, every collection is empty rather than null, so callers can enumerate them
         // without checks.
