@@ -61,15 +61,13 @@ public static class AlmaModalWizardManager
         // Clearing first lets this run more than once, since Add throws on a duplicate key.
         ClearWizardTemplates();
 
-        var wizards = GetWizardTemplates();
-
-        foreach (var w in wizards)
+        foreach (var templatePath in GetWizardTemplates())
         {
             // A missing asset is stored as null rather than skipped, so ShowWizard reports it as a
             // failed load instead of "not preloaded".
-            var visualTree = Resources.Load<VisualTreeAsset>(w);
+            var visualTree = Resources.Load<VisualTreeAsset>(templatePath);
             // Two wizards sharing one template path would throw here.
-            WizardDictionary.Add(w, visualTree);
+            WizardDictionary.Add(templatePath, visualTree);
         }
     }
 

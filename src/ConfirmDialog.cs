@@ -46,7 +46,7 @@ public class ConfirmDialog
         // ignored.
         if (result && onConfirm != null)
         {
-            onConfirm?.Invoke();
+            onConfirm.Invoke();
         }
     }
 }

@@ -422,9 +422,7 @@ public class CsvImportTable
             bindCell = (e, i) =>
             {
                 Label cb = (e as Label);
-                // The index is copied so the change callback keeps the row it was bound for.
-                int capturedIndex = i;
-                cb.text = outputColumnPrefix[capturedIndex].Item1;
+                cb.text = outputColumnPrefix[i].Item1;
                 cb.ClearClassList();
                 cb.AddToClassList("almaCell");
                 cb.AddToClassList("almaBoolCell");
@@ -444,11 +442,11 @@ public class CsvImportTable
                 // Rows are recycled, so this TextField may still hold the callback from its
                 // previous row. Removing it first stops one edit from writing to two prefix
                 // entries.
-                var x = cb.userData as EventCallback<ChangeEvent<string>>;
+                var previousCallback = cb.userData as EventCallback<ChangeEvent<string>>;
 
-                if (x != null)
+                if (previousCallback != null)
                 {
-                    cb.UnregisterValueChangedCallback(x);
+                    cb.UnregisterValueChangedCallback(previousCallback);
                 }
 
 
@@ -478,8 +476,7 @@ public class CsvImportTable
             makeCell = () => new VisualElement() { name = "validityIcon" },
             bindCell = (e, i) =>
             {
-                int capturedIndex = i;
-                if (IsValidPrefixMapping(capturedIndex))
+                if (IsValidPrefixMapping(i))
                 {
                     e.RemoveFromClassList("almaMappingInvalid");
                     e.AddToClassList("almaMappingValid");
@@ -658,14 +655,14 @@ public class CsvImportTable
     }
     private void TextFieldChanged(int capturedIndex, ChangeEvent<string> evt)
     {
-        var b = outputColumnPrefix[capturedIndex];
-        b.Item2 = evt.newValue;
+        var prefixEntry = outputColumnPrefix[capturedIndex];
+        prefixEntry.Item2 = evt.newValue;
 
         // Validity is checked before and after the tuple is written back. The icon is updated only
         // when the result changes.
         bool prev = IsValidPrefixMapping(capturedIndex);
 
-        outputColumnPrefix[capturedIndex] = b;
+        outputColumnPrefix[capturedIndex] = prefixEntry;
 
         bool next = IsValidPrefixMapping(capturedIndex);
 
@@ -713,9 +710,9 @@ public class CsvImportTable
         // An empty prefix always counts as invalid. Otherwise the prefix is valid when at least
         // one input column header starts with it, ignoring case. For example, "au" matches a
         // header "Au_ppm".
-        var error = prefixInput == "" ? 0 : inputColumnHeaders.Where(s => s.Item1.StartsWith(prefixInput, StringComparison.OrdinalIgnoreCase)).Count();
+        var matchCount = prefixInput == "" ? 0 : inputColumnHeaders.Where(s => s.Item1.StartsWith(prefixInput, StringComparison.OrdinalIgnoreCase)).Count();
 
-        if (error == 0)
+        if (matchCount == 0)
         {
             return false;
         }

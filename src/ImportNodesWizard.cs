@@ -90,8 +90,8 @@ public partial class ImportNodesWizard : IWizard
     private bool mappingComplete = false;
 
     // Mapping components
-    private VisualElement mappingAttrTbl;           // Left column: available attributes
-    private VisualElement attrTbl;                  // Right column: drop zones container
+    private VisualElement mappingAttrTbl;
+    private VisualElement attrTbl;                  // Available attributes: a button per CSV column
     private List<Button> attributeButtons = new List<Button>();
     private List<Button> templateDropButtons = new List<Button>();
     private Dictionary<string, string> mappingAssignments = new Dictionary<string, string>();
@@ -440,13 +440,13 @@ public partial class ImportNodesWizard : IWizard
     private void OnSelectFileClicked()
     {
         // Use StandaloneFileBrowser with CSV filtering
-        var path = SFB.StandaloneFileBrowser.OpenFilePanel("Select Node CSV File", "", "csv", false);
+        var paths = SFB.StandaloneFileBrowser.OpenFilePanel("Select Node CSV File", "", "csv", false);
         
         // An empty array means the dialog was cancelled; the current selection is then left
         // unchanged.
-        if (path.Length > 0)
+        if (paths.Length > 0)
         {
-            SetSelectedFile(path[0]);
+            SetSelectedFile(paths[0]);
         }
     }
 
@@ -1147,7 +1147,7 @@ public partial class ImportNodesWizard : IWizard
             .ToArray();
 
         // Analyze values
-        var analysis = new ColumnAnalysis
+        return new ColumnAnalysis
         {
             ColumnName = columnName,
             TotalRows = columnValues.Length,
@@ -1159,8 +1159,6 @@ public partial class ImportNodesWizard : IWizard
                                         .Where(g => g.Count() > 1)
                                         .Sum(g => g.Count() - 1)
         };
-
-        return analysis;
     }
 
     /// <summary>

@@ -386,10 +386,10 @@ public partial class ImportSegmentsWizard : IWizard
 
     private void OnSelectFileClicked()
     {
-        var path = StandaloneFileBrowser.OpenFilePanel("Select Segment CSV File", "", "csv", false);
+        var paths = StandaloneFileBrowser.OpenFilePanel("Select Segment CSV File", "", "csv", false);
         // A cancelled dialog leaves the current selection unchanged.
-        if (path.Length > 0)
-            SetSelectedFile(path[0]);
+        if (paths.Length > 0)
+            SetSelectedFile(paths[0]);
     }
 
     private void SetSelectedFile(string path)
@@ -561,17 +561,16 @@ public partial class ImportSegmentsWizard : IWizard
             btn.style.marginBottom = 4;
             btn.style.unityTextAlign = TextAnchor.MiddleCenter;
             btn.style.height = 28;
-            var fieldBtn = btn;
-            fieldBtn.AddToClassList("attr-field");
-            fieldBtn.clicked += () =>
+            btn.AddToClassList("attr-field");
+            btn.clicked += () =>
             {
-                selectedAttribute = fieldBtn.text;
+                selectedAttribute = btn.text;
                 // remove from any previous selection
                 foreach (var b in attributeButtons) b.RemoveFromClassList("selected-attr");
-                fieldBtn.AddToClassList("selected-attr");
+                btn.AddToClassList("selected-attr");
             };
-            attrTbl.Add(fieldBtn);
-            attributeButtons.Add(fieldBtn);
+            attrTbl.Add(btn);
+            attributeButtons.Add(btn);
         }
 
         // Setup drop targets if not already done
@@ -603,15 +602,15 @@ public partial class ImportSegmentsWizard : IWizard
                 {
                     // One CSV column may sit in only one drop zone: when it is placed again, its
                     // old zone is cleared and revalidated as empty before the new one is set.
-                    var existingValue = mappingAssignments.FirstOrDefault(kv => kv.Value == selectedAttribute).Key;
-                    if (!string.IsNullOrEmpty(existingValue) && existingValue != targetName)
+                    var existingZone = mappingAssignments.FirstOrDefault(kv => kv.Value == selectedAttribute).Key;
+                    if (!string.IsNullOrEmpty(existingZone) && existingZone != targetName)
                     {
-                        var oldButton = root.Q<Button>(existingValue);
+                        var oldButton = root.Q<Button>(existingZone);
                         if (oldButton != null)
                             oldButton.text = "<<Click-to-Place>>";
-                        mappingAssignments.Remove(existingValue);
+                        mappingAssignments.Remove(existingZone);
                         // Clear validation for the previous location
-                        ValidateMapping(existingValue, "");
+                        ValidateMapping(existingZone, "");
                     }
 
                     dropBtn.text = selectedAttribute;
@@ -688,21 +687,18 @@ public partial class ImportSegmentsWizard : IWizard
 
     private void SetupMappingBottomButtons()
     {
-        // Get the mapping bottom button group
-        var mappingBtnGroup = mappingBtns;
-
         // Remove any existing event handlers to prevent duplicates
-        var backBtn = mappingBtnGroup.Q<Button>("impSeg_bottomSec_mappingBackBtn");
+        var backBtn = mappingBtns.Q<Button>("impSeg_bottomSec_mappingBackBtn");
         // Removing before adding keeps exactly one subscription, since this runs on every visit to
         // the tab.
         backBtn.clicked -= OnMappingBackClicked;
         backBtn.clicked += OnMappingBackClicked;
 
-        var cancelBtn = mappingBtnGroup.Q<Button>("impSeg_bottomSec_mappingCancelBtn");
+        var cancelBtn = mappingBtns.Q<Button>("impSeg_bottomSec_mappingCancelBtn");
         cancelBtn.clicked -= OnCancelClicked;
         cancelBtn.clicked += OnCancelClicked;
 
-        var nextBtn = mappingBtnGroup.Q<Button>("impSeg_bottomSec_mappingNextBtn");
+        var nextBtn = mappingBtns.Q<Button>("impSeg_bottomSec_mappingNextBtn");
         nextBtn.clicked -= OnMappingNextClicked;
         nextBtn.clicked += OnMappingNextClicked;
     }
@@ -740,21 +736,18 @@ public partial class ImportSegmentsWizard : IWizard
 
     private void SetupValidationBottomButtons()
     {
-        // Get the mapping bottom button group
-        var mappingBtnGroup = validationBtns;
-
         // Remove any existing event handlers to prevent duplicates
-        var backBtn = mappingBtnGroup.Q<Button>("impSeg_bottomSec_validationCancelBtn");
-        backBtn.clicked -= OnCancelClicked;
-        backBtn.clicked += OnCancelClicked;
+        var cancelBtn = validationBtns.Q<Button>("impSeg_bottomSec_validationCancelBtn");
+        cancelBtn.clicked -= OnCancelClicked;
+        cancelBtn.clicked += OnCancelClicked;
 
-        var cancelBtn = mappingBtnGroup.Q<Button>("impSeg_bottomSec_validationBackBtn");
-        cancelBtn.clicked -= OnValidationBackClicked;
-        cancelBtn.clicked += OnValidationBackClicked;
+        var backBtn = validationBtns.Q<Button>("impSeg_bottomSec_validationBackBtn");
+        backBtn.clicked -= OnValidationBackClicked;
+        backBtn.clicked += OnValidationBackClicked;
 
-        var nextBtn = mappingBtnGroup.Q<Button>("impSeg_bottomSec_validationFinishBtn");
-        nextBtn.clicked -= OnValidationFinishClicked;
-        nextBtn.clicked += OnValidationFinishClicked;
+        var finishBtn = validationBtns.Q<Button>("impSeg_bottomSec_validationFinishBtn");
+        finishBtn.clicked -= OnValidationFinishClicked;
+        finishBtn.clicked += OnValidationFinishClicked;
 
     }
 

@@ -191,10 +191,9 @@ public class ProjectFileWizard : IWizard
 
         if (path != null)
         {
-            // The loaded project is a local that hides the field. The project held by this wizard
-            // is left unchanged.
-            ALMAProject project = ALMAProject.LoadFromFile(path);
-            if (project != null && await alma?.callNewProject(project, progress))
+            // The project held by this wizard is left unchanged.
+            ALMAProject loadedProject = ALMAProject.LoadFromFile(path);
+            if (loadedProject != null && await alma?.callNewProject(loadedProject, progress))
             {
                 log?.Log("Project loaded successfully", ALMAProgressType.Completed);
                 Close();

@@ -95,8 +95,8 @@ public class TruckCreationWizard : IWizard
         VisualElement gradeVisual = root.Q<VisualElement>("GradeTab");
         SetupSpeedGrade(t, gradeVisual);
 
-        VisualElement depthVisual = root.Q<VisualElement>("DeflectionTab");
-        SetupSpeedDeflection(t, depthVisual);
+        VisualElement deflectionVisual = root.Q<VisualElement>("DeflectionTab");
+        SetupSpeedDeflection(t, deflectionVisual);
     }
 
     void SetupWeights(Truck t, VisualElement container)
@@ -181,14 +181,14 @@ public class TruckCreationWizard : IWizard
     {
         string truckName = root.Q<TextField>("TruckNameField").text;
 
-        EquipmentWeight w = trucksWeightHelper.GetObject();
-        RimpullTable[] r = trucksRimpullHelper.GetObject();
-        RimpullTable[] rr = trucksRetardlHelper.GetObject();
-        SpeedByGradePoints sbgE = trucksSpeedGradeHelperEmpty.GetObject();
-        SpeedByGradePoints sbgL = trucksSpeedGradeHelperLoaded.GetObject();
-        SpeedByDeflectionAnglePoints sbdaE = trucksSpeedDeflectionHelperEmpty.GetObject();
-        SpeedByDeflectionAnglePoints sbdaL = trucksSpeedDeflectionHelperLoaded.GetObject();
+        EquipmentWeight weight = trucksWeightHelper.GetObject();
+        RimpullTable[] rimpullTables = trucksRimpullHelper.GetObject();
+        RimpullTable[] retardTables = trucksRetardlHelper.GetObject();
+        SpeedByGradePoints speedByGradeEmpty = trucksSpeedGradeHelperEmpty.GetObject();
+        SpeedByGradePoints speedByGradeLoaded = trucksSpeedGradeHelperLoaded.GetObject();
+        SpeedByDeflectionAnglePoints speedByDeflectionEmpty = trucksSpeedDeflectionHelperEmpty.GetObject();
+        SpeedByDeflectionAnglePoints speedByDeflectionLoaded = trucksSpeedDeflectionHelperLoaded.GetObject();
 
-        return new Truck(truckName, w, r, rr, sbgE, sbgL, sbdaE, sbdaL);
+        return new Truck(truckName, weight, rimpullTables, retardTables, speedByGradeEmpty, speedByGradeLoaded, speedByDeflectionEmpty, speedByDeflectionLoaded);
     }
 }
