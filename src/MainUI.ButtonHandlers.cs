@@ -488,7 +488,7 @@ public partial class MainUI : MonoBehaviour
         }
     }
       
-    private async void MainLeftHomeFileToggle_clicked()
+    private async void MainLeftHomeFileButton_clicked()
     {
         ALMAManagerV2 almaManager = ALMAInstance.GetInstance();
 
@@ -642,7 +642,7 @@ public partial class MainUI : MonoBehaviour
 
             ALMAProgressHelper progress = GetProgressHelper("Save Segments CSV", ALMAProgressType.None);
             
-            Logger Helper = GetLogHelper(LogType.Warning);
+            Logger log = GetLogHelper(LogType.Warning);
 
             // Only the first network profile is exported. A project with no profiles does not open
             // the save dialog.
@@ -652,7 +652,7 @@ public partial class MainUI : MonoBehaviour
 
                 // An empty path means the user cancelled the save dialog.
                 if (!string.IsNullOrEmpty(path))
-                    await AlmaTextFileImportExport.WriteAlmaSegmentsCsvFile(path, project.Data.AlmaNetworkProfiles[0], progress, Helper);
+                    await AlmaTextFileImportExport.WriteAlmaSegmentsCsvFile(path, project.Data.AlmaNetworkProfiles[0], progress, log);
             }
         }
     }
@@ -667,7 +667,7 @@ public partial class MainUI : MonoBehaviour
         
             ALMAProgressHelper progress = GetProgressHelper("Save Nodes CSV", ALMAProgressType.None);
             
-            Logger Helper = GetLogHelper(LogType.Warning);
+            Logger log = GetLogHelper(LogType.Warning);
         
             if (project is not null && project.Data.AlmaNetworkProfiles.Count > 0)
             {
@@ -678,7 +678,7 @@ public partial class MainUI : MonoBehaviour
                         path, 
                         project.Data.AlmaNetworkProfiles[0], 
                         progress, 
-                        Helper
+                        log
                         );
             }
         }
@@ -717,16 +717,15 @@ public partial class MainUI : MonoBehaviour
     }
 
     /// <summary>
-    /// arg1 is the previous tab and arg2 is the new one. Leaving Analytics turns the chart off, and
-    /// entering it turns the chart on.
+    /// Leaving Analytics turns the chart off, and entering it turns the chart on.
     /// </summary>
-    private void MainBottomTabView_activeTabChanged(Tab arg1, Tab arg2)
+    private void MainBottomTabView_activeTabChanged(Tab previousTab, Tab newTab)
     {
-        if (string.Equals(arg1.label, "Analytics", StringComparison.OrdinalIgnoreCase))
+        if (string.Equals(previousTab.label, "Analytics", StringComparison.OrdinalIgnoreCase))
         {
             SetChartActive(false);
         }
-        else if (string.Equals(arg2.label, "Analytics", StringComparison.OrdinalIgnoreCase))
+        else if (string.Equals(newTab.label, "Analytics", StringComparison.OrdinalIgnoreCase))
         {
             SetChartActive(true);
         }
@@ -761,15 +760,15 @@ public partial class MainUI : MonoBehaviour
             // the bottom of the screen. For example, on a 1080-pixel screen a container with yMax
             // 1000 gives a bottom edge of 80.
             int ScrHeight = Screen.height;
-            Rect grabTextureRect = MainBottomAnalyticsChartContainer.worldBound;
+            Rect containerRect = MainBottomAnalyticsChartContainer.worldBound;
             // The layout has not resolved yet, so the pending flag is kept and a later call can
             // try again.
-            if (float.IsNaN(grabTextureRect.width) || float.IsNaN(grabTextureRect.height))
+            if (float.IsNaN(containerRect.width) || float.IsNaN(containerRect.height))
                 return;
 
             // A zero-height container means the bottom panel is collapsed. The chart is disabled
             // and given an empty rect.
-            if(grabTextureRect.height == 0)
+            if(containerRect.height == 0)
             {
                 chartController.enabled = false;
                 chartController.SetChartRect(new Rect());
@@ -777,14 +776,14 @@ public partial class MainUI : MonoBehaviour
                 return;
             }
 
-            Vector2 translatedGrabTextureTopLeft = 
-                new Vector2(grabTextureRect.xMin, 
-                            ScrHeight - grabTextureRect.yMax);
+            Vector2 screenBottomLeft = 
+                new Vector2(containerRect.xMin, 
+                            ScrHeight - containerRect.yMax);
 
-            Vector2 dimensions = new Vector2(grabTextureRect.width, grabTextureRect.height);
+            Vector2 dimensions = new Vector2(containerRect.width, containerRect.height);
 
             chartController.SetChartRect(new Rect(
-                translatedGrabTextureTopLeft, dimensions));
+                screenBottomLeft, dimensions));
 
             resizeXChartsPending = false;
         }

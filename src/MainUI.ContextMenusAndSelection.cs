@@ -24,33 +24,33 @@ public partial class MainUI : MonoBehaviour
     {
         if (showContextMenu)
         {
-            var ele = (VisualElement)evt.target;
-            Rect rect = ele.worldBound;
-            Rect parrect = ele.parent.worldBound;
+            var menu = (VisualElement)evt.target;
+            Rect rect = menu.worldBound;
+            Rect parentRect = menu.parent.worldBound;
             float overshootY = -1f;
             float overshootX = -1f;
 
             // The overshoot is measured on world bounds, and one extra pixel is added so the menu
             // ends strictly inside the parent. For example, a menu bottom at 610 inside a parent
             // ending at 600 gives an overshoot of 11.
-            if (rect.yMax >= parrect.yMax)
+            if (rect.yMax >= parentRect.yMax)
             {
-                overshootY = rect.yMax - parrect.yMax + 1f; // relative to parent
+                overshootY = rect.yMax - parentRect.yMax + 1f; // relative to parent
             }
-            if (rect.xMax >= parrect.xMax)
+            if (rect.xMax >= parentRect.xMax)
             {
-                overshootX = rect.xMax - parrect.xMax + 1f;
+                overshootX = rect.xMax - parentRect.xMax + 1f;
             }
             if (overshootX > 0)
             {
                 // Clamping at zero keeps the menu from moving past the left edge. A menu wider
                 // than its parent will therefore still overshoot on the right.
-                ele.style.left = Math.Max(0.0f, ele.style.left.value.value - overshootX);
+                menu.style.left = Math.Max(0.0f, menu.style.left.value.value - overshootX);
             }
 
             if (overshootY > 0)
             {
-                ele.style.top = Math.Max(0.0f, ele.style.top.value.value - overshootY);
+                menu.style.top = Math.Max(0.0f, menu.style.top.value.value - overshootY);
             }
         }
     }
@@ -345,10 +345,9 @@ public partial class MainUI : MonoBehaviour
         // A queued tooltip is shown only once it has been queued for more than half a second. Its
         // desired position is in panel coordinates and is converted here to coordinates relative
         // to the root.
-        if (TooltipQueueShowToolTip && Time.time - TooltipTimeSet > 0.5f)
+        if (TooltipQueueShowToolTip && Time.time - TooltipTimeSet > TooltipTimeSetTimeTipDelay)
         {
             var rect = root.worldBound;
-            var width = Tooltip.resolvedStyle.width;
 
             Vector2 localPos = new Vector2(TooltipDesiredPosition.x - rect.x, TooltipDesiredPosition.y - rect.y);
             Tooltip.style.position = Position.Absolute;
@@ -635,7 +634,7 @@ public partial class MainUI : MonoBehaviour
     }
 
     // Method to check for surface hits - returns hit info if found
-    private (RaycastHit[] hits, Ray ray) GetSurfaceHits(Vector2 renderTextureCoords)
+    private (RaycastHit[] hits, Ray ray) GetSurfaceHits(Vector2 screenPoint)
     {
 
         if (AssignedCamera == null || almaManager == null)
@@ -645,8 +644,8 @@ public partial class MainUI : MonoBehaviour
             return (null, new Ray());
         }
 
-        // Convert RenderTexture coordinates to world ray
-        Ray ray = AssignedCamera.ScreenPointToRay(renderTextureCoords);
+        // Convert the screen point to a world ray
+        Ray ray = AssignedCamera.ScreenPointToRay(screenPoint);
 
         // Perform raycast and return the first Surface hit
         RaycastHit[] hits = Physics.RaycastAll(ray, 100f);
@@ -660,7 +659,7 @@ public partial class MainUI : MonoBehaviour
         return (Array.Empty<RaycastHit>(), ray);
     }
 
-    private void PerformWorldObjectSelection(Vector2 renderTextureCoords)
+    private void PerformWorldObjectSelection(Vector2 screenPoint)
     {
         if (AssignedCamera == null || almaManager == null)
         {
@@ -669,9 +668,9 @@ public partial class MainUI : MonoBehaviour
             return;
         }
 
-        // Convert RenderTexture coordinates to world ray
-        Ray ray = AssignedCamera.ScreenPointToRay(renderTextureCoords);
-        LogDebug($"RenderTexture coords: {renderTextureCoords}");
+        // Convert the screen point to a world ray
+        Ray ray = AssignedCamera.ScreenPointToRay(screenPoint);
+        LogDebug($"RenderTexture coords: {screenPoint}");
         LogDebug($"Camera info: FOV={AssignedCamera.fieldOfView}, Aspect={AssignedCamera.aspect}, RT size={MainMiddleElementScenePanel.worldBound.width}x{MainMiddleElementScenePanel.worldBound.height}");
         LogDebug($"Performing raycast: Origin={ray.origin}, Direction={ray.direction}");
 
@@ -749,11 +748,11 @@ public partial class MainUI : MonoBehaviour
     // Helper method to find the nearest object selectable in the current mode
     private (GameObject priorityHitObject, RaycastHit priorityHit) FindBestHitObject(RaycastHit[] hits, bool onlyNodes = false)
     {
-        GameObject firstTaggedObject = null;
-        RaycastHit firstTaggedHit = new RaycastHit();
+        GameObject nearestTaggedObject = null;
+        RaycastHit nearestTaggedHit = new RaycastHit();
 
         // Add distance tracking for nearest object selection
-        float firstTaggedDist = float.MaxValue;
+        float nearestTaggedDist = float.MaxValue;
 
 
         // Which object kinds are selectable in the current mode
@@ -766,9 +765,9 @@ public partial class MainUI : MonoBehaviour
                               || almaManager.CurrentDrawOptions == DrawOptions.OnConnect
                               || almaManager.CurrentDrawOptions == DrawOptions.OnSurface
                               : true);
-        // Surfaces are selectable in every select option except the enum's default value.
+        // Surfaces are selectable in every select option except None.
         bool isSelectModeSurface =
-            !onlyNodes && (almaManager.CurrentSelectOptions != default(OnSelectOptions)) ? true : false;
+            !onlyNodes && almaManager.CurrentSelectOptions != OnSelectOptions.None;
 
         foreach (var hit in hits)
         {
@@ -789,19 +788,19 @@ public partial class MainUI : MonoBehaviour
                 || ((isSelectModeSurface) && hitObject.CompareTag("Surface")))
             {
                 // Only consider this tagged object if it's closer than previous ones
-                if (firstTaggedObject == null || hit.distance < firstTaggedDist)
+                if (nearestTaggedObject == null || hit.distance < nearestTaggedDist)
                 {
-                    firstTaggedObject = hitObject;
-                    firstTaggedDist = hit.distance;
-                    firstTaggedHit = hit;
+                    nearestTaggedObject = hitObject;
+                    nearestTaggedDist = hit.distance;
+                    nearestTaggedHit = hit;
                 }
             }
         }
 
-        if (firstTaggedObject != null)
+        if (nearestTaggedObject != null)
         {
-            LogDebug($"Found tagged object: {firstTaggedObject.name}");
-            return (firstTaggedObject, firstTaggedHit);
+            LogDebug($"Found tagged object: {nearestTaggedObject.name}");
+            return (nearestTaggedObject, nearestTaggedHit);
         }
 
         return (null, default(RaycastHit));

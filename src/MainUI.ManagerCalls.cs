@@ -114,9 +114,9 @@ public partial class MainUI : MonoBehaviour {
         Debug.DrawRay(ray.origin, ray.direction * 10f, Color.green, 0.1f);
         
         // Perform raycast with layer mask for performance
-        LayerMask gizmoMask = 1 << gizmoLayerMask;
+        LayerMask gizmoMask = 1 << gizmoLayer;
         
-        if (Physics.Raycast(ray, out RaycastHit hit, 100f, (int)gizmoMask))
+        if (Physics.Raycast(ray, out RaycastHit hit, 100f, gizmoMask))
         {
             GameObject hitObject = hit.collider.gameObject;
             
@@ -161,9 +161,9 @@ public partial class MainUI : MonoBehaviour {
         Ray ray = gizmoCamera.ScreenPointToRay(textureCoords);
         
         // Perform raycast with layer mask
-        LayerMask gizmoMask = 1 << gizmoLayerMask;
+        LayerMask gizmoMask = 1 << gizmoLayer;
         
-        if (Physics.Raycast(ray, out RaycastHit hit, 100f, (int)gizmoMask))
+        if (Physics.Raycast(ray, out RaycastHit hit, 100f, gizmoMask))
         {
             GameObject hitObject = hit.collider.gameObject;
             LogDebug($"Gizmo clicked on: {hitObject.name}");
@@ -348,7 +348,7 @@ public partial class MainUI : MonoBehaviour {
     /// </remarks>
     private void UpdateSegmentContextMenuFlagList()
     {
-        int index;
+        int index = 0;
         var toggles = ctxSegmentFlagContainer.Query<Toggle>().ToList();
 
         foreach (var toggle in toggles)
@@ -358,7 +358,6 @@ public partial class MainUI : MonoBehaviour {
             toggle.UnregisterValueChangedCallback(CallFlagAddedRemoved);
         }
         ctxSegmentFlagContainer.Clear();
-        index = 0;
         foreach (var flag in FlagsElements)
         {
             var toggle = new Toggle();
@@ -1081,8 +1080,7 @@ public partial class MainUI : MonoBehaviour {
 
     public static List<List<double>> HandleClipboardPaste()
     {
-        string paste =  GUIUtility.systemCopyBuffer;
-        return ParseCSV(paste);
+        return ParseCSV(GUIUtility.systemCopyBuffer);
     }
 
     /// <summary>

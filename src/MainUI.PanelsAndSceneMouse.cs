@@ -107,7 +107,7 @@ public partial class MainUI : MonoBehaviour
                 // stays visible.
                 if (newHeight >= MainBottomTabViewHeader.worldBound.height)
                 {
-                    MainBottomElement.style.height = new StyleLength(new Length((float) Math.Max((float)5f, newHeight), LengthUnit.Pixel));
+                    MainBottomElement.style.height = new StyleLength(new Length(Math.Max(5f, newHeight), LengthUnit.Pixel));
                 }
                 
             } else
@@ -161,7 +161,7 @@ public partial class MainUI : MonoBehaviour
                 // never takes effect here.
                 if (newWidth >= 32f)
                 {
-                    MainRightElement.style.width = new StyleLength(new Length((float) Math.Max((float)5f, newWidth), LengthUnit.Pixel));
+                    MainRightElement.style.width = new StyleLength(new Length(Math.Max(5f, newWidth), LengthUnit.Pixel));
                 }
 
             }
@@ -298,16 +298,15 @@ public partial class MainUI : MonoBehaviour
         if (collapsedMainBottom)
         {
             MainBottomElementHeight = MainBottomElement.worldBound.height;
-            float h = MainBottomTabViewHeader.worldBound.height;
             // When collapsed, the panel is exactly the header height and the resizer is hidden, so
             // it cannot be dragged open.
-            MainBottomElement.style.height = h;
+            MainBottomElement.style.height = MainBottomTabViewHeader.worldBound.height;
             MainBottomResizer.style.display = DisplayStyle.None;
             MainBottomTabView.AddToClassList("almaTabViewHidden");
         }
         else
         {
-            MainBottomElement.style.height = new StyleLength(new Length((float) Math.Max((float)24f, MainBottomElementHeight), LengthUnit.Pixel));
+            MainBottomElement.style.height = new StyleLength(new Length(Math.Max(24f, MainBottomElementHeight), LengthUnit.Pixel));
             MainBottomResizer.style.display = DisplayStyle.Flex;
             MainBottomTabView.RemoveFromClassList("almaTabViewHidden");
         }
@@ -322,8 +321,7 @@ public partial class MainUI : MonoBehaviour
     {
         // The left panel's bottom edge follows the top of the bottom panel whenever that panel's
         // geometry changes.
-        Rect wr = MainBottomElement.worldBound;
-        UpdateMainLeftHeight(wr.yMin);
+        UpdateMainLeftHeight(MainBottomElement.worldBound.yMin);
         resizeXChartsPending = true;
     }
 
@@ -451,7 +449,6 @@ public partial class MainUI : MonoBehaviour
             if (!CameraUiProperties.mouse1RotateAtCamera.Value)
             {
                 float height = Screen.height;
-                float width = Screen.width;
                 // UI Toolkit's y axis points down and the screen's points up, so y is flipped
                 // before the surface raycast.
                 Vector2 localMousePos = new Vector2(evt.localPosition.x, height - evt.localPosition.y);
@@ -484,7 +481,6 @@ public partial class MainUI : MonoBehaviour
             if (!CameraUiProperties.mouse3PanAtCamera.Value)
             {
                 float height = Screen.height;
-                float width = Screen.width;
                 Vector2 localMousePos = new Vector2(evt.localPosition.x, height - evt.localPosition.y);
 
                 (RaycastHit[] hits, Ray mouseRay) = GetSurfaceHits(localMousePos);
@@ -692,7 +688,6 @@ public partial class MainUI : MonoBehaviour
             else
             {
                 float height = Screen.height;
-                float width = Screen.width;
                 Vector2 pos = new Vector2(evt.localPosition.x, height - evt.localPosition.y);
                 
                 PerformWorldObjectSelection(pos);
@@ -844,14 +839,12 @@ public partial class MainUI : MonoBehaviour
             Rect contextMenuParentWorldBound = MainMiddleElementScenePanel.worldBound;
         
             // Profile context menu
-            float menuWidth = contextMenu.resolvedStyle.width;
             float menuX =  mousePos.x - contextMenuParentWorldBound.x;
             float menuY =  mousePos.y - contextMenuParentWorldBound.y;
 
-            Vector2 fixedCoords = new Vector2(menuX, menuY);
             contextMenu.style.position = Position.Absolute;
-            contextMenu.style.left = fixedCoords.x;
-            contextMenu.style.top = fixedCoords.y;
+            contextMenu.style.left = menuX;
+            contextMenu.style.top = menuY;
             contextMenu.style.display = DisplayStyle.Flex;
         }
     }

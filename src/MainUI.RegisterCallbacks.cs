@@ -33,7 +33,7 @@ public partial class MainUI : MonoBehaviour
         MainLeftParentMineplanToggle.RegisterValueChangedCallback(MainLeftMineplanToggled);
         MainLeftParentTcoToggle.RegisterValueChangedCallback(MainLeftTcoToggled);
         MainLeftParentDigitaltwinToggle.RegisterValueChangedCallback(MainLeftDigitaltwinToggled);
-        MainLeftHomeFileToggle.clicked += MainLeftHomeFileToggle_clicked;
+        MainLeftHomeFileButton.clicked += MainLeftHomeFileButton_clicked;
 
 
         MainBottomResizer.RegisterCallback<PointerDownEvent>(OnMainBottomResizedClicked);
@@ -72,8 +72,8 @@ public partial class MainUI : MonoBehaviour
         MainBottomTabView.activeTabChanged += MainBottomTabView_activeTabChanged;
         // Tab headers are queried by the internal class name "unity-tab__header" and hooked one by
         // one; tabs added after this call get no PointerDown handler.
-        var analyticsTab = MainBottomTabView.Query<VisualElement>(className: "unity-tab__header").ToList();
-        foreach (var tabHeader in analyticsTab)
+        var tabHeaders = MainBottomTabView.Query<VisualElement>(className: "unity-tab__header").ToList();
+        foreach (var tabHeader in tabHeaders)
         {
             tabHeader.RegisterCallback<PointerDownEvent>(MainBottomTabClicked);
         }

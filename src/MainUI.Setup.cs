@@ -42,9 +42,7 @@ public partial class MainUI : MonoBehaviour
         startTime = DateTime.Now;
 
         // convenience for accessing the logger from anywhere
-        uiProgress = new Progress<ALMACore.Core.DataTypes.AMLAProgressInfo>();
         uiProgressObject = new UiProgressBarStatus();
-        // Replaces the Progress created just above, so only this handler receives reports.
         // Progress<T> posts each report to the SynchronizationContext captured here, so building
         // it on the main thread makes the handler run on the main thread.
         uiProgress = new Progress<ALMACore.Core.DataTypes.AMLAProgressInfo>(info =>
@@ -74,10 +72,9 @@ public partial class MainUI : MonoBehaviour
         MainMiddleElementGizmoPanel = MainMiddleElement.Q<VisualElement>("GizmoPanel");
         // NameToLayer returns -1 when gizmoLayerName is not a defined layer, so the mask stays
         // invalid and no error is raised.
-        gizmoLayerMask = LayerMask.NameToLayer(gizmoLayerName);
+        gizmoLayer = LayerMask.NameToLayer(gizmoLayerName);
         CameraController = FindAnyObjectByType<CameraRigController>();
         CameraTransformToFollow = CameraController.transform;
-        var gizmoGameObj = GameObject.Find("NavigationGizmo");
         // get the gizmo camera and set the correct variables
         gizmoCamera = GameObject.Find("GizmoRenderCamera")?.GetComponent<Camera>();
 
@@ -98,7 +95,7 @@ public partial class MainUI : MonoBehaviour
         MainLeftChildrenElementSimulatorPanel = MainLeftElement.Q<VisualElement>("SimulatorElements");
 
         // home only
-        MainLeftHomeFileToggle = MainLeftElement.Q<Button>("HomeFileButton");
+        MainLeftHomeFileButton = MainLeftElement.Q<Button>("HomeFileButton");
 
         // Create all Right element-based panels
         MainRightCameraPropertiesPanel = MainRightElement.Q<VisualElement>("CameraProperties");
@@ -156,7 +153,7 @@ public partial class MainUI : MonoBehaviour
         // MainBottomConsoleConsole.
         consoleHelper.InitialiseConsolePanel(MainBottomConsoleTab);
 
-        // run some tests for the console
+        // startup messages for the console
         LogToConsole("Information message", ALMACore.Core.DataTypes.ALMAProgressType.Information);
         // These messages go into ConsoleElements, so the console table must be initialised before
         // this point.

@@ -22,14 +22,14 @@ public partial class MainUI : MonoBehaviour
     /// </summary>
     private void UnregisterCallbacks(bool awake = false)
     {
-        Tooltip.UnregisterCallback<GeometryChangedEvent>((EventCallback<GeometryChangedEvent>)TooltipGeometryChanged);
+        Tooltip.UnregisterCallback<GeometryChangedEvent>(TooltipGeometryChanged);
 
-        root.UnregisterCallback<PointerMoveEvent>((EventCallback<PointerMoveEvent>)OnCheckForTooltipPointerMoveEvent);
+        root.UnregisterCallback<PointerMoveEvent>(OnCheckForTooltipPointerMoveEvent);
 
-        MainMiddleElement.UnregisterCallback<PointerDownEvent>((EventCallback<PointerDownEvent>)OnMainMiddleMousePressed);
-        MainMiddleElement.UnregisterCallback<PointerMoveEvent>((EventCallback<PointerMoveEvent>)OnMainMiddleMouseMoved);
-        MainMiddleElement.UnregisterCallback<PointerUpEvent>((EventCallback<PointerUpEvent>)OnMainMiddleMouseReleased);
-        MainMiddleElement.UnregisterCallback<WheelEvent>((EventCallback<WheelEvent>)OnMainMiddleMouseWheel);
+        MainMiddleElement.UnregisterCallback<PointerDownEvent>(OnMainMiddleMousePressed);
+        MainMiddleElement.UnregisterCallback<PointerMoveEvent>(OnMainMiddleMouseMoved);
+        MainMiddleElement.UnregisterCallback<PointerUpEvent>(OnMainMiddleMouseReleased);
+        MainMiddleElement.UnregisterCallback<WheelEvent>(OnMainMiddleMouseWheel);
 
         MainLeftParentHomeToggle.UnregisterValueChangedCallback(MainLeftHomeToggled);
         MainLeftParentSimulatorToggle.UnregisterValueChangedCallback(MainLeftSimulatorToggled);
@@ -37,7 +37,7 @@ public partial class MainUI : MonoBehaviour
         MainLeftParentTcoToggle.UnregisterValueChangedCallback(MainLeftTcoToggled);
         MainLeftParentDigitaltwinToggle.UnregisterValueChangedCallback(MainLeftDigitaltwinToggled);
 
-        MainLeftHomeFileToggle.clicked -= MainLeftHomeFileToggle_clicked;
+        MainLeftHomeFileButton.clicked -= MainLeftHomeFileButton_clicked;
 
         MainBottomResizer.UnregisterCallback<PointerDownEvent>(OnMainBottomResizedClicked);
         MainBottomResizer.UnregisterCallback<PointerMoveEvent>(OnMainBottomResizedMoved);
@@ -69,8 +69,8 @@ public partial class MainUI : MonoBehaviour
 
         // Each tab header has its own pointer-down handler, so every header now in the tab view is
         // visited. ToList takes a snapshot of the query before the loop runs.
-        var q = MainBottomTabView.Query<VisualElement>(className: "unity-tab__header");
-        foreach (VisualElement tabHeader in q.ToList())
+        var tabHeaders = MainBottomTabView.Query<VisualElement>(className: "unity-tab__header").ToList();
+        foreach (VisualElement tabHeader in tabHeaders)
         {
             tabHeader.UnregisterCallback<PointerDownEvent>(MainBottomTabClicked);
         }
@@ -311,7 +311,7 @@ public partial class MainUI : MonoBehaviour
         }
         else
         {
-            ToolsSelectPanelDisableAllExcept(evt.currentTarget as Toggle);
+            ToolsSelectPanelDisableAllExcept(toggle);
         }
     }
     /// <summary>

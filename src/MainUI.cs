@@ -114,7 +114,7 @@ public partial class MainUI : MonoBehaviour
     private Transform CameraTransformToFollow;
     private GameObject lastHoveredGizmoObject;
     private Camera gizmoCamera;
-    private int gizmoLayerMask;
+    private int gizmoLayer;
 
     public RenderTexture GizmoRenderTexture { get; private set; }
 
@@ -208,7 +208,7 @@ public partial class MainUI : MonoBehaviour
     private Canvas chartCanvas;
     private bool resizeXChartsPending = false;
 
-    private Button MainLeftHomeFileToggle;
+    private Button MainLeftHomeFileButton;
     private VisualElement MainRightCameraPropertiesPanel;
     private float lastMouse2ClickTime = 0;
     private bool resetHandshakeTimer = false;
@@ -305,7 +305,7 @@ public partial class MainUI : MonoBehaviour
         if (almaManager != null)
         {
             // The manager is looked up again through ALMAInstance here; if it is null now, the
-            // handlers added in OnEnable are left attached to the old input instance.
+            // handlers added in OnEnable stay attached to the input asset.
             map.Delete.performed -= almaManager.OnDelete;
             map.RefreshScene.performed -= almaManager.OnRefreshScene;
         }
