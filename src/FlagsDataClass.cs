@@ -20,14 +20,14 @@ public class FlagsDataClass : System.IComparable<FlagsDataClass>
     public string Type { get; set; }
     public bool ShowSegments { get; set; }
 
-    public HaulSegmentRestrictionFlag Obj { get; set; }
+    public HaulSegmentRestrictionFlag Flag { get; set; }
 
     public FlagsDataClass(HaulSegmentRestrictionFlag flag, bool isEnabled = false)
     {
         IsEnabled = isEnabled;
         Name = flag.FlagName;
         Type = flag.FlagType.ToString();
-        Obj = flag;
+        Flag = flag;
         ShowSegments = false;
     }
 

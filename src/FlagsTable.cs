@@ -67,7 +67,7 @@ public class FlagsTable
         }
 
         VisualElement listViewContainer = root.Q<VisualElement>("ListViewContainer");
-        SetupSurfaceListView(listViewContainer);
+        SetupFlagsListView(listViewContainer);
     }
 
     private void RemoveBut_clicked()
@@ -80,7 +80,7 @@ public class FlagsTable
     {
         main.OnAddFlagClicked(multiColumnListView.selectedIndex);
     }
-    public void SetupSurfaceListView(VisualElement listViewContainer)
+    public void SetupFlagsListView(VisualElement listViewContainer)
     {
         multiColumnListView = new MultiColumnListView
         {
@@ -244,7 +244,7 @@ public class FlagsTable
         // The full set of flags with ShowSegments on is rebuilt on each toggle and passed in one
         // call, rather than adding or removing only the flag that changed.
         List<HaulSegmentRestrictionFlag> flags =
-            list.Where(s => s.ShowSegments).Select(t => t.Obj).ToList();
+            list.Where(s => s.ShowSegments).Select(t => t.Flag).ToList();
         main.SetShowSegmentsWithFlag(flags);
     }
 
@@ -266,7 +266,7 @@ public class FlagsTable
             main.ChangeFlagName(selectedIndex, evt.previousValue, evt.newValue);
             // The row's own flag object takes the name the main UI kept: the new one, or the old
             // one when the change was refused.
-            list[selectedIndex].Obj.FlagName = list[selectedIndex].Name;
+            list[selectedIndex].Flag.FlagName = list[selectedIndex].Name;
         }
     }
 
@@ -280,7 +280,7 @@ public class FlagsTable
             {
                 HaulSegmentGeneralAccessFlagType flagType = (HaulSegmentGeneralAccessFlagType)type;
                 main.ChangeFlagType(selectedIndex, flagType);
-                list[selectedIndex].Obj.FlagType = (HaulSegmentGeneralAccessFlagType)Enum.Parse(typeof(HaulSegmentGeneralAccessFlagType), list[selectedIndex].Type);
+                list[selectedIndex].Flag.FlagType = (HaulSegmentGeneralAccessFlagType)Enum.Parse(typeof(HaulSegmentGeneralAccessFlagType), list[selectedIndex].Type);
             }        
         }
     }

@@ -50,8 +50,7 @@ public class FuelTable : IValidator
 
     public System.Collections.Generic.List<LoadFactorEnrgyClass> list = new System.Collections.Generic.List<LoadFactorEnrgyClass>();
 
-    private bool registerd = false;
-    private string pathToRimpullVisualTreeAsset = "UI/Main/MainBottom/EquipmentTab/Editor/RimpullRetardTab/Rimpull/FuelTable/LoadFactorFuel";
+    private string pathToLoadFactorFuelVisualTreeAsset = "UI/Main/MainBottom/EquipmentTab/Editor/RimpullRetardTab/Rimpull/FuelTable/LoadFactorFuel";
 
     private int parentListIndex = -1;
     /// <summary>
@@ -115,10 +114,10 @@ public class FuelTable : IValidator
         if (listView?.parent != root)
         {
             // Add event handlers
-            var goButton = root.Q<Button>("add");
-            var clickMe = root.Q<Button>("remove");
-            goButton.clicked += AddBut_clicked;
-            clickMe.clicked += RemoveBut_clicked;
+            var addButton = root.Q<Button>("add");
+            var removeButton = root.Q<Button>("remove");
+            addButton.clicked += AddBut_clicked;
+            removeButton.clicked += RemoveBut_clicked;
 
             var sortButton = root.Q<Button>("sort");
             var copyButton = root.Q<Button>("copy");
@@ -127,8 +126,6 @@ public class FuelTable : IValidator
             sortButton.clicked += SortBut_clicked;
             copyButton.clicked += CopyBut_clicked;
             pasteButton.clicked += PasteBut_clicked;
-
-            registerd = true;
         }
 
         
@@ -139,7 +136,7 @@ public class FuelTable : IValidator
     public ListView SetupFuelTableListView(VisualElement listViewContainer)
     {
         var template = 
-            UnityEngine.Resources.Load<VisualTreeAsset>(pathToRimpullVisualTreeAsset);
+            UnityEngine.Resources.Load<VisualTreeAsset>(pathToLoadFactorFuelVisualTreeAsset);
         // Cells store their row index in userData so focus handlers can select the row being
         // edited.
         Action<VisualElement, int> bindItem = (e, i) => BindItem(e, i);
@@ -192,10 +189,10 @@ public class FuelTable : IValidator
 
         // Only one fuel list may live in the container; the previous one from an earlier bind is
         // removed first.
-        var test = listViewContainer.Q<ListView>();
-        if (test != null)
+        var oldListView = listViewContainer.Q<ListView>();
+        if (oldListView != null)
         {
-            listViewContainer.Remove(test);
+            listViewContainer.Remove(oldListView);
         }
         listViewContainer.Add(listView);
         return listView;

@@ -206,7 +206,7 @@ public partial class MainUI : MonoBehaviour
        var flags = ctxSegmentFlagContainer.Query<Toggle>("flag").ToList(); // query on flags
        for (var i = 0; i < flags.Count; i++)
        {
-            HaulSegmentProperties.HaulSegmentRestrictionFlag flag = FlagsElements[i].Obj;
+            HaulSegmentProperties.HaulSegmentRestrictionFlag flag = FlagsElements[i].Flag;
             if (selections.flagList.ContainsKey(flag.GlobalIndex))
             {
                 (bool state, bool isMixed) = selections.flagList[flag.GlobalIndex];

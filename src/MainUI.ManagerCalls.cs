@@ -258,7 +258,7 @@ public partial class MainUI : MonoBehaviour {
     {
         if (selectedIndex >= 0 && selectedIndex < FlagsElements.Count)
         {
-            var flag = FlagsElements[selectedIndex].Obj;
+            var flag = FlagsElements[selectedIndex].Flag;
             // The flag is dropped from the list only if the manager removed it. The menu and the
             // display are refreshed either way.
             if(almaManager.callRemovedFlag(flag))
@@ -309,7 +309,7 @@ public partial class MainUI : MonoBehaviour {
         return new HaulSegmentFlagList(
             FlagsElements
                 .Where(s => s.IsEnabled)
-                .Select(s => s.Obj)
+                .Select(s => s.Flag)
                 .ToArray()
         );
     }
@@ -389,7 +389,7 @@ public partial class MainUI : MonoBehaviour {
     {
         // Assumes userData was set to an int index by UpdateSegmentContextMenuFlagList.
         int index = (int)((Toggle)evt.target).userData;
-        HaulSegmentRestrictionFlag flag = FlagsElements[index].Obj;
+        HaulSegmentRestrictionFlag flag = FlagsElements[index].Flag;
         almaManager?.callSetSelectedSegmentsSetFlag(flag, evt.newValue);
     }
 
@@ -433,7 +433,7 @@ public partial class MainUI : MonoBehaviour {
     public void ChangeFlagName(int selectedIndex, string previousName, string proposedName)
     {
         if (selectedIndex < 0 || selectedIndex >= FlagsElements.Count) return;
-        var flag = FlagsElements[selectedIndex].Obj;
+        var flag = FlagsElements[selectedIndex].Flag;
         // The flag object is passed to the manager still carrying the previous name. The manager
         // alone decides whether proposedName is applied.
         flag.FlagName = previousName;
@@ -464,7 +464,7 @@ public partial class MainUI : MonoBehaviour {
     public void ChangeFlagType(int selectedIndex, HaulSegmentGeneralAccessFlagType type)
     {
         if (selectedIndex < 0 || selectedIndex >= FlagsElements.Count) return;
-        var flag = FlagsElements[selectedIndex].Obj;
+        var flag = FlagsElements[selectedIndex].Flag;
         if (almaManager.callChangeFlagType(flag, type))
         {
             // Type is stored for display as the enum's name text.

@@ -195,8 +195,7 @@ public partial class MainUI : MonoBehaviour
 
         MinePlanElements = new List<MinePlanDataClass>();
         MinePlanHelper = new MinePlanResultsTable(this);
-        // The mine plan table exposes its setup under the name InitialiseSimulationPanel.
-        MinePlanHelper.InitialiseSimulationPanel(MainBottomMinePlanResultsElement);
+        MinePlanHelper.InitialiseMinePlanPanel(MainBottomMinePlanResultsElement);
 
         // Create network panel
         MainBottomNetworkTab = MainBottomElement.Q<VisualElement>("NetworkTab");
@@ -277,10 +276,7 @@ public partial class MainUI : MonoBehaviour
 
         SegmentVisibilityElement = new List<SegmentTreeClass>();
         segmentVisibilityTreeViewHelper = new SegmentTreeView(this);
-        // The segment tree is set up with InitialiseSurfacePanel and the surface tree below with
-        // InitialiseSegmentsPanel. The method names are crossed, but each call gets the container
-        // that matches its helper.
-        segmentVisibilityTreeViewHelper.InitialiseSurfacePanel(MainRightSegmentVisibilityScrollViewContainer);
+        segmentVisibilityTreeViewHelper.InitialiseSegmentTreePanel(MainRightSegmentVisibilityScrollViewContainer);
 
         // Surface visibility toggles container
         VisualElement MainRightSurfaceVisibilityScrollViewContainer =
@@ -290,7 +286,7 @@ public partial class MainUI : MonoBehaviour
         surfaceVisibilityTreeViewHelper = new SurfaceTreeView(this);
         // Each tree finds its own "TreeViewContainer" inside its own panel, so the shared name
         // resolves to different elements.
-        surfaceVisibilityTreeViewHelper.InitialiseSegmentsPanel(MainRightSurfaceVisibilityScrollViewContainer);
+        surfaceVisibilityTreeViewHelper.InitialiseSurfaceTreePanel(MainRightSurfaceVisibilityScrollViewContainer);
 
         FlagsElements = new List<FlagsDataClass>();
         flagsHelper = new FlagsTable(this);

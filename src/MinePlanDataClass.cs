@@ -30,13 +30,13 @@ public class MinePlanDataClass : IComparable<MinePlanDataClass>
     public bool ValidTravelTimeLoaded { get; set; }
     public bool ValidTravelTimeEmpty { get; set; }
 
-    public MinePlanMovement Obj { get; set; }
+    public MinePlanMovement Movement { get; set; }
 
     public bool ValidLocation => ValidSource && ValidDestination;
 
     public MinePlanDataClass(int index, MinePlanMovement mvmt, ReadOnlyAlmaNet net)
     {
-        Obj = mvmt;
+        Movement = mvmt;
         Index = index;
         Source = mvmt.Source;
         Destination = mvmt.Destination;

@@ -31,7 +31,7 @@ using Debug = UnityEngine.Debug;
 /// <summary>
 /// Drives the mine plan table, where each stage (load, validate locations, validate paths,
 /// simulate, export) unlocks the next. Row validity flags set by one stage decide which rows later
-/// stages process and which rows stay visible while invalid rows are hidden.
+/// stages process and which rows stay visible while valid rows are hidden.
 /// </summary>
 public class MinePlanResultsTable
 {
@@ -48,7 +48,7 @@ public class MinePlanResultsTable
     Button validateLocationButton;
     Button validatePathButton;
     Button runSimulationsButton;
-    Toggle hideInvalidElementsToggle;
+    Toggle hideValidElementsToggle;
     Button exportButton;
     private bool registerd = false;
     private bool filtered = false;
@@ -269,7 +269,7 @@ public class MinePlanResultsTable
     /// The list view is rebuilt on every call, but button handlers are wired only once, guarded by
     /// registerd.
     /// </summary>
-    public void InitialiseSimulationPanel(VisualElement root)
+    public void InitialiseMinePlanPanel(VisualElement root)
     {
         listViewContainer = root.Q<VisualElement>("ListViewContainer");
 
@@ -282,7 +282,7 @@ public class MinePlanResultsTable
                 validateLocationButton = root.Q<Button>("validateLocationsButton");
                 validatePathButton = root.Q<Button>("validatePathsButton");
                 runSimulationsButton = root.Q<Button>("RunSimulationsButton");
-                hideInvalidElementsToggle = root.Q<Toggle>("hideValidToggle");
+                hideValidElementsToggle = root.Q<Toggle>("hideValidToggle");
 
                 // Removing the handler before adding it keeps one subscription even if this block
                 // runs again.
@@ -304,8 +304,8 @@ public class MinePlanResultsTable
                 exportButton.clicked += ExportButton_clicked;
 
                 // Unregistering first stops the toggle handler from running twice per change.
-                hideInvalidElementsToggle.UnregisterValueChangedCallback(OnHideValidElementChanged);
-                hideInvalidElementsToggle.RegisterValueChangedCallback(OnHideValidElementChanged);
+                hideValidElementsToggle.UnregisterValueChangedCallback(OnHideValidElementChanged);
+                hideValidElementsToggle.RegisterValueChangedCallback(OnHideValidElementChanged);
                 registerd = true;
         }
     }

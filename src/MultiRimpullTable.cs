@@ -70,10 +70,10 @@ public class MultiRimpullTable : IValidator
             propulsionTypes = root.Q<DropdownField>();
             propulsionTypes.choices = System.Enum.GetNames(typeof(RimpullType)).ToList();
 
-            var goButton = root.Q<Button>("add");
-            var clickMe = root.Q<Button>("remove");
-            goButton.clicked += AddBut_clicked;
-            clickMe.clicked += RemoveBut_clicked;
+            var addButton = root.Q<Button>("add");
+            var removeButton = root.Q<Button>("remove");
+            addButton.clicked += AddBut_clicked;
+            removeButton.clicked += RemoveBut_clicked;
 
             registered = true;
         }
@@ -114,10 +114,10 @@ public class MultiRimpullTable : IValidator
 
         // Removes the view left from a previous call so only one rimpull list stays in the
         // container.
-        var test = listViewContainer.Q<ListView>();
-        if (test != null)
+        var oldListView = listViewContainer.Q<ListView>();
+        if (oldListView != null)
         {
-            listViewContainer.Remove(test);
+            listViewContainer.Remove(oldListView);
         }
 
         listViewContainer.Add(returnValue);
@@ -166,14 +166,14 @@ public class MultiRimpullTable : IValidator
     /// </summary>
     public RimpullTable[] GetObject()
     {
-        List<RimpullTable> r = new List<RimpullTable>();
+        List<RimpullTable> tables = new List<RimpullTable>();
 
         foreach (var item in helperList)
         {
-            r.Add(item.GetObject());
+            tables.Add(item.GetObject());
         }
 
-        return r.ToArray();
+        return tables.ToArray();
     }
 
     (bool, string) IValidator.IsValid()

@@ -32,20 +32,20 @@ public class SegmentTreeView
     /// Main setup of this tree
     /// </summary>
     /// <param name="root"></param>
-    public void InitialiseSurfacePanel (VisualElement root)
+    public void InitialiseSegmentTreePanel (VisualElement root)
     {
         if (!registerd)
         {
             registerd = true;
         }
-        SetupSurfaceListView(root);
+        SetupSegmentTreeView(root);
     }
 
     /// <summary>
     /// Creates the tree and the logic for the item creation. click selection, binding
     /// </summary>
     /// <param name="container"></param>
-    public void SetupSurfaceListView (VisualElement container)
+    public void SetupSegmentTreeView (VisualElement container)
     {
         treeView = new TreeView();
         treeView.AddToClassList("almaTreeView");

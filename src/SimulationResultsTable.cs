@@ -131,7 +131,7 @@ public class SimulationResultsTable
             registerd = true;
         }
         VisualElement listViewContainer = root.Q<VisualElement>("ListViewContainer");
-        SetupSurfaceListView(listViewContainer);
+        SetupSimulationListView(listViewContainer);
     }
 
     /// <summary>
@@ -216,7 +216,7 @@ public class SimulationResultsTable
         }
     }
     
-    public void SetupSurfaceListView(VisualElement listViewContainer)
+    public void SetupSimulationListView(VisualElement listViewContainer)
     {
         // DynamicHeight lets rows differ in height instead of using a single fixed row height.
         multiColumnListView = new MultiColumnListView()

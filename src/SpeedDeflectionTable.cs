@@ -9,7 +9,7 @@ public class SpeedDeflectionTable : ALMACore.UiHelper.IValidator
     public SpeedByDeflectionAnglePoints table;
     public List<SpeedDeflectionClass> list = new List<SpeedDeflectionClass>();
 
-    private string pathToRimpullVisualTreeAsset = "UI/Main/MainBottom/EquipmentTab/Editor/SpeedDeflectionTab/SpeedDeflection";
+    private string pathToSpeedDeflectionVisualTreeAsset = "UI/Main/MainBottom/EquipmentTab/Editor/SpeedDeflectionTab/SpeedDeflection";
     private ListView listView;
     public string Label;
     private bool registered = false;
@@ -62,7 +62,7 @@ public class SpeedDeflectionTable : ALMACore.UiHelper.IValidator
         }
 
 
-        VisualTreeAsset template = UnityEngine.Resources.Load<VisualTreeAsset>(pathToRimpullVisualTreeAsset);
+        VisualTreeAsset template = UnityEngine.Resources.Load<VisualTreeAsset>(pathToSpeedDeflectionVisualTreeAsset);
 
 
         void BindItem(VisualElement e, int i) => BindItemEvent(e, i);

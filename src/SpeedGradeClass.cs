@@ -9,7 +9,7 @@ public class SpeedGradeClass
     public double KeyValue;
 
     private double speedScalar = 3.6;
-    private double degreesScalar = 100;
+    private double percentScalar = 100;
 
     public SpeedGradeClass()
     {
@@ -19,7 +19,7 @@ public class SpeedGradeClass
     {
         Speed = data.Speed * speedScalar;
         // A grade of 0.08 shows as 8.
-        KeyValue = data.KeyValue * degreesScalar;
+        KeyValue = data.KeyValue * percentScalar;
     }
 
     public SpeedByValue Data
@@ -27,7 +27,7 @@ public class SpeedGradeClass
         get
         {
             // Converts back, so 8 and 36 km/h give 0.08 and 10 m/s.
-            return new SpeedByValue(KeyValue / degreesScalar, Speed/speedScalar);
+            return new SpeedByValue(KeyValue / percentScalar, Speed/speedScalar);
         }
     }
 }

@@ -14,7 +14,7 @@ public class SpeedGradeTable : IValidator
     public List<SpeedGradeClass> list = new();
     public string Label;
     private bool registered;
-    private readonly string pathToRimpullVisualTreeAsset = "UI/Main/MainBottom/EquipmentTab/Editor/SpeedGradeTab/SpeedGrade";
+    private readonly string pathToSpeedGradeVisualTreeAsset = "UI/Main/MainBottom/EquipmentTab/Editor/SpeedGradeTab/SpeedGrade";
 
 
     /// <summary>
@@ -68,7 +68,7 @@ public class SpeedGradeTable : IValidator
         }
 
 
-        VisualTreeAsset template = Resources.Load<VisualTreeAsset>(pathToRimpullVisualTreeAsset);
+        VisualTreeAsset template = Resources.Load<VisualTreeAsset>(pathToSpeedGradeVisualTreeAsset);
         Action<VisualElement, int> bindItem = (e, i) => { BindItem(e, i); };
         Func<VisualElement> makeItem = (() =>
         {

@@ -20,17 +20,17 @@ public class SurfaceTreeView
         list = new List<TreeViewItemData<SurfaceTreeClass>>();
     }
 
-    public void InitialiseSegmentsPanel(VisualElement root)
+    public void InitialiseSurfaceTreePanel(VisualElement root)
     {
         if (!registerd)
         {
             registerd = true;
         }
 
-        SetupSurfaceListView(root);
+        SetupSurfaceTreeView(root);
     }
 
-    public void SetupSurfaceListView(VisualElement container)
+    public void SetupSurfaceTreeView(VisualElement container)
     {
         treeView = new TreeView
         {
