@@ -35,7 +35,7 @@ public class ConsoleTable
     private ListView listView;
     private ScrollView scroll;
     private bool registerd = false;
-    private readonly string pathToConsoleRowVisualTreeAsset = $"UI/Main/MainBottom/ConsoleTab/ConsoleRow";
+    private readonly string pathToConsoleRowVisualTreeAsset = "UI/Main/MainBottom/ConsoleTab/ConsoleRow";
 
     private bool showInfo = true;
     private bool showWarning = true;
@@ -59,8 +59,8 @@ public class ConsoleTable
         list = new List<ConsoleDataClass>();
         if(main.ConsoleElements.Count > 0)
         {
-            ConsoleDataClass[] tmp = main.ConsoleElements.Where(s => IsVisible(s, showInfo, showWarning, showError, showSuccess)).ToArray();
-            if (tmp.Count() > 0) list.AddRange(tmp);
+            ConsoleDataClass[] visibleItems = main.ConsoleElements.Where(s => IsVisible(s, showInfo, showWarning, showError, showSuccess)).ToArray();
+            if (visibleItems.Count() > 0) list.AddRange(visibleItems);
         } 
         
         // append it to the list
@@ -197,8 +197,6 @@ public class ConsoleTable
         // class.
         icon.ClearClassList();
         icon.AddToClassList("almaConsoleRowIcon");
-
-        var _ = element.Q<TextField>();
 
         switch (list[index].MessageType)
         {

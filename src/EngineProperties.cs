@@ -281,7 +281,7 @@ public static class EngineProperties
         // inverse.
         CurrentHaulnetSettings.Global.GlobalRollingResistance = GlobalRollingResistance.Value / 100f;
         // Rounds half to even, so 2.5 becomes 2 and 3.5 becomes 4.
-        CurrentHaulnetSettings.Points.RoundDigits = (int)Math.Round((double)CsvRoundingDigits.Value, 0);
+        CurrentHaulnetSettings.Points.RoundDigits = (int)Math.Round(CsvRoundingDigits.Value, 0);
 
         return CurrentHaulnetSettings;
     }

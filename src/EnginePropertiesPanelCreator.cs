@@ -32,10 +32,10 @@ public class EnginePropertiesPanelCreator
 
             foreach (var floatProperty in propertyCategory.PropertyValues)
             {
-                var propertyValueManager = floatValueTemplate.CloneTree();
-                propertyValueManager.dataSource = floatProperty;
+                var propertyElement = floatValueTemplate.CloneTree();
+                propertyElement.dataSource = floatProperty;
 
-                root.Add(propertyValueManager);
+                root.Add(propertyElement);
             }
         }
     }

@@ -176,14 +176,14 @@ public class FlagsTable
                 new DropdownField(Enum.GetNames(typeof(HaulSegmentGeneralAccessFlagType)).ToList(), 2),
             bindCell = (e, i) =>
             {
-                var tf = (DropdownField)e;
-                tf.SetValueWithoutNotify(list[i].Type.ToString());
-                if (tf.userData is EventCallback<ChangeEvent<string>> oldCb)
-                    tf.UnregisterValueChangedCallback(oldCb);
+                var dropdown = (DropdownField)e;
+                dropdown.SetValueWithoutNotify(list[i].Type.ToString());
+                if (dropdown.userData is EventCallback<ChangeEvent<string>> oldCb)
+                    dropdown.UnregisterValueChangedCallback(oldCb);
 
                 EventCallback<ChangeEvent<string>> cb = evt => ChangeType(evt, i);
-                tf.RegisterValueChangedCallback(cb);
-                tf.userData = cb;
+                dropdown.RegisterValueChangedCallback(cb);
+                dropdown.userData = cb;
             }
         });
 

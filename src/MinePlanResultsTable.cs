@@ -401,7 +401,6 @@ public class MinePlanResultsTable
                 continue;
             }
 
-            var flagList = item.Flags;
             if (item.ValidSource && item.ValidDestination && item.ValidPathBool)
             {
                 var startJunction = startJunctions[i];
@@ -554,7 +553,6 @@ public class MinePlanResultsTable
                 continue;
             }
 
-            var flagList = item.Flags;
             if (item.ValidSource && item.ValidDestination)
             {
                 var startJunction = startJunctions[i];
@@ -667,13 +665,10 @@ public class MinePlanResultsTable
         await almaInstance.SetAlmaPropertiesHaulnet();
         await truck.Prepare_Async();
 
-        var operatorBehaviour = OperatorBehaviour.Default;
-
         var locations = almaInstance.GetAlmaLocations();
         var progress = main.GetProgressHelper("Main Plan Path Validation", ALMAProgressType.Percent);
 
         progress.Report(0, ALMAProgressType.binaryStatus);//property is calculating
-        List<HaulSegmentRestrictionFlag> globalFlagList = main.GetActiveSegmentFlagsList();
 
         int completedCount = 0;
         int total = filteredList.Count;
@@ -686,8 +681,6 @@ public class MinePlanResultsTable
 
         foreach (var item in filteredList)
         {
-            var flagList = item.Flags;
-
             // Each row is handled on the thread pool and writes only to its own item. The shared
             // counter is changed only through Interlocked.
             Task task = Task.Run(async () =>
@@ -787,7 +780,7 @@ public class MinePlanResultsTable
 
             foreach (var item in originalList)
             {
-                var componentsA = new string[] { item.Index.ToString() ?? "", item.Date, item.Tonnes, item.Source, item.Destination };
+                var componentsA = new string[] { item.Index.ToString(), item.Date, item.Tonnes, item.Source, item.Destination };
                 var componentsB = new List<string>();
 
                 foreach (var flag in flags)
@@ -833,7 +826,7 @@ public class MinePlanResultsTable
             width = new Length(75, LengthUnit.Pixel),
             stretchable = false,
             makeCell = () => new Label(), // Create a VisualElement for each row
-            bindCell = (e, i) => ((Label)e).text = filteredList[i].Index.ToString() ?? "", // Bind the text element to the data
+            bindCell = (e, i) => ((Label)e).text = filteredList[i].Index.ToString(), // Bind the text element to the data
         });
         // Every bindCell indexes filteredList, so itemsSource must always be filteredList for the
         // rows to line up.
@@ -1027,9 +1020,7 @@ public class MinePlanResultsTable
     {
         if (multiColumnListView.selectedIndex >= 0)
         {
-            var button = evt.button;
-
-            if (button == (int)MouseButton.LeftMouse && evt.clickCount >= 2)
+            if (evt.button == (int)MouseButton.LeftMouse && evt.clickCount >= 2)
             {
                 //clicked twice
 

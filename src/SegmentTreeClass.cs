@@ -34,7 +34,7 @@ public class SegmentTreeClass: IComparable<SegmentTreeClass>
             if (Children == null)
             {
                 // Only leaves carry a LeafGO; a leaf built without one would throw here.
-                LeafGO.gameObject.SetActive(value);
+                LeafGO.SetActive(value);
             }
             if(Children != null)
             {
@@ -176,11 +176,11 @@ public class SegmentTreeClass: IComparable<SegmentTreeClass>
             // This overload builds only two grouping levels, road type then original name, with
             // leaves below.
             var roadTypeGroup = roadType.GroupBy(s => s.Value.OriginalName);
-            SegmentTreeClass group0 = new SegmentTreeClass(roadType.Key.ToString());
+            SegmentTreeClass roadTypeNode = new SegmentTreeClass(roadType.Key.ToString());
             foreach (var group in roadTypeGroup)
             { // Groups made inside road type groups
-                SegmentTreeClass group1 = new SegmentTreeClass(group.Key);
-                group0.AddChild(group1);
+                SegmentTreeClass nameNode = new SegmentTreeClass(group.Key);
+                roadTypeNode.AddChild(nameNode);
 
                 foreach (var item in group)
                 {
@@ -189,10 +189,10 @@ public class SegmentTreeClass: IComparable<SegmentTreeClass>
                     SegmentTreeClass leaf = new SegmentTreeClass(item.Value.OriginalID);
                     leaf.LeafGO = item.Key;
                     leaf.LeafObj = item.Value;
-                    group1.AddChild(leaf);
+                    nameNode.AddChild(leaf);
                 }
             }
-            toReturn.Add(group0);
+            toReturn.Add(roadTypeNode);
         }
         // Return with to UI
         return toReturn;

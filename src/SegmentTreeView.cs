@@ -16,7 +16,6 @@ public class SegmentTreeView
     // List to store data
     public List<TreeViewItemData<SegmentTreeClass>> list = new List<TreeViewItemData<SegmentTreeClass>>();
     private TreeView treeView;
-    private bool registerd;
     private bool visibilityToggled;
 
     /// <summary>
@@ -34,10 +33,6 @@ public class SegmentTreeView
     /// <param name="root"></param>
     public void InitialiseSegmentTreePanel (VisualElement root)
     {
-        if (!registerd)
-        {
-            registerd = true;
-        }
         SetupSegmentTreeView(root);
     }
 
@@ -84,15 +79,15 @@ public class SegmentTreeView
             Toggle toggle = element.Q<Toggle>("almaToggle");
             // Rows are recycled across indexes, so the handler stored in userData from the last
             // binding is removed first; otherwise one toggle would flip several nodes.
-            if (toggle.userData is EventCallback<ChangeEvent<bool>> details)
-                toggle.UnregisterValueChangedCallback(details);
-            EventCallback<ChangeEvent<bool>> evt_func = (ChangeEvent<bool> evt) => ToggleVisibility(evt, itemData);
+            if (toggle.userData is EventCallback<ChangeEvent<bool>> oldCallback)
+                toggle.UnregisterValueChangedCallback(oldCallback);
+            EventCallback<ChangeEvent<bool>> callback = (ChangeEvent<bool> evt) => ToggleVisibility(evt, itemData);
             // Setting the value without notify keeps the binding itself from firing
             // ToggleVisibility.
             toggle.SetValueWithoutNotify(itemData.IsVisible);
-            toggle.RegisterValueChangedCallback(evt_func);
+            toggle.RegisterValueChangedCallback(callback);
             // The handler is kept here so the next binding of this row can unregister it.
-            toggle.userData = evt_func;
+            toggle.userData = callback;
 
             element.Q<Label>("almaLabel").text = itemData.Name;
         };
@@ -103,8 +98,8 @@ public class SegmentTreeView
     /// <summary>
     /// Tells the main UI about the newly selected items when a change hapens
     /// </summary>
-    /// <param name="obj"></param>
-    private void TreeView_selectionChanged(IEnumerable<object> obj)
+    /// <param name="selectedItems"></param>
+    private void TreeView_selectionChanged(IEnumerable<object> selectedItems)
     {
         // If visibility is toggled, makes all items visible and resets visiblity toggle
         if (visibilityToggled)
@@ -118,12 +113,11 @@ public class SegmentTreeView
         }
         // Sends gameobjects to main UI
         var gameObjectList = new List<GameObject>();
-        foreach (var item in obj)
+        foreach (var item in selectedItems)
         {
-            if (item is SegmentTreeClass)
+            if (item is SegmentTreeClass node)
             {
-                SegmentTreeClass itemAsAlmaObj = (SegmentTreeClass) item;
-                AddGameObjects(gameObjectList, itemAsAlmaObj);
+                AddGameObjects(gameObjectList, node);
             }
         } 
         // The main UI receives every leaf GameObject beneath each selected node, not the nodes
@@ -134,21 +128,21 @@ public class SegmentTreeView
     /// <summary>
     /// Adds gameobjects if checks if they want a leaf we can access. uses recursion to gather
     /// </summary>
-    /// <param name="list"></param>
-    /// <param name="obj"></param>
-    private void AddGameObjects(List<GameObject> list, SegmentTreeClass obj)
+    /// <param name="gameObjects"></param>
+    /// <param name="node"></param>
+    private void AddGameObjects(List<GameObject> gameObjects, SegmentTreeClass node)
     {
-        if (obj.Children != null)
+        if (node.Children != null)
         {
-            foreach (var child in obj.Children)
+            foreach (var child in node.Children)
             {
-                AddGameObjects(list, child);
+                AddGameObjects(gameObjects, child);
             }
         }
         else
         {
             // Only leaves add entries, so selecting a branch gathers all of its segments.
-            list.Add (obj.LeafGO);
+            gameObjects.Add (node.LeafGO);
         }
     }
 
@@ -240,8 +234,6 @@ public class SegmentTreeView
     /// <param name="evt"></param>
     private void HandleDoubleClickEdit(PointerDownEvent evt)
     {
-        // Gets all the data slected
-        var ids = treeView.selectedIds;
         // Makes sure that there is data and that its not the right button being clicked
         if (treeView.selectedIndex >= 0 && evt.button == (int)MouseButton.LeftMouse)
         {
@@ -256,7 +248,7 @@ public class SegmentTreeView
                 {
                     // On the first double click every root is hidden, and on the second every root
                     // is shown; visibilityToggled says which one comes next.
-                    treeView.GetItemDataForId<SegmentTreeClass>(child.id).IsVisible = visibilityToggled ? true : false;
+                    treeView.GetItemDataForId<SegmentTreeClass>(child.id).IsVisible = visibilityToggled;
                 }
                 // Then sets visible any slected nodes
                 foreach(var node in selectedNodes)

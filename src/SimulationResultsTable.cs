@@ -149,26 +149,26 @@ public class SimulationResultsTable
                 "TravelTime", "DieselPropulsion", "DieselBraking","ElectricityPropulsion","ElectricityBraking"
             });
 
-            foreach (SimulationDataClass data1 in list)
+            foreach (SimulationDataClass row in list)
             {
                 data.Add(new[]
                 {
-                    data1.Index.ToString() ?? "",
-                    data1.SegmentName,
-                    data1.LoadedEmpty,
-                    data1.Distance,
-                    data1.Slope,
-                    data1.RR,
-                    data1.RoadType,
-                    data1.StartSpeed,
-                    data1.EndSpeed,
-                    data1.MaxSpeed,
-                    data1.AvgSpeed,
-                    data1.TravelTime,
-                    data1.DieselPropulsion,
-                    data1.DieselBraking,
-                    data1.ElectricityPropulsion,
-                    data1.ElectricityBraking
+                    row.Index.ToString(),
+                    row.SegmentName,
+                    row.LoadedEmpty,
+                    row.Distance,
+                    row.Slope,
+                    row.RR,
+                    row.RoadType,
+                    row.StartSpeed,
+                    row.EndSpeed,
+                    row.MaxSpeed,
+                    row.AvgSpeed,
+                    row.TravelTime,
+                    row.DieselPropulsion,
+                    row.DieselBraking,
+                    row.ElectricityPropulsion,
+                    row.ElectricityBraking
                 });
             }
             MainUI.HandleClipboardCopy(data);
@@ -233,7 +233,7 @@ public class SimulationResultsTable
             width = new Length(75, LengthUnit.Pixel),
             stretchable = false,
             makeCell = () => new Label(),
-            bindCell = (e, i) => ((Label)e).text = list[i].Index.ToString() ?? "",
+            bindCell = (e, i) => ((Label)e).text = list[i].Index.ToString(),
         });
         multiColumnListView.columns.Add(new Column
         {

@@ -69,39 +69,39 @@ public class SpeedDeflectionTable : ALMACore.UiHelper.IValidator
 
         VisualElement MakeItem()
         {
-            var template1 = template.CloneTree();
+            var row = template.CloneTree();
 
-            var speedField_bind = template1.Q<DoubleField>("SpeedField");
-            var forceField_bind = template1.Q<DoubleField>("KeyValueField");
+            var speedField = row.Q<DoubleField>("SpeedField");
+            var keyValueField = row.Q<DoubleField>("KeyValueField");
 
-            forceField_bind.RegisterCallback<FocusEvent>(evt =>
+            keyValueField.RegisterCallback<FocusEvent>(evt =>
             {
-                var parent = template1.GetFirstAncestorOfType<ListView>();
+                var parent = row.GetFirstAncestorOfType<ListView>();
                 if (parent != null)
                 {
-                    int index = (int)template1.userData;
+                    int index = (int)row.userData;
                     parent.selectedIndex = index;
                 }
             }, TrickleDown.TrickleDown);
 
-            speedField_bind.RegisterCallback<FocusEvent>(evt =>
+            speedField.RegisterCallback<FocusEvent>(evt =>
             {
-                var parent = template1.GetFirstAncestorOfType<ListView>();
+                var parent = row.GetFirstAncestorOfType<ListView>();
                 if (parent != null)
                 {
-                    int index = (int)template1.userData;
+                    int index = (int)row.userData;
                     parent.selectedIndex = index;
                 }
             }, TrickleDown.TrickleDown);
 
             // Display formats only; the stored doubles keep full precision.
-            speedField_bind.formatString = "0.0#";
-            forceField_bind.formatString = "##0.0#";
+            speedField.formatString = "0.0#";
+            keyValueField.formatString = "##0.0#";
 
-            return template1;
+            return row;
         }
 
-        ListView rimpullListView = new ListView()
+        ListView deflectionListView = new ListView()
         {
             virtualizationMethod = CollectionVirtualizationMethod.DynamicHeight,
             itemsSource = list,
@@ -109,36 +109,36 @@ public class SpeedDeflectionTable : ALMACore.UiHelper.IValidator
             bindItem = BindItem,
         };
 
-        var listView = root.Q<ListView>();
-        if (listView != null)
+        var oldListView = root.Q<ListView>();
+        if (oldListView != null)
         {
-            root.Remove(listView);
+            root.Remove(oldListView);
         }
-        root.Add(rimpullListView);
-        this.listView = rimpullListView;
-        return rimpullListView;
+        root.Add(deflectionListView);
+        this.listView = deflectionListView;
+        return deflectionListView;
     }
 
     public List<double[]> GetData()
     {
-        List<double[]> list1 = new List<double[]>();
+        List<double[]> rows = new List<double[]>();
         foreach (var item in list)
         {
             // Rows are copied as [angle, speed], which is also the order paste reads.
-            list1.Add(new[] { item.KeyValue, item.Speed });
+            rows.Add(new[] { item.KeyValue, item.Speed });
         }
-        return list1;
+        return rows;
     }
 
 
     private void PasteBut_clicked()
     {
-        var list1 = MainUI.HandleClipboardPaste();
+        var clipboardRows = MainUI.HandleClipboardPaste();
 
         // Paste replaces all rows and keeps one row per clipboard row; rows with fewer than two
         // values become zero rows.
         list.Clear();
-        foreach (var item in list1)
+        foreach (var item in clipboardRows)
         {
             if (item.Count < 2)
                 list.Add(new SpeedDeflectionClass());

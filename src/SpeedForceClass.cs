@@ -42,14 +42,14 @@ public class SpeedForceClass : IComparable<SpeedForceClass>
     /// </summary>
     public int CompareTo(SpeedForceClass other)
     {
-        int compareIndex = Speed.CompareTo(other.Speed);
-        if (compareIndex == 0)
+        int order = Speed.CompareTo(other.Speed);
+        if (order == 0)
         {
             // Negated so that, at the same speed, the larger force sorts first.
-            compareIndex = -Force.CompareTo(other.Force);
+            order = -Force.CompareTo(other.Force);
         }
 
-        return compareIndex;
+        return order;
     }
 }
 
@@ -71,7 +71,6 @@ public class SingleRimpullTable : ALMACore.UiHelper.IValidator
     public RimpullTable table;
     public List<SpeedForceClass> list;
     public FuelTable fuelHelper;
-    private bool registered = false;
     private TextField profileName;
     private int parentListIndex = -1;
 
@@ -112,16 +111,16 @@ public class SingleRimpullTable : ALMACore.UiHelper.IValidator
             propulsionTypes = root.Q<DropdownField>();
             // The first enum name is left out of the choices, so dropdown position i maps to enum
             // value i + 1 in GetObject.
-            var list = Enum.GetNames(typeof(RimpullType)).ToList();
-            if (list.Count > 1)
+            var propulsionNames = Enum.GetNames(typeof(RimpullType)).ToList();
+            if (propulsionNames.Count > 1)
             {
-                list.RemoveAt(0);
+                propulsionNames.RemoveAt(0);
             }
-            propulsionTypes.choices = list;
-            int index = list.IndexOf(chosen);
+            propulsionTypes.choices = propulsionNames;
+            int index = propulsionNames.IndexOf(chosen);
             // A stored type not among the choices falls back to the first choice;
             // SetValueWithoutNotify keeps the name from being rebuilt during setup.
-            propulsionTypes.SetValueWithoutNotify(list[index >= 0 ? index : 0]);
+            propulsionTypes.SetValueWithoutNotify(propulsionNames[index >= 0 ? index : 0]);
             propulsionTypes.RegisterValueChangedCallback(PropulsionTypeChanged);
             propulsionTypes.RegisterCallback<FocusEvent>(FocusChanged, TrickleDown.TrickleDown);
 
@@ -137,9 +136,6 @@ public class SingleRimpullTable : ALMACore.UiHelper.IValidator
             sortBut.clicked += SortBut_clicked;
             copyBut.clicked += CopyBut_clicked;
             pasteBut.clicked += PasteBut_clicked;
-
-
-            registered = true;
         }
 
         rimpullListView = SetupRimpullTableListView(root.Q<VisualElement>(listViewContainerName));
@@ -176,35 +172,35 @@ public class SingleRimpullTable : ALMACore.UiHelper.IValidator
 
         VisualElement MakeItem()
         {
-            var template1 = template.CloneTree();
+            var row = template.CloneTree();
 
-            var speedField_bind = template1.Q<DoubleField>("SpeedField");
-            var forceField_bind = template1.Q<DoubleField>("ForceField");
+            var speedField = row.Q<DoubleField>("SpeedField");
+            var forceField = row.Q<DoubleField>("ForceField");
 
             // Focus selects the row in this table, using the index stored in userData at bind
             // time.
-            speedField_bind.RegisterCallback<FocusEvent>(evt =>
+            speedField.RegisterCallback<FocusEvent>(evt =>
             {
-                var parentListView = template1.GetFirstAncestorOfType<ListView>();
+                var parentListView = row.GetFirstAncestorOfType<ListView>();
                 if (parentListView != null)
                 {
-                    int index = (int)template1.userData;
+                    int index = (int)row.userData;
                     parentListView.selectedIndex = index;
                 }
             }, TrickleDown.TrickleDown);
 
-            forceField_bind.RegisterCallback<FocusEvent>(evt =>
+            forceField.RegisterCallback<FocusEvent>(evt =>
             {
-                var parentListView = template1.GetFirstAncestorOfType<ListView>();
+                var parentListView = row.GetFirstAncestorOfType<ListView>();
                 if (parentListView != null)
                 {
-                    int index = (int)template1.userData;
+                    int index = (int)row.userData;
                     parentListView.selectedIndex = index;
                 }
             }, TrickleDown.TrickleDown);
 
 
-            return template1;
+            return row;
         }
 
         // Bound directly to list, so any change to list needs RefreshItems to show.
@@ -226,10 +222,10 @@ public class SingleRimpullTable : ALMACore.UiHelper.IValidator
         }, TrickleDown.TrickleDown);
 
         // Replaces any list view left from an earlier call, so the container never holds two.
-        var listView = listViewContainer.Q<ListView>();
-        if (listView != null)
+        var oldListView = listViewContainer.Q<ListView>();
+        if (oldListView != null)
         {
-            listViewContainer.Remove(listView);
+            listViewContainer.Remove(oldListView);
         }
         listViewContainer.Add(rimpullListView);
 
@@ -241,22 +237,22 @@ public class SingleRimpullTable : ALMACore.UiHelper.IValidator
     /// </summary>
     public List<double[]> GetData()
     {
-        List<double[]> list1 = new List<double[]>();
+        List<double[]> rows = new List<double[]>();
         foreach (var item in list)
         {
-            list1.Add(new[] { item.Speed, item.Force });
+            rows.Add(new[] { item.Speed, item.Force });
         }
-        return list1;
+        return rows;
     }
 
     private void PasteBut_clicked()
     {
-        var list1 = MainUI.HandleClipboardPaste();
+        var clipboardRows = MainUI.HandleClipboardPaste();
 
         // Paste replaces every row. A clipboard row with fewer than two values becomes a zero row,
         // so the row count is kept.
         list.Clear();
-        foreach (var item in list1)
+        foreach (var item in clipboardRows)
         {
             if (item.Count < 2)
                 list.Add(new SpeedForceClass());
@@ -304,24 +300,24 @@ public class SingleRimpullTable : ALMACore.UiHelper.IValidator
         var fuel = fuelHelper.GetObject();
 
 
-        var Type = table.PropulsionType;
+        var propulsionType = table.PropulsionType;
         if (propulsionTypes != null)
         {
             var index = propulsionTypes.index;
             // Position + 1 undoes the dropped first enum name.
-            Type = Enum.GetValues(typeof(ALMACore.Equipment.RimpullType)).Cast<ALMACore.Equipment.RimpullType>().ToList<ALMACore.Equipment.RimpullType>()[index + 1];
+            propulsionType = Enum.GetValues(typeof(ALMACore.Equipment.RimpullType)).Cast<ALMACore.Equipment.RimpullType>().ToList<ALMACore.Equipment.RimpullType>()[index + 1];
         }
 
 
 
-        var t = new ALMACore.Equipment.RimpullTable(VisibleName,
-                                            Type,
-                                            ALMACore.HaulNet.HaulSegment.GetRoadType(Type),
+        var rimpullTable = new ALMACore.Equipment.RimpullTable(VisibleName,
+                                            propulsionType,
+                                            ALMACore.HaulNet.HaulSegment.GetRoadType(propulsionType),
                                             fuel,
                                             table.IsRetard);
 
-        t.SetSpeedForcePoints(list.Select(s => s.Data).ToArray());
-        return t;
+        rimpullTable.SetSpeedForcePoints(list.Select(s => s.Data).ToArray());
+        return rimpullTable;
     }
 
     public (bool valid, string message) IsValid()

@@ -74,7 +74,7 @@ public class SpeedGradeTable : IValidator
         {
             TemplateContainer templateContainer = template.CloneTree();
             DoubleField speedField = templateContainer.Q<DoubleField>("SpeedField");
-            DoubleField xField = templateContainer.Q<DoubleField>("KeyValueField");
+            DoubleField keyValueField = templateContainer.Q<DoubleField>("KeyValueField");
 
             // Focusing a field selects its row, so Add and Remove act on the row being edited;
             // userData holds the row index set in BindItem.
@@ -87,7 +87,7 @@ public class SpeedGradeTable : IValidator
                     view.selectedIndex = index;
                 }
             });
-            xField.RegisterCallback<FocusEvent>(delegate(FocusEvent evt)
+            keyValueField.RegisterCallback<FocusEvent>(delegate(FocusEvent evt)
             {
                 ListView view = templateContainer.GetFirstAncestorOfType<ListView>();
                 if (view != null)
@@ -97,7 +97,7 @@ public class SpeedGradeTable : IValidator
                 }
             });
             speedField.formatString = "0.0#";
-            xField.formatString = "##0.0#";
+            keyValueField.formatString = "##0.0#";
             return templateContainer;
         });
 

@@ -201,13 +201,13 @@ public class SurfaceImportTable
                 // Cells are reused as rows scroll. The handler from the previous binding is
                 // removed before one bound to row i is added, and userData keeps it so it can be
                 // removed later.
-                if (text.userData is EventCallback<ChangeEvent<string>> ev)
+                if (text.userData is EventCallback<ChangeEvent<string>> oldCallback)
                 {
-                    text.UnregisterValueChangedCallback(ev);
+                    text.UnregisterValueChangedCallback(oldCallback);
                 }
-                var ev2 = new EventCallback<ChangeEvent<string>>(evt => ChangeName(evt, i));
-                text.RegisterValueChangedCallback(ev2);
-                text.userData = ev2;
+                var callback = new EventCallback<ChangeEvent<string>>(evt => ChangeName(evt, i));
+                text.RegisterValueChangedCallback(callback);
+                text.userData = callback;
             }
         });
         

@@ -147,15 +147,15 @@ public class SurfaceTable
                 toggle.AddToClassList("almaSurfaceToggle");
                 // Cells are reused when rows scroll. The handler left by the previous binding is
                 // removed before a new one is added, and userData keeps it for that removal.
-                if (toggle.userData is EventCallback<ChangeEvent<bool>> ev)
+                if (toggle.userData is EventCallback<ChangeEvent<bool>> oldCallback)
                 {
-                    toggle.UnregisterValueChangedCallback(ev);
+                    toggle.UnregisterValueChangedCallback(oldCallback);
                 }
                 // i is the row index at bind time. The change is forwarded to main rather than
                 // written to the row here.
-                var ev2 = new EventCallback<ChangeEvent<bool>>(evt => ToggleSurfaceVisibility(evt, i));
-                toggle.RegisterValueChangedCallback(ev2);
-                toggle.userData = ev2;
+                var callback = new EventCallback<ChangeEvent<bool>>(evt => ToggleSurfaceVisibility(evt, i));
+                toggle.RegisterValueChangedCallback(callback);
+                toggle.userData = callback;
             }
         });
 
@@ -173,13 +173,13 @@ public class SurfaceTable
                 text.SetValueWithoutNotify(list[i].GroupName);
                 // Same reuse rule as the visibility toggle: drop the old handler before binding
                 // this row's.
-                if (text.userData is EventCallback<ChangeEvent<string>> ev)
+                if (text.userData is EventCallback<ChangeEvent<string>> oldCallback)
                 {
-                    text.UnregisterValueChangedCallback(ev);
+                    text.UnregisterValueChangedCallback(oldCallback);
                 }
-                var ev2 = new EventCallback<ChangeEvent<string>>(evt => ChangeGroupName(evt, i));
-                text.RegisterValueChangedCallback(ev2);
-                text.userData = ev2;
+                var callback = new EventCallback<ChangeEvent<string>>(evt => ChangeGroupName(evt, i));
+                text.RegisterValueChangedCallback(callback);
+                text.userData = callback;
             }
         });
 
@@ -197,13 +197,13 @@ public class SurfaceTable
                 text.SetValueWithoutNotify(list[i].Name);
                 // Same reuse rule: the previous row's name handler is removed first, so an edit
                 // changes only the row bound now.
-                if (text.userData is EventCallback<ChangeEvent<string>> ev)
+                if (text.userData is EventCallback<ChangeEvent<string>> oldCallback)
                 {
-                    text.UnregisterValueChangedCallback(ev);
+                    text.UnregisterValueChangedCallback(oldCallback);
                 }
-                var ev2 = new EventCallback<ChangeEvent<string>>(evt => ChangeName(evt, i));
-                text.RegisterValueChangedCallback(ev2);
-                text.userData = ev2;
+                var callback = new EventCallback<ChangeEvent<string>>(evt => ChangeName(evt, i));
+                text.RegisterValueChangedCallback(callback);
+                text.userData = callback;
             }
         });
 

@@ -21,7 +21,7 @@ public class SurfaceTreeClass : IComparable<SurfaceTreeClass>
     /// were used, so a leaf returns 1 and a folder with two leaves returns 3, leaving the next
     /// sibling to start at startID + 3.
     /// </summary>
-    public System.ValueTuple<int, UnityEngine.UIElements.TreeViewItemData<SurfaceTreeClass>> CreateTreeViewChildren(int startID)
+    public (int, UnityEngine.UIElements.TreeViewItemData<SurfaceTreeClass>) CreateTreeViewChildren(int startID)
     {
         List<UnityEngine.UIElements.TreeViewItemData<SurfaceTreeClass>> children = new List<UnityEngine.UIElements.TreeViewItemData<SurfaceTreeClass>>();
         int itemCount = 1;
@@ -42,29 +42,29 @@ public class SurfaceTreeClass : IComparable<SurfaceTreeClass>
     /// Builds three levels, group, then folder, then surface, so every surface becomes a leaf under
     /// its own group and folder. Returns an empty list on an empty dictionary.
     /// </summary>
-    public static List<SurfaceTreeClass> SpawnTree(Dictionary<GameObject, SelviNix.DXFTriangulation> segmentData)
+    public static List<SurfaceTreeClass> SpawnTree(Dictionary<GameObject, SelviNix.DXFTriangulation> surfaceData)
     {
         List<SurfaceTreeClass> ret = new();
-        var top = segmentData.GroupBy(s => s.Value.GroupName);
-        foreach (var f in top)
+        var groups = surfaceData.GroupBy(s => s.Value.GroupName);
+        foreach (var group in groups)
         {
-            var folders = f.GroupBy(d => d.Value.FolderName);
-            SurfaceTreeClass stc = new(f.Key.ToString());
+            var folders = group.GroupBy(d => d.Value.FolderName);
+            SurfaceTreeClass groupNode = new(group.Key.ToString());
 
             foreach (var folder in folders)
             {
-                SurfaceTreeClass stcChild = new(folder.Key);
-                stc.AddChild(stcChild);
+                SurfaceTreeClass folderNode = new(folder.Key);
+                groupNode.AddChild(folderNode);
                 foreach (var surface in folder)
                 {
-                    SurfaceTreeClass stcChild2 = new(surface.Value.Name);
-                    stcChild2.LeafGO = surface.Key;
-                    stcChild2.LeafObj = surface.Value;
+                    SurfaceTreeClass surfaceNode = new(surface.Value.Name);
+                    surfaceNode.LeafGO = surface.Key;
+                    surfaceNode.LeafObj = surface.Value;
 
-                    stcChild.AddChild(stcChild2);
+                    folderNode.AddChild(surfaceNode);
                 }
             }
-            ret.Add(stc);
+            ret.Add(groupNode);
         }
         return ret;
     }
@@ -82,7 +82,7 @@ public class SurfaceTreeClass : IComparable<SurfaceTreeClass>
             this.visibibility = value;
             if (Children == null && LeafObj != null && LeafGO != null)
             {
-                LeafGO.gameObject.SetActive(value);
+                LeafGO.SetActive(value);
             }
             if (Children != null)
             {

@@ -12,7 +12,6 @@ public class SurfaceTreeView
     public List<TreeViewItemData<SurfaceTreeClass>> list;
 
     TreeView treeView;
-    bool registerd;
 
     public SurfaceTreeView(MainUI main)
     {
@@ -22,20 +21,13 @@ public class SurfaceTreeView
 
     public void InitialiseSurfaceTreePanel(VisualElement root)
     {
-        if (!registerd)
-        {
-            registerd = true;
-        }
-
         SetupSurfaceTreeView(root);
     }
 
     public void SetupSurfaceTreeView(VisualElement container)
     {
-        treeView = new TreeView
-        {
-        };
-        ((VisualElement)treeView).AddToClassList("almaTreeView");
+        treeView = new TreeView();
+        treeView.AddToClassList("almaTreeView");
         // list is empty at this point; UI_RebuildItems fills it once the surfaces are known.
         treeView.SetRootItems(list);
 

@@ -47,7 +47,6 @@ public class UiNodeProperties
         XStr = _XStr;
         YStr = _YStr;
         ZStr = _ZStr;
-        TypeStr = _TypeStr;
     }
     /// <summary>
     /// Resets everything before a new selection is gathered.
