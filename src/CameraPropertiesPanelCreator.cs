@@ -175,9 +175,6 @@ public class CameraPropertiesPanelCreator
         SpawnColorPicker(evt.position, alma.locationLoadMaterial, SetLoadLocCColor);
     }
 
-    /// <summary>
-    /// The doubled C in the name is used as it stands by LoadLocClicked.
-    /// </summary>
     private void SetLoadLocCColor(Color color)
     {
         if (alma != null)

@@ -105,8 +105,6 @@ public class CameraRigController : MonoBehaviour
     public void ResetViewBounds()
     {
         initialWorldOffset = Vector3.zero;
-        // Zero offset forces UpdateViewBounds to take the empty-bounds branch, giving centre
-        // (0,0.001,0).
         UpdateViewBounds(Vector3.zero, new Vector3(0, 0.001f, 0)); //default replacements if files hasn't any data
          ResetViewToBounds(Vector3.zero, new Vector3(0, 0.001f, 0));
     }
@@ -270,19 +268,19 @@ public class CameraRigController : MonoBehaviour
     {
         direction.Normalize();
 
-        float diffuseRadius = 0;
+        float viewDistance = 0;
         if (almaWorldMinBound.y < 1000000 && almaWorldMaxBound.y < 1000000)
         {
             // Distance grows with the bounds diagonal; it never drops below 1 scene unit so tiny
             // or empty models still leave the camera outside.
-            diffuseRadius = Vector3.Distance(almaWorldMinBound, almaWorldMaxBound) * 0.001f * autoZoomBoundsScale;
+            viewDistance = Vector3.Distance(almaWorldMinBound, almaWorldMaxBound) * 0.001f * autoZoomBoundsScale;
         }
-        if (diffuseRadius < 1)
+        if (viewDistance < 1)
         {
-            diffuseRadius = 1;
+            viewDistance = 1;
         }
 
-        targetPosition = WorldCentrePoint - direction * diffuseRadius;
+        targetPosition = WorldCentrePoint - direction * viewDistance;
         targetRotation = Quaternion.LookRotation(WorldCentrePoint - targetPosition, Vector3.up);  // Rotate to face target
 
         if (enableTransitionAnimation)
@@ -429,8 +427,8 @@ public class CameraRigController : MonoBehaviour
         {
             // A cursor further off centre means more turn or side move and less forward travel; at
             // magnitude 1 or more, forward movement stops.
-            float maxRotationSpeed = Mathf.Clamp01(cursorOffset.magnitude);
-            remainingSpeedFactor = 1f - maxRotationSpeed; // Linear interpolationT: 0 means no rotation, 1 means full rotation
+            float offCentreFactor = Mathf.Clamp01(cursorOffset.magnitude);
+            remainingSpeedFactor = 1f - offCentreFactor; // Linear interpolationT: 0 means no rotation, 1 means full rotation
 
             // Offsets under 0.1 in length act as centred, yet still reduce forward speed a little.
             if (cursorOffset.sqrMagnitude > 0.01f)
@@ -439,24 +437,23 @@ public class CameraRigController : MonoBehaviour
                 {
 
                     // Horizontal rotation around the world's up vector
-                    Quaternion xRotation = Quaternion.AngleAxis(cursorOffset.x * mouseWheelrotateXMoveSpeed * maxRotationSpeed * invertDirection, Vector3.up);
+                    Quaternion xRotation = Quaternion.AngleAxis(cursorOffset.x * mouseWheelrotateXMoveSpeed * offCentreFactor * invertDirection, Vector3.up);
 
                     // Vertical rotation around the camera's local right vector
-                    Quaternion yRotation = Quaternion.AngleAxis(-cursorOffset.y * mouseWheelrotateYMoveSpeed * maxRotationSpeed * invertDirection, transform.right);
+                    Quaternion yRotation = Quaternion.AngleAxis(-cursorOffset.y * mouseWheelrotateYMoveSpeed * offCentreFactor * invertDirection, transform.right);
 
                     // Combine both, apply horizontal first, then vertical
                     transform.rotation = xRotation * yRotation * transform.rotation;
                 }
                 else // Move towards mouse cursor
                 {
-                    Vector3 panOffset = (transform.right * cursorOffset.x + transform.up * cursorOffset.y) * mouseWheelMoveSpeed * maxRotationSpeed * invertDirection;
+                    Vector3 panOffset = (transform.right * cursorOffset.x + transform.up * cursorOffset.y) * mouseWheelMoveSpeed * offCentreFactor * invertDirection;
                     transform.position += panOffset * delta;
                 }
             }
         }
         // Always move along forward direction
-        Vector3 forwardMove = transform.forward;
-        transform.position += forwardMove * delta * mouseWheelMoveSpeed * remainingSpeedFactor;
+        transform.position += transform.forward * delta * mouseWheelMoveSpeed * remainingSpeedFactor;
     }
 
 
@@ -466,8 +463,7 @@ public class CameraRigController : MonoBehaviour
         {
             return;
         }
-        Vector3 up = Vector3.up;
-        transform.position += up * delta * elevateSpeedByKey;
+        transform.position += Vector3.up * delta * elevateSpeedByKey;
     }
 
     internal void OnElevate(InputAction.CallbackContext context)

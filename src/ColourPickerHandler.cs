@@ -62,9 +62,8 @@ public class ColourPickerHandler
     private void InitialiseColourWheel(Color color)
     {
         // Set Transparency Slider's value based on the Color's Alpha value
-        float a = color.a;
         // Alpha 0..1 maps to the 0..255 slider scale, e.g. 0.5 gives 127.5.
-        TransparencySlider.SetValueWithoutNotify(a * 255f);
+        TransparencySlider.SetValueWithoutNotify(color.a * 255f);
 
         // Set Colour Pointer position based on the colour
         ColorPointer.style.position = Position.Absolute;
@@ -229,20 +228,17 @@ public class ColourPickerHandler
 
     private void SaturationChanged(ChangeEvent<float> evt)
     {
-        float f = evt.newValue;
-        SaturationChanged(f);
+        SaturationChanged(evt.newValue);
     }
 
     private void BrightnessChanged(ChangeEvent<float> evt)
     {
-        float f = evt.newValue;
-        BrightnessChanged(f);
+        BrightnessChanged(evt.newValue);
     }
 
     private void TransparencyChanged(ChangeEvent<float> evt)
     {
-        float f = evt.newValue;
-        TransparencyChanged(f);
+        TransparencyChanged(evt.newValue);
     }
 
     private void ColorWheelMouseReleased(PointerUpEvent evt)
@@ -296,8 +292,7 @@ public class ColourPickerHandler
         float v = BrightnessSlider.value / 255;
         float s = SaturationSlider.value / 255;
         Color c = Color.HSVToRGB(hue / 150, s, v);
-        float a = TransparencySlider.value / 255;
-        c.a = a;
+        c.a = TransparencySlider.value / 255;
         return c;
     }
 

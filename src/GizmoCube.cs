@@ -52,9 +52,9 @@ public class GizmoCube : MonoBehaviour
     // Clears existing child GameObjects to avoid duplication
     private void ClearChildren()
     {
-        List<Transform> temp = new List<Transform>();
-        foreach (Transform child in transform) temp.Add(child);
-        foreach (Transform child in temp) DestroyImmediate(child.gameObject);
+        List<Transform> children = new List<Transform>();
+        foreach (Transform child in transform) children.Add(child);
+        foreach (Transform child in children) DestroyImmediate(child.gameObject);
     }
 
     // Helper method to create a vertices array from lists of x, y, z coordinates

@@ -38,7 +38,7 @@ public class MaterialManager
 
         else
         {
-            // Load, Dump and StockPile get their own material; any other type falls back to the
+            // BenchExit, Crusher and Stockpile get their own material; any other type falls back to the
             // junction material.
             if (almaInstance != null)
                 go.GetComponent<Renderer>().sharedMaterial =

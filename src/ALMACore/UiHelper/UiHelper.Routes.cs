@@ -275,9 +275,9 @@ namespace ALMACore.UiHelper
             if (route == null)
                 return null;
             var limits = coreProperties.Limits;
-            bool behaviour = limits.EnabledPreferenceBehaviouralLinearAccelerations;
-            double maxAccel = behaviour ? (loaded ? limits.MaxAccelLoaded : limits.MaxAccelEmpty) / 3.6 : double.PositiveInfinity;
-            double maxDecel = behaviour ? (loaded ? limits.MaxDecelLoaded : limits.MaxDecelEmpty) / 3.6 : double.PositiveInfinity;
+            bool limitAccelerations = limits.EnabledPreferenceBehaviouralLinearAccelerations;
+            double maxAccel = limitAccelerations ? (loaded ? limits.MaxAccelLoaded : limits.MaxAccelEmpty) / 3.6 : double.PositiveInfinity;
+            double maxDecel = limitAccelerations ? (loaded ? limits.MaxDecelLoaded : limits.MaxDecelEmpty) / 3.6 : double.PositiveInfinity;
 
             // the steps' segments and lengths, and the highest speed at each step's end
             var steps = new List<(Stretch s, double length)>();
