@@ -479,8 +479,8 @@ public partial class MainUI : MonoBehaviour
         // update pending chart, just to make it less laggy
         if (resizeXChartsPending)
         {
-            // The flag is not cleared here, so ResizeChart runs every frame until something else
-            // resets resizeXChartsPending.
+            // The flag is not cleared here: ResizeChart clears it once the chart container's layout
+            // has resolved, so until then it runs every frame.
             ResizeChart();
         }
         

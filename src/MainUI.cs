@@ -315,7 +315,8 @@ public partial class MainUI : MonoBehaviour
         map.Disable();
         resetHandshakeTimer = false;
 
-        // False is passed here, while OnEnable passes true on re-enable and false on first setup.
+        // False is passed here, while OnEnable passes true once the UI tree exists and false when it
+        // has to set it up.
         UnregisterCallbacks(false);
     }
 
@@ -332,8 +333,9 @@ public partial class MainUI : MonoBehaviour
         }
         else
         {
-            // Re-enabling after OnDisable: the UI tree already exists, so callbacks are only
-            // re-registered with the flag set to true instead of rebuilding the initialisers.
+            // The UI tree already exists (after Awake, or when re-enabled after OnDisable), so
+            // callbacks are only registered, with the flag set to true, instead of rebuilding the
+            // initialisers.
             RegisterCallbacks(true);
         }
 
