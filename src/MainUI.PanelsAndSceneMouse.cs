@@ -653,10 +653,6 @@ public partial class MainUI : MonoBehaviour
                 mainMiddleShowSelectionWindow = false;
                 mainMiddleCanShowSelection = false;
 
-                // Only the one starting from the top-left corner
-                bool fromTopLeft = lastMouse0PositionDuringDrag.x < initialMouse0Position.x
-                                   && lastMouse0PositionDuringDrag.y < initialMouse0Position.y;
-
                 Rect bounds = root.worldBound;
                 // Converts to 0–1 viewport coordinates with y flipped to bottom-up. For example,
                 // in a 1000x500 root, the point (250,100) becomes (0.25,0.8).
@@ -674,7 +670,7 @@ public partial class MainUI : MonoBehaviour
                 Rect selectionRect = GetSelectionRect(start, end);
                 if (AssignedCamera != null)
                 {
-                    await almaManager.callSelectObjects(AssignedCamera, selectionRect, fromTopLeft);
+                    await almaManager.callSelectObjects(AssignedCamera, selectionRect, SelectionFromTopLeft);
                 }
 
             }
@@ -859,6 +855,13 @@ public partial class MainUI : MonoBehaviour
     }
     
     /// <summary>
+    /// Only the one starting from the top-left corner: the mode the rectangle is drawn with and
+    /// the selection on release both read it here.
+    /// </summary>
+    private bool SelectionFromTopLeft => lastMouse0PositionDuringDrag.x < initialMouse0Position.x
+                                         && lastMouse0PositionDuringDrag.y < initialMouse0Position.y;
+
+    /// <summary>
     /// OnGUI runs in the IMGUI pass, so the rectangle is drawn on top of the UI every frame while a
     /// rectangle drag is active.
     /// </summary>
@@ -866,11 +869,7 @@ public partial class MainUI : MonoBehaviour
     {
         if (mainMiddleShowSelectionWindow && isMainMiddleMouse0Dragging)
         {
-            // Only the one starting from the top-left corner
-            bool fromTopLeft = lastMouse0PositionDuringDrag.x < initialMouse0Position.x
-                               && lastMouse0PositionDuringDrag.y < initialMouse0Position.y;
-
-            callDrawScreenSelectionRectangle(initialMouse0Position, lastMouse0PositionDuringDrag, fromTopLeft);
+            callDrawScreenSelectionRectangle(initialMouse0Position, lastMouse0PositionDuringDrag, SelectionFromTopLeft);
         }
     }
 
